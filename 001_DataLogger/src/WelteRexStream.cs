@@ -1,0 +1,130 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Microsoft.Extensions.Logging;
+using IO;
+using WelteRex;
+
+namespace DataLogger
+{
+	/// <summary>
+	/// Routes receiver messages: config replies to a separate file, time-stamped data to the
+	/// FileManager.
+	/// </summary>
+	public class WelteRexStream : IDisposable
+	{
+		private readonly string _configHost;
+		private readonly string _portName;
+		private readonly int _configPort;
+		private readonly WelteRexMessageManager _manager;
+		private readonly FileManager _output;
+		private readonly FileStream _configFile;
+		private readonly Microsoft.Extensions.Logging.ILogger _logger;
+
+        public WelteRexStream(
+			SocketClient client,
+			FileManager output,
+			Configuration.StreamConfiguration streamConfig,
+			string configPath,
+            Microsoft.Extensions.Logging.ILogger logger
+		)
+        {
+			_configHost = streamConfig.IP;
+			_configPort = streamConfig.CtrlPort;
+			_portName = streamConfig.PortName;
+
+            _output = output;
+            _logger = logger;
+            _configFile = File.Open(configPath, FileMode.Append, FileAccess.Write, FileShare.Read);
+            _manager = new WelteRexMessageManager(client);
+            _manager.OnMessage += OnMessage;
+            client.onConnect += OnConnect;
+        }
+
+		private void OnConnect()
+		{
+            _logger?.LogInformation("Start connecting to WelteRex...");
+            // A second connection on the control port sends the commands; replies arrive on the
+            // data stream and reach OnMessage.
+            using var client = new SocketClient(_configHost, _configPort);
+			using var manager = new WelteRexMessageManager(client);
+
+			client.connect();
+            _logger?.LogInformation("Start sending msg to WelteRex card");
+            try
+            {
+                // Each request waits up to 20 seconds; a timeout or failure is logged and does not
+                // stop the data stream.
+                Task.WaitAll(
+                    manager.Send("LOG " + _portName + " VERSIONB ONCE", TimeSpan.FromSeconds(20),
+                        commandType: CommandType.Binary),
+                    manager.Send("LOG " + _portName + " RXCONFIGB ONCE", TimeSpan.FromSeconds(20),
+                        commandType: CommandType.Binary),
+                    manager.Send("LOG " + _portName + " LORLERIXINFOB ONCE", TimeSpan.FromSeconds(20),
+                        commandType: CommandType.Binary)    
+                );
+            }
+            catch (Exception e)
+            {
+                _logger?.LogError("Exception during sending msg to card: " + e.Message);
+            }
+            
+            _logger?.LogInformation("Finish sending msgs to WelteRex card.");
+		}
+
+        private void OnMessage(NBFMessage message)
+        {
+			if (IsConfigMessage(message))
+			{
+				_configFile.Write(message.FullMessage);
+				_configFile.Flush();
+			}
+
+			// handling GPS epoch
+			// time status from 100 to 199
+			if ((int)message.timeStatus >= 100
+			    && (int)message.timeStatus < 200)
+			{
+				_output.AddData(GetDateTime(message, 0), message.FullMessage);
+			}
+
+			// handling GLONASS epoch
+			// GLONASS time is always parsed with 200 timestatus
+			else if ((int)message.timeStatus == 200)
+			{
+				_output.AddData(message.FullMessage);
+			}
+
+			else if (message.messageID == (MessageID)2361 || message.messageID == (MessageID)2368 || message.messageID == (MessageID)2362)
+			{
+				_output.AddData(message.FullMessage);
+			}
+		}
+
+        public void Dispose()
+		{
+            _logger?.LogInformation($"Dispose manager");
+			_manager.Dispose();
+			_configFile?.Dispose();
+		}
+
+		/// <summary>
+		/// Week 2000 with 0 ms gives 1980-01-06 plus 14000 days, i.e. 2018-05-20 00:00. utcOffset
+		/// is passed as 0, so file times stay in GNSS time.
+		/// </summary>
+		private static DateTime GetDateTime(NBFMessage nbf, int utcOffset)
+		{
+			var epocha = new DateTime(1980, 1, 6, 0, 0, 0);
+			var week = TimeSpan.FromDays(nbf.week * 7);
+			var gnssTime = TimeSpan.FromMilliseconds(nbf.milliseconds);
+			// This calculation uses mutable offset from GNSS to UTC time
+			var utcTime = gnssTime - TimeSpan.FromSeconds(utcOffset);
+			return epocha + week + utcTime;
+		}
+
+		private static bool IsConfigMessage(NBFMessage nbf)
+		{
+			return nbf.messageID == MessageID.VERSION || nbf.messageID == MessageID.LORLERIXINFO || nbf.messageID == MessageID.RXCONFIG;
+		}
+	}
+}

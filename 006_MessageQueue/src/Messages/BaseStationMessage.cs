@@ -1,0 +1,43 @@
+using RabbitMQ.Client;
+using System;
+using MessageQueue;
+using System.Text.Json;
+
+namespace MessageQueue.Messages
+{
+    /// <summary>
+    /// Mode false means the default construction; the coordinate constructor sets Mode true.
+    /// </summary>
+    public class BaseStationMessage : IMessage
+    {
+        public MessageType Type => MessageType.BaseStation;
+
+        public bool Mode { get; set; }
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
+        public double Height { get; set; }
+        public BaseStationMessage()
+        {
+            Mode = false;
+        }
+        public BaseStationMessage(byte[] message)
+        {
+            BaseStationMessage temp = JsonSerializer.Deserialize<BaseStationMessage>(MessageQueue.TextEncoding.GetString(message));
+            Mode = (bool)temp.Mode;
+            Latitude = (double)temp.Latitude;
+            Longitude = (double)temp.Longitude;
+            Height = (double)temp.Height;
+        }
+
+        /// <summary>
+        /// Giving coordinates always switches Mode on.
+        /// </summary>
+        public BaseStationMessage(double latitude, double longitude, double height)
+        {
+            Mode = true;
+            Latitude = latitude;
+            Longitude = longitude;
+            Height = height;
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using Models;
+using System;
+using System.Text;
+using System.Text.Json;
+
+namespace MessageQueue.Messages
+{
+    /// <summary>
+    /// Holds a single PPP mode.
+    /// </summary>
+    public struct PPPModeMessage : IMessage
+    {
+        public MessageType Type => MessageType.PPPMode;
+        public PPPMode Mode { get; set; }
+
+        /// <summary>
+        /// Decodes the payload and keeps only Mode.
+        /// </summary>
+        public PPPModeMessage(byte[] message)
+        {
+            var msg = JsonSerializer.Deserialize<PPPModeMessage>(MessageQueue.TextEncoding.GetString(message));
+            Mode = msg.Mode;
+        }
+
+        public PPPModeMessage(PPPMode mode)
+        {
+            Mode = mode;
+        }
+
+    }
+
+    /// <summary>
+    /// Pairs a PPP mode with a card type; it does not implement IMessage.
+    /// </summary>
+    public struct PPPModeStruct
+    {
+        public PPPMode Mode { get; set; }
+        public CardType CardType { get; set; }
+    }
+
+    
+}

@@ -1,0 +1,7 @@
+namespace WelteRexCommunications
+{
+    /// <summary>
+    /// Raised after every successful connection, including each reconnect.
+    /// </summary>
+    public delegate void OnConnect();
+}

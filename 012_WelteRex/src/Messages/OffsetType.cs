@@ -1,0 +1,12 @@
+namespace WelteRex.Messages
+{
+    /// <summary>
+    /// Sparse codes 1, 8 and 11; default 0 is not a named member.
+    /// </summary>
+    public enum OFFSETTYPE
+    {
+        ANT1 = 1,
+        ALIGN = 8,
+        RBV = 11
+    }
+}

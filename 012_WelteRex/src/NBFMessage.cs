@@ -1,0 +1,164 @@
+using System;
+using System.Text;
+
+namespace WelteRex {
+    public class NBFMessage 
+    {
+        private readonly byte[] data;
+        private int readPos;
+        private readonly int bodyStartPos;
+        public readonly MessageID messageID;
+        public readonly bool fromSeconday;
+        public readonly bool isResponse;
+        public readonly int sequence;
+        public readonly int idleTime;
+        public readonly TimeStatus timeStatus;
+        public readonly int week;
+        public readonly int milliseconds;
+        public readonly uint receiverStatus;        
+        public readonly int msgLength;
+
+        public NBFMessage(byte[] messageBytes) {
+            data = messageBytes;
+
+            readPos = 3; //start after sync
+
+            bodyStartPos = getUChar(); //write down the body start pos
+
+            messageID = (MessageID)getUShort();
+                        
+            byte attributes = getUChar();
+            fromSeconday = (attributes & 0b00000001) == 0b00000001;
+            isResponse = (attributes & 0b10000000) == 0b10000000;
+
+            skip(1); //skip unknown attributes field   
+
+            msgLength = getUShort();
+            sequence = getUShort();
+            idleTime = getUChar();
+            timeStatus = (TimeStatus)getUChar();
+            week = getUShort();
+            milliseconds = getLong();
+            receiverStatus = getULong();
+            restartRead();        
+        }
+
+        public void restartRead() {
+            readPos = bodyStartPos;
+        }
+
+        public int RemainingBodyLength
+        {
+            get
+            {
+                return data.Length - readPos - 4;
+            }
+        }
+
+        public ReadOnlySpan<byte> FullMessage
+        {
+            get
+            {
+                return new ReadOnlySpan<byte>(data);
+            }
+        }
+        #region Reading
+        public byte getUChar() {
+            byte ch = (data[readPos]);
+            readPos++;
+            return ch;
+        }
+
+        public sbyte getChar() {
+            sbyte ch = ((sbyte)(data[readPos]));
+            readPos++;
+            return ch;
+        }
+
+        public short getShort() {            
+            short ch = (BitConverter.ToInt16(data, readPos));
+            readPos += 2;
+            return ch;
+        }
+
+        public ushort getUShort() {            
+            ushort ch = (BitConverter.ToUInt16(data, readPos));
+            readPos += 2;
+            return ch;
+        }
+
+        public T getEnum<T>()
+        {
+            return (T)((System.Object)getEnum());
+        }
+
+        public int getEnum()
+        {
+            return getLong();;
+        }
+
+        public int getLong()
+        {
+            int ch = BitConverter.ToInt32(data, readPos);
+            readPos += 4;
+            return ch;
+        }
+
+        public uint getULong()
+        {
+            uint ch = (BitConverter.ToUInt32(data, readPos));
+            readPos += 4;
+            return ch;
+        }
+
+        public double getDouble()
+        {            
+            double ch = (BitConverter.ToDouble(data, readPos));
+            readPos += 8;
+            return ch;
+        }
+
+        public float getFloat()
+        {                   
+            float ch = (BitConverter.ToSingle(data, readPos));
+            readPos += 4;
+            return ch;
+        }
+
+        public String getString(int len, bool stripNull = true) {
+            String ch = (Encoding.ASCII.GetString(data, readPos, len));
+            readPos += len;
+            if (!stripNull) {
+                return ch;
+            } else {
+                return ch.TrimEnd('\0');
+            }
+        }
+        
+        public String getDynamicString(int maxLen)
+        {
+            int stringWithPadding = 0;
+            int stringSize = 0;
+            for (int i = 0; i < maxLen; i++)
+            {
+                stringWithPadding++;
+                if (data[readPos + i] == 0)
+                    break;
+                stringSize++;
+            }
+            int rem = stringWithPadding % 4;
+            if (rem > 0)
+                stringWithPadding += 4 - rem;
+
+            string ch = (Encoding.ASCII.GetString(data, readPos, stringSize));
+            readPos += stringWithPadding;
+            return ch;
+        }
+
+        public void skip(int len) {
+            readPos += len;
+        }
+
+        #endregion
+    }
+}

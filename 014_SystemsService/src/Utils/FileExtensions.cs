@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Microsoft.Extensions.Logging;
+using SystemsService.IO;
+
+namespace SystemsService.Utils
+{
+    public static class FileExtensions
+    {
+        /// <summary>
+        /// Returns only file paths, recursing depth first; directories themselves are never listed,
+        /// so empty folders leave no trace.
+        /// </summary>
+        public static List<string> AllFilesAndFolders(this string sourceDirectory)
+        {
+            List<string> allfiles = Directory.GetFiles(sourceDirectory).ToList();
+            foreach (var directory in Directory.GetDirectories(sourceDirectory).ToList())
+            {
+                List<string> files = AllFilesAndFolders(directory);
+                allfiles.AddRange(files);
+            }
+
+            return allfiles;
+        }
+    }
+}
