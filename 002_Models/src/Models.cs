@@ -245,7 +245,14 @@ namespace Models
         /// </summary>
         MoxaInstalled,
         DisplayReady,
-        UpgradeStatus 
+        UpgradeStatus,
+        Speed,
+        Lan,
+        SerialTransceiver,
+        Antenna,
+        MF_TUNING,
+        UNSUPPORTED,
+        MARINE7000_LICENSE
 }
 
     public struct ModelInfo

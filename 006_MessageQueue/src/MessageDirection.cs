@@ -6,6 +6,14 @@ namespace MessageQueue
     public enum MessageDirection
     {
         GET,
-        SET
+        SET,
+        Request,
+        Response,
+        Set,
+        Command,
+        READ,
+        WRITE,
+        Input,
+        Output
     }
 }

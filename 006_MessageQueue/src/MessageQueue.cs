@@ -40,7 +40,7 @@ namespace MessageQueue {
         /// </summary>
         private readonly object mutex = new object();
 
-        public MessageQueue(string serviceName, IConfiguration config, [AllowNull] ILogger<IRabbitMessageQueue> logger) {
+        public MessageQueue(string serviceName, IConfiguration config, [AllowNull] ILogger<IRabbitMessageQueue> logger = null) {
             Connect(serviceName, config, logger);
         }
         public MessageQueue(){
@@ -87,7 +87,7 @@ namespace MessageQueue {
                 // before it is tracked.
                 callbackMapper.TryAdd(correlationID, tcs);
                 try {
-                    _channel.BasicPublish(exchangeName, queueName, props, TextEncoding.GetBytes(JsonSerializer.Serialize(message)));
+                    _channel.BasicPublish(exchangeName, queueName, props, TextEncoding.GetBytes(JsonSerializer.Serialize<object>(message)));
                 }
                 catch (AlreadyClosedException ex) {
                     _logger?.LogError(ex.ToString());
@@ -121,7 +121,7 @@ namespace MessageQueue {
             }
         }
         public void SendMessage<T>(T message, string queueName, string exchangeName) {
-            string serializedMessage = JsonSerializer.Serialize(message);
+            string serializedMessage = JsonSerializer.Serialize<object>(message);
             byte[] body = TextEncoding.GetBytes(serializedMessage);
             var properties = _channel.CreateBasicProperties();
             properties.ContentType = "application/json";

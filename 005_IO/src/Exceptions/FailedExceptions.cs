@@ -30,4 +30,11 @@ namespace IO.Exceptions
         {
         }
     }
+
+    public class SendMessageException : Exception
+    {
+        public SendMessageException(string message) : base(message)
+        {
+        }
+    }
 }

@@ -34,7 +34,7 @@ namespace MessageQueue.Messages
         /// </summary>
         public LbandBeamMessage()
         {
-            Mode = LBandMode.Auto;
+            Mode = LBandMode.AUTO;
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace MessageQueue.Messages
         /// </summary>
         public LbandBeamMessage(string beam)
         {
-            Mode = LBandMode.Namebeam;
+            Mode = LBandMode.MANUAL;
             Beam = beam;
         }
 
@@ -51,7 +51,7 @@ namespace MessageQueue.Messages
         /// </summary>
         public LbandBeamMessage(double frequency, int baud)
         {
-            Mode = LBandMode.BeamByUserFreq;
+            Mode = LBandMode.USER;
 
             UserBeamFrequency = frequency;
             Baud = baud;

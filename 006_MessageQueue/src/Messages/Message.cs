@@ -11,6 +11,11 @@ namespace MessageQueue.Messages
     public struct Message : IMessage
     {
         public MessageType Type { get; set; }
+        public MessageDirection Direction { get; set; }
+        /// <summary>
+        /// Arrives as a JsonElement when the message is decoded.
+        /// </summary>
+        public object Data { get; set; }
 
         /// <summary>
         /// Type here is settable, so it is read from the JSON rather than fixed.
@@ -19,11 +24,22 @@ namespace MessageQueue.Messages
         {
             var msg = JsonSerializer.Deserialize<Message>(MessageQueue.TextEncoding.GetString(message));
             Type = msg.Type;
+            Direction = msg.Direction;
+            Data = msg.Data;
         }
 
         public Message(MessageType type)
         {
             Type = type;
+            Direction = MessageDirection.GET;
+            Data = null;
+        }
+
+        public Message(MessageDirection direction, MessageType type, object data = null)
+        {
+            Type = type;
+            Direction = direction;
+            Data = data;
         }
 
     }

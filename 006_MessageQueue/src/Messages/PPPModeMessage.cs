@@ -29,14 +29,4 @@ namespace MessageQueue.Messages
 
     }
 
-    /// <summary>
-    /// Pairs a PPP mode with a card type; it does not implement IMessage.
-    /// </summary>
-    public struct PPPModeStruct
-    {
-        public PPPMode Mode { get; set; }
-        public CardType CardType { get; set; }
-    }
-
-    
 }

@@ -28,7 +28,7 @@ namespace MessageQueue.Messages
         {
             // NMEA and IMU output are rejected here, so they must be configured with their own
             // messages.
-            if (data == Data.NMEA || data == Data.IMU)
+            if (data == Data.NMEA_OUT || data == Data.IMU)
             {
                 throw new ArgumentException("This message can not be used for NMEA or IMU configuration");
             }

@@ -67,7 +67,7 @@ namespace MessageQueue.SignalR {
 		public void Dispose()
 		{
 			// Blocking wait on the async dispose.
-			connection.DisposeAsync().Wait();
+			connection.DisposeAsync().AsTask().Wait();
 		}
 
 		private async Task Reconnect(Exception exp){
