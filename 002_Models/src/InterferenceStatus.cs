@@ -10,6 +10,8 @@ namespace Models
         {
             SPECTRALANALYSIS,
             STATICALANALYSIS,
+            TrackingJam,
+            SpoofingNarrow,
         }
 
         /// <summary>

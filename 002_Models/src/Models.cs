@@ -362,7 +362,8 @@ namespace Models
     public enum Protocol
     {
         RS232,
-        RS422
+        RS422,
+        RS485
     };
 
     public enum RXMODEL

@@ -42,9 +42,9 @@ namespace Moxa.Messages
         {
             switch (parity)
             {
-                case Parity.None: return "0";
-                case Parity.Even: return "1";
-                case Parity.Odd: return "2";
+                case Parity.NONE: return "0";
+                case Parity.EVEN: return "1";
+                case Parity.ODD: return "2";
                 default: return string.Empty;
 
             }

@@ -1,5 +1,4 @@
 using System;
-using WelteRexCommunications;
 
 namespace WelteRex.Messages
 {
@@ -19,14 +18,14 @@ namespace WelteRex.Messages
         /// </summary>
         public EthConfig(NBFMessage message)
         {
-            message.RestartRead();
-            if ((uint)message.MessageID != 1245)
+            message.restartRead();
+            if (message.messageID != MessageID.EthConfig)
             {
                 throw new ArgumentException(@"Incorrect MessageID of NBF Message", "message");
             }
             // The power mode sits 16 bytes into the body; the fields before it are not read.
-            message.Skip(16);
-            PowerStatus = message.GetEnum<PowerMode>();
+            message.skip(16);
+            PowerStatus = message.getEnum<PowerMode>();
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using Models;
-using WelteRexCommunications;
 
 
 namespace WelteRex.Messages
@@ -18,22 +17,22 @@ namespace WelteRex.Messages
         /// </summary>
         public INSPVAX(NBFMessage message)
         {
-            message.RestartRead();
-            if ((uint)message.MessageID != 1465)
+            message.restartRead();
+            if (message.messageID != MessageID.INSPVAX)
             {
-                throw new ArgumentException(@"Incorrect MessageID of NBF Message", message.MessageID.ToString());
+                throw new ArgumentException(@"Incorrect MessageID of NBF Message", message.messageID.ToString());
             }
 
             // Status is the first field of the body, so it is read before any skip.
-            Status = message.GetEnum<INSStatus>();
+            Status = message.getEnum<INSStatus>();
             // Jumps 56 bytes past the fields between status and roll.
-            message.Skip(56);
-            Roll = message.GetDouble();
-            Pitch = message.GetDouble();
-            Heading = message.GetDouble();
+            message.skip(56);
+            Roll = message.getDouble();
+            Pitch = message.getDouble();
+            Heading = message.getDouble();
             // Skips 32 bytes between heading and the azimuth standard deviation.
-            message.Skip(32);
-            AzimuthSD = message.GetFloat();
+            message.skip(32);
+            AzimuthSD = message.getFloat();
         }
     }
 }

@@ -31,7 +31,7 @@ namespace WelteRex.Messages {
             // The loop detect flag is read only when exactly five status groups are present;
             // otherwise it stays false.
             if(count.Equals(5)) {
-                ResetLoopDetect = (RxStatuses[3].Status & 2147483648u) == 0x08000000;
+                ResetLoopDetect = (RxStatuses[3].Status & 2147483648u) == 0x80000000;
             }
         }
     }
