@@ -11,6 +11,8 @@ using Microsoft.Extensions.Configuration;
 using Models;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     public class SharedLibrariesTests

@@ -348,6 +348,8 @@ namespace Models
         ICOM5,
         ICOM6,
         ICOM7,
+        MoxaEmulator,
+        MointoringPort,
     }
 
     public enum PositionType

@@ -10,7 +10,8 @@ namespace Models
     {
         public enum Data { NONE = -1, VRTCM_IN, VRTCM_OUT, RTCMV2_IN, RTCMV3_IN = 4, RTCMV3_OUT, IMU, CMR_IN, NMEA_OUT = 9,
             TRINAV_OUT = 11, UKOOA_OUT = 13, INS_OUT = 15, WELTEREXX_IN = 17, LORLERIXSECURE_IN = 19, OTHER_OUT = 20,
-            SECONDARY_NMEA_OUT = 21, EXT_LOG_OUT = 22 };
+            SECONDARY_NMEA_OUT = 21, EXT_LOG_OUT = 22,
+            LBandNMEA, GnssASCII, RtkNMEA, HeadingNMEA };
 
         public Port Port { get; set; }
 

@@ -9,6 +9,7 @@ namespace Models
 	{
 		public enum ModelType
 		{
+			None = 0,
 			ISA100C = 26,
 			LodeStar = 47,
 			MicroIMU = 52

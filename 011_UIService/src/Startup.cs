@@ -9,7 +9,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using MessageQueue;
-using UIService.Filters;
+using UIService.Exceptions;
 using Models;
 using UIService.Utils;
 using UIService.Hubs;

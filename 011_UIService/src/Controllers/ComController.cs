@@ -10,11 +10,12 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Models;
 using UIService.Utils;
-using Models.NmeaTalker;
+using static Models.NmeaTalker;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Message = MessageQueue.Messages.Message;
 using JsonSerializer = System.Text.Json.JsonSerializer;
+using Stream = Models.Stream;
 
 namespace UIService.Controllers
 {
@@ -66,7 +67,7 @@ namespace UIService.Controllers
             // PrimaryGnss: 1 | Moxa: 10 to 16 | SecondaryGnss: 5
             switch (port)
             {
-                case Port.SecondaryGnss:
+                case Port.COM5:
                 {
                     var response = await _messageQueue.SendAsync(
                         new Message(MessageDirection.Request, MessageType.GetSerialPort, port),
@@ -89,7 +90,7 @@ namespace UIService.Controllers
                 }
                 // Every port in the range from Moxa1 up to but not including MoxaEmulator matches
                 // here, and the reply is the whole card list rather than the one requested port.
-                case Port moxaPort when moxaPort >= Port.Moxa1 && moxaPort < Port.MoxaEmulator:
+                case Port moxaPort when moxaPort >= Port.ICOM1 && moxaPort < Port.MoxaEmulator:
                 {
                     var moxaListResult =
                         await _messageQueue.SendAsync(new Message(MessageDirection.Request, MessageType.GetSerialPort),
@@ -151,7 +152,7 @@ namespace UIService.Controllers
             if (positioning)
             {
                 // remove COM4
-                gnssPortList.Remove(gnssPortList.Find(s => s.Port.Equals(Port.LBand)));
+                gnssPortList.Remove(gnssPortList.Find(s => s.Port.Equals(Port.COM4)));
 
                 var secondaryResult = await _messageQueue.SendAsync(
                     new Message(MessageDirection.Request, MessageType.GetSerialPort),
@@ -206,7 +207,7 @@ namespace UIService.Controllers
             if (positioning)
             {
                 // remove COM4
-                streams.Remove(streams.Find(s => s.Port.Equals(Port.LBand)));
+                streams.Remove(streams.Find(s => s.Port.Equals(Port.COM4)));
 
                 var streamsListResult =
                     await _messageQueue.SendAsync(
@@ -221,8 +222,8 @@ namespace UIService.Controllers
             {
                 // Options arrives untyped, so for NMEA and IMU streams it is parsed again from its
                 // JSON text into the typed options object; other stream types keep it as received.
-                if (stream.Type == Stream.Data.SecondaryGnssNMEA || stream.Type == Stream.Data.LBandNMEA ||
-                    stream.Type == Stream.Data.GnssNMEA || stream.Type == Stream.Data.InsNMEA)
+                if (stream.Type == Stream.Data.SECONDARY_NMEA_OUT || stream.Type == Stream.Data.LBandNMEA ||
+                    stream.Type == Stream.Data.NMEA_OUT || stream.Type == Stream.Data.INS_OUT)
                 {
                     stream.Options = JsonSerializer.Deserialize<StreamNMEA>(stream.Options.ToString());
                 }
@@ -239,7 +240,7 @@ namespace UIService.Controllers
         [HttpGet("stream/{port}")]
         public async Task<ActionResult<string>> GetOneStream(Port port)
         {
-            if (port.Equals(Port.LBand))
+            if (port.Equals(Port.COM4))
             {
                 var positioning = await IsSecondaryPositioningActive();
                 // LBand is served by the secondary receiver only while secondary positioning is
@@ -256,7 +257,7 @@ namespace UIService.Controllers
                 }
             }
 
-            if (port.Equals(Port.SecondaryGnss))
+            if (port.Equals(Port.COM5))
             {
                 var resultSecondary =
                     await _messageQueue.SendAsync(new Message(MessageDirection.Request, MessageType.GetStreamSetup, port),
@@ -433,7 +434,7 @@ namespace UIService.Controllers
 
             // The secondary receiver port can only be changed while secondary positioning is
             // active.
-            if (value.Port.Equals(Port.SecondaryGnss) && !isSecondaryPositioning)
+            if (value.Port.Equals(Port.COM5) && !isSecondaryPositioning)
             {
                 return _sendManager.ResponseFailed("Port is unavailable! Secondary Positioning inactive!");
             }
@@ -442,16 +443,16 @@ namespace UIService.Controllers
 
             // Expansion card ports bypass the receiver read, protocol lookup and comparison; the
             // card's own result is returned as is.
-            if (value.Port >= Port.Moxa1 && value.Port < Port.MoxaEmulator)
+            if (value.Port >= Port.ICOM1 && value.Port < Port.MoxaEmulator)
             {
                 return await _sendManager.SetViaRMQ(msg, "Moxa");
             }
 
             //Port 5 == Secondary, Port 1 == Primary
-            string queue = value.Port.Equals(Port.SecondaryGnss)
+            string queue = value.Port.Equals(Port.COM5)
                 ? QueueAddress.SecondaryGnssQ
                 : QueueAddress.PrimaryGnssQ;
-            string exchange = value.Port.Equals(Port.SecondaryGnss)
+            string exchange = value.Port.Equals(Port.COM5)
                 ? QueueAddress.SecondaryGnssEx
                 : QueueAddress.PrimaryGnssEx;
 
@@ -480,7 +481,7 @@ namespace UIService.Controllers
             // A change on LBand is also sent to the LBand queue, and to the secondary receiver
             // when secondary positioning is active. The primary, LBand and secondary replies must
             // all report success before anything is passed on.
-            if (value.Port.Equals(Port.LBand))
+            if (value.Port.Equals(Port.COM4))
             {
                 var lband = await _messageQueue.SendAsync(msg, QueueAddress.LBandQ, QueueAddress.LBandEx,
                     TimeSpan.FromSeconds(30));
@@ -488,7 +489,7 @@ namespace UIService.Controllers
             }
             if (isSecondaryPositioning)
             {
-                if (value.Port.Equals(Port.LBand))
+                if (value.Port.Equals(Port.COM4))
                 {
                     var secondary = await _messageQueue.SendAsync(msg, QueueAddress.SecondaryGnssQ,
                         QueueAddress.SecondaryGnssEx, TimeSpan.FromSeconds(30));
@@ -537,7 +538,7 @@ namespace UIService.Controllers
         {
             bool secPosActive = await IsSecondaryPositioningActive();
 
-            if (value.Port == Port.SecondaryGnss && !secPosActive)
+            if (value.Port == Port.COM5 && !secPosActive)
             {
                 return _sendManager.ResponseFailed("Port is unavailable! Secondary Positioning is inactive!");
             }
@@ -552,14 +553,14 @@ namespace UIService.Controllers
             // receiver, with socket 3001 plus the port's offset from Moxa1, so Moxa1 gets 3001 and
             // Moxa3 gets 3003. The result of this call is not checked, so the stream setup below
             // runs even if it fails.
-            if (value.Port >= Port.Moxa1 && value.Port < Port.MoxaEmulator && await IsMoxaInstalled())
+            if (value.Port >= Port.ICOM1 && value.Port < Port.MoxaEmulator && await IsMoxaInstalled())
             {
                 var ip = string.Empty;
                 // Only NMEA and ASCII stream types get an endpoint; for every other type the
                 // endpoint stays empty.
-                if (value.Type == Stream.Data.NMEA || value.Type == Stream.Data.GnssASCII ||
-                    value.Type == Stream.Data.GnssNMEA || value.Type == Stream.Data.RtkNMEA ||
-                    value.Type == Stream.Data.HeadingNMEA || value.Type == Stream.Data.InsNMEA ||
+                if (value.Type == Stream.Data.NMEA_OUT || value.Type == Stream.Data.GnssASCII ||
+                    value.Type == Stream.Data.NMEA_OUT || value.Type == Stream.Data.RtkNMEA ||
+                    value.Type == Stream.Data.HeadingNMEA || value.Type == Stream.Data.INS_OUT ||
                     value.Type == Stream.Data.LBandNMEA
                 )
                 {
@@ -570,8 +571,8 @@ namespace UIService.Controllers
                     new Message(MessageDirection.Response, MessageType.GetNetworkPort,
                         new NetworkPort
                         {
-                            Port = value.Port, Protocol = NetworkPort.NetworkProtocol.UDPClient, Endpoint = ip,
-                            Socket = (3001 + (value.Port - Port.Moxa1)).ToString()
+                            Port = value.Port, Protocol = NetworkPort.NetworkProtocol.UDP, Endpoint = ip,
+                            Socket = (3001 + (value.Port - Port.ICOM1)).ToString()
                         }),
                     QueueAddress.PrimaryGnss);
             }
@@ -594,7 +595,7 @@ namespace UIService.Controllers
                             new Stream {Port = value.Port, Type = Stream.Data.IMU, Options = new StreamIMU {Model = imu.Model}}),
                         "OEM7700");
                 }
-                case Stream.Data.GnssNMEA:
+                case Stream.Data.NMEA_OUT:
                 {
                     if (value.Options == null)
                         return BadRequest("Missing NMEA configuration options");
@@ -604,21 +605,21 @@ namespace UIService.Controllers
                     if (json.Rate == 0 || json.Sentences == null)
                         return BadRequest("Missing NMEA configuration options");
                     var msg = new Message(MessageDirection.Response, MessageType.GetStreamSetupNMEA,
-                        new Stream {Port = value.Port, Type = Stream.Data.GnssNMEA, Options = new StreamNMEA {Sentences = json.Sentences, Rate = json.Rate}});
+                        new Stream {Port = value.Port, Type = Stream.Data.NMEA_OUT, Options = new StreamNMEA {Sentences = json.Sentences, Rate = json.Rate}});
                     // On LBand, a copy goes to the LBand queue first. Its result is ignored, and
                     // the primary receiver's result is returned.
-                    if (value.Port == Port.LBand)
+                    if (value.Port == Port.COM4)
                     {
                         await _sendManager.SetViaRMQ(msg, QueueAddress.LBand);
                     }
 
                     return await _sendManager.SetViaRMQ(msg, "OEM7700");
                 }
-                case Stream.Data.SecondaryGnssNMEA:
+                case Stream.Data.SECONDARY_NMEA_OUT:
                 {
                     // Secondary positioning NMEA is accepted only on the secondary receiver port
                     // or on LBand.
-                    if (value.Port != Port.SecondaryGnss && value.Port != Port.LBand)
+                    if (value.Port != Port.COM5 && value.Port != Port.COM4)
                     {
                         return _sendManager.ResponseFailed(
                             $"Wrong port! {value.Port} is not expected for Secondary Positioning NMEA!");
@@ -632,14 +633,14 @@ namespace UIService.Controllers
                         return BadRequest("Missing NMEA configuration options");
 
                     var msg = new Message(MessageDirection.Response, MessageType.GetStreamSetupNMEA,
-                        new Stream {Port = value.Port, Type = Stream.Data.SecondaryGnssNMEA, Options = new StreamNMEA{Sentences = json.Sentences, Rate = json.Rate}});
+                        new Stream {Port = value.Port, Type = Stream.Data.SECONDARY_NMEA_OUT, Options = new StreamNMEA{Sentences = json.Sentences, Rate = json.Rate}});
                     // The secondary receiver's result is ignored; only the primary receiver's
                     // reply is returned.
                     await _sendManager.SetViaRMQ(msg, QueueAddress.SecondaryGnss);
 
                     return await _sendManager.SetViaRMQ(msg, "OEM7700");
                 }
-                case Stream.Data.InsNMEA:
+                case Stream.Data.INS_OUT:
                 {
                     if (value.Options == null)
                         return BadRequest("Missing INS output configuration options");
@@ -651,8 +652,8 @@ namespace UIService.Controllers
                         return BadRequest("Missing INS output configuration options");
 
                     var msg = new Message(MessageDirection.Response, MessageType.GetStreamSetupINS,
-                        new Stream {Port = value.Port, Type = Stream.Data.InsNMEA, Options = new StreamNMEA{Sentences = json.Sentences, Rate = json.Rate}});
-                    if (value.Port == Port.LBand)
+                        new Stream {Port = value.Port, Type = Stream.Data.INS_OUT, Options = new StreamNMEA{Sentences = json.Sentences, Rate = json.Rate}});
+                    if (value.Port == Port.COM4)
                     {
                         // On LBand, INS output goes only to the LBand queue and never to the
                         // primary receiver.
@@ -672,27 +673,27 @@ namespace UIService.Controllers
                     
                     var msg = new Message(MessageDirection.Response, MessageType.GetStreamSetupLBand,
                         new Stream {Port = value.Port, Type = Stream.Data.LBandNMEA, Options = new StreamNMEA {Sentences = json.Sentences, Rate = json.Rate}});
-                    if (value.Port == Port.LBand)
+                    if (value.Port == Port.COM4)
                     {
                         await _sendManager.SetViaRMQ(msg, QueueAddress.LBand);
                     }
 
                     return await _sendManager.SetViaRMQ(msg, "OEM7700");
                 }
-                case Stream.Data.None:
+                case Stream.Data.NONE:
                 {
                     var msg = new Message(MessageDirection.Response, MessageType.GetStreamSetup,
-                        new Stream {Port = value.Port, Type = Stream.Data.None, Options = null});
+                        new Stream {Port = value.Port, Type = Stream.Data.NONE, Options = null});
                     // Turning a stream off on LBand or on the secondary port goes only to the
                     // secondary receiver while secondary positioning is active.
-                    if (secPosActive && (value.Port.Equals(Port.LBand) || value.Port.Equals(Port.SecondaryGnss)))
+                    if (secPosActive && (value.Port.Equals(Port.COM4) || value.Port.Equals(Port.COM5)))
                     {
                         return await _sendManager.SetViaRMQ(msg, QueueAddress.SecondaryGnss);
                     }
 
                     // Without secondary positioning, LBand is turned off on both the LBand queue
                     // and the primary receiver; only the primary result is returned.
-                    if (value.Port.Equals(Port.LBand))
+                    if (value.Port.Equals(Port.COM4))
                     {
                         await _sendManager.SetViaRMQ(msg, QueueAddress.LBand);
                     }
@@ -704,7 +705,7 @@ namespace UIService.Controllers
                     // Any other stream type is sent without options.
                     var msg = new Message(MessageDirection.Response, MessageType.GetStreamSetup,
                         new Stream {Port = value.Port, Type = value.Type, Options = null});
-                    if (value.Port.Equals(Port.LBand))
+                    if (value.Port.Equals(Port.COM4))
                     {
                         await _sendManager.SetViaRMQ(msg, QueueAddress.LBand);
                     }

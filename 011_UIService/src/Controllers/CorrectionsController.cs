@@ -10,7 +10,7 @@ using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.Mvc;
 using MessageQueue.Messages;
 using Models;
-using Models.LBandBeam;
+using static Models.LBandBeam;
 using UIService.Utils;
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
@@ -325,7 +325,7 @@ namespace UIService.Controllers
         [HttpPost("lband/beam")]
         public async Task<IActionResult> SetLBandBeam([FromBody] LBandBeam_Beam value)
         {
-            var queue = value.CardType == CardType.Primary ? QueueAddress.PrimaryGnss : QueueAddress.LBand;
+            var queue = value.CardType == CardType.OEM7700 ? QueueAddress.PrimaryGnss : QueueAddress.LBand;
             
             // handle auto beam requests
             var beam = value.Beam.ToUpper();
@@ -350,7 +350,7 @@ namespace UIService.Controllers
         [HttpPost("lband/userbeam")]
         public async Task<IActionResult> SetUserBeam([FromBody] UserBeam value)
         {
-            var queue = value.CardType == CardType.Primary ? QueueAddress.PrimaryGnss : QueueAddress.LBand;
+            var queue = value.CardType == CardType.OEM7700 ? QueueAddress.PrimaryGnss : QueueAddress.LBand;
 
             return await _sendManager.SetViaRMQ(new Message(
                 MessageDirection.WRITE,
@@ -374,7 +374,7 @@ namespace UIService.Controllers
         public async Task<IActionResult> SetHDR([FromBody] HdrMode value)
         {
             //Set the correct queue and exchange
-            var queue = value.CardType == CardType.Primary ? QueueAddress.PrimaryGnss : QueueAddress.LBand;
+            var queue = value.CardType == CardType.OEM7700 ? QueueAddress.PrimaryGnss : QueueAddress.LBand;
 
             return await _sendManager.SetViaRMQ(new Message(
                 MessageDirection.WRITE,

@@ -140,15 +140,15 @@ namespace UIService.Controllers
             var exAddress = string.Empty;
             switch (value.CardType)
             {
-                case CardType.Primary:
+                case CardType.OEM7700:
                     queAddress = QueueAddress.PrimaryGnssQ;
                     exAddress = QueueAddress.PrimaryGnssEx;
                     break;
-                case CardType.Secondary:
+                case CardType.OEM7600_1:
                     queAddress = QueueAddress.SecondaryGnssQ;
                     exAddress = QueueAddress.SecondaryGnssEx;
                     break;
-                case CardType.LBand:
+                case CardType.OEM7600_2:
                     queAddress = QueueAddress.LBandQ;
                     exAddress = QueueAddress.LBandEx;
                     break;
@@ -264,7 +264,7 @@ namespace UIService.Controllers
         {
             // With the LBand frequency, L-band interference detection is switched on first and the
             // config is then sent there. Only the result of the config send is returned.
-            if (config.Frequency == InterferenceConfig.FrequencyTypes.LBand)
+            if (config.Frequency == InterferenceConfig.FrequencyTypes.LBAND)
             {
                 await _sendManager.SetViaRMQ(new Message(MessageDirection.Set, MessageType.InterferenceState, true), LBAND, 30);
                 return await _sendManager.SetViaRMQ(new Message(MessageDirection.Set, MessageType.InterferenceConfig, config), LBAND, 30);
@@ -276,8 +276,8 @@ namespace UIService.Controllers
             await _sendManager.SetViaRMQ(new Message(MessageDirection.Set, MessageType.InterferenceState, false), LBAND, 30);
             await _sendManager.SetViaRMQ(new Message(MessageDirection.Set, MessageType.InterferenceConfig, new InterferenceMsg
             {
-                Frequency = InterferenceConfig.FrequencyTypes.None,
-                Mode = InterferenceConfig.DataSourcePSDSamples.None
+                Frequency = InterferenceConfig.FrequencyTypes.NONE,
+                Mode = InterferenceConfig.DataSourcePSDSamples.OFF
             }), LBAND, 30);
             return await _sendManager.SetViaRMQ(new Message(MessageDirection.Set, MessageType.InterferenceConfig, config), GNSS1, 30);
         }
@@ -294,8 +294,8 @@ namespace UIService.Controllers
                 // The filter moves between the L-band card and the primary card. The old entry is
                 // first written back with Status 0 to the card that holds it, so two cards do not
                 // both keep it active.
-                if (moc.Frequency == InterferenceConfig.FrequencyTypes.LBand ||
-                    filter.Frequency == InterferenceConfig.FrequencyTypes.LBand)
+                if (moc.Frequency == InterferenceConfig.FrequencyTypes.LBAND ||
+                    filter.Frequency == InterferenceConfig.FrequencyTypes.LBAND)
                 {
                     await _sendManager.SetViaRMQ(new Message(MessageDirection.Set, MessageType.InterferenceFilter,
                             new InterferenceFilterDataModel
@@ -307,14 +307,14 @@ namespace UIService.Controllers
                                 FilterFrequency = moc.FilterFrequency,
                                 NotchWidth = moc.NotchWidth
                             }),
-                        (moc.Frequency == InterferenceConfig.FrequencyTypes.LBand ? LBAND : GNSS1), 30);
+                        (moc.Frequency == InterferenceConfig.FrequencyTypes.LBAND ? LBAND : GNSS1), 30);
                 }
             }
 
             var message = new Message(MessageDirection.Set, MessageType.InterferenceFilter, filter);
             // The new filter always goes to the card that matches its own band: LBand goes to the
             // L-band card and any other value goes to the primary card.
-            return  filter.Frequency == InterferenceConfig.FrequencyTypes.LBand
+            return  filter.Frequency == InterferenceConfig.FrequencyTypes.LBAND
                 ? await _sendManager.SetViaRMQ(message, LBAND, 30)
                 : await _sendManager.SetViaRMQ(message, GNSS1, 30);
         }
@@ -358,7 +358,7 @@ namespace UIService.Controllers
             foreach (var filter in result[LBAND])
             {
                 var moc = filters.FirstOrDefault(x => x.FilterId == filter.FilterId);
-                if (filter.Status == 1 || moc.Frequency == InterferenceConfig.FrequencyTypes.None || moc.LastUpdate < filter.LastUpdate)
+                if (filter.Status == 1 || moc.Frequency == InterferenceConfig.FrequencyTypes.NONE || moc.LastUpdate < filter.LastUpdate)
                 {
                     filters.Remove(moc);
                     filters.Add(filter);

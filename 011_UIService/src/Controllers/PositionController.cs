@@ -95,11 +95,11 @@ namespace UIService.Controllers
             // Only the mode is sent; the card type just picks the receiver. OEM goes to the
             // primary by name, OEM2 to the secondary queue address.
             var msg = new Message(MessageDirection.Set, MessageType.Set_PPPMode, value.Mode);
-            if ( value.CardType.Equals(CardType.OEM))
+            if ( value.CardType.Equals(CardType.OEM7700))
             {
                 return _sendManager.SetViaRMQ(msg, "OEM7700", 30);
             }
-            else if ( value.CardType.Equals(CardType.OEM2) )
+            else if ( value.CardType.Equals(CardType.OEM7600_1) )
             {
                 return _sendManager.SetViaRMQ(msg, QueueAddress.SecondaryGnss, 30);
             }
@@ -122,7 +122,7 @@ namespace UIService.Controllers
             {
                 // The two checks are independent ifs, so an entry whose card type is neither OEM
                 // nor OEM2 is skipped silently and does not count as a failure.
-                if ( mode.CardType.Equals(CardType.OEM))
+                if ( mode.CardType.Equals(CardType.OEM7700))
                 {
                     var result = await _sendManager.SetViaRMQ( new Message(MessageDirection.Set, MessageType.Set_PPPMode, mode.Mode), "OEM7700", 30);
                     // Only Ok or Accepted counts as success, as in the other batch write.
@@ -131,7 +131,7 @@ namespace UIService.Controllers
                         isPassed = false;
                     }
                 }
-                if (mode.CardType.Equals(CardType.OEM2))
+                if (mode.CardType.Equals(CardType.OEM7600_1))
                 {
                     var result = await _sendManager.SetViaRMQ(new Message(MessageDirection.Set, MessageType.Set_PPPMode, mode.Mode), QueueAddress.SecondaryGnss, 30);
                     if (!(result is OkResult || result is AcceptedResult))

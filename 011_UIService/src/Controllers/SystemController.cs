@@ -412,7 +412,7 @@ namespace UIService.Controllers
                 _messageQueue.SendAsync(new Message(MessageDirection.Command, MessageType.MFRestart), QueueAddress.SystemsQ, QueueAddress.SystemsEx, TimeSpan.FromSeconds(30))
             });
 
-            _ = _messageQueue.SendMessage(new Message(MessageDirection.Command, MessageType.LinuxRestart), QueueAddress.SystemsQ, QueueAddress.SystemsEx);
+            _messageQueue.SendMessage(new Message(MessageDirection.Command, MessageType.LinuxRestart), QueueAddress.SystemsQ, QueueAddress.SystemsEx);
 
             _logger?.LogInformation("Restart finished.");
             
@@ -680,7 +680,7 @@ namespace UIService.Controllers
             await _messageQueue.SendAsync(msg, QueueAddress.SystemsQ, QueueAddress.SystemsEx, TimeSpan.FromSeconds(30));
 
             _logger?.LogInformation("Start rebooting...");
-            _ = _messageQueue.SendMessage(new Message(MessageDirection.Command, MessageType.LinuxRestart), QueueAddress.SystemsQ, QueueAddress.SystemsEx);
+            _messageQueue.SendMessage(new Message(MessageDirection.Command, MessageType.LinuxRestart), QueueAddress.SystemsQ, QueueAddress.SystemsEx);
 
             _logger?.LogInformation("Reboot the unit..");
 
