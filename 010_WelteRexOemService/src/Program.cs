@@ -11,7 +11,7 @@ namespace WelteRexOemService
     using MessageQueue.SignalR;
     using Models;
     using NLog;
-    using NLog.Extensions.Hosting;
+    using NLog.Web;
     using NLog.Extensions.Logging;
 
     public class Program

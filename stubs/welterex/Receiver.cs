@@ -1,0 +1,249 @@
+// Stand-in for a WelteRex GNSS receiver card (shared/PROTOCOLS.md). It listens on a command port and
+// a data port, answers ASCII commands with <OK / <ERROR: followed by the connection's port name,
+// keeps the settings it is sent, and answers LOG requests with binary frames built from that state.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using WelteRex;
+
+namespace WelteRexReceiver
+{
+    public class Receiver : IDisposable
+    {
+        private readonly object mutex = new object();
+        private readonly Dictionary<string, string> settings = new Dictionary<string, string>();
+        private readonly Dictionary<string, NetworkStream> connections = new Dictionary<string, NetworkStream>();
+        private readonly List<Timer> timers = new List<Timer>();
+        private readonly List<TcpListener> listeners = new List<TcpListener>();
+        private readonly string defaultModel;
+        private string authCode;
+        private uint status;
+        private ushort sequence;
+
+        public readonly uint Serial;
+
+        public Receiver(string model, uint serial)
+        {
+            defaultModel = model;
+            Serial = serial;
+        }
+
+        /// <summary>
+        /// The model the auth code unlocks (its last field), else the model the card was built as.
+        /// </summary>
+        public string Model => authCode?.Split(',').Last() ?? defaultModel;
+
+        public IReadOnlyDictionary<string, string> Settings { get { lock (mutex) return new Dictionary<string, string>(settings); } }
+
+        public void Listen(int port, string portName)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            listeners.Add(listener);
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    TcpClient client;
+                    try { client = listener.AcceptTcpClient(); } catch (Exception) { return; }
+                    new Thread(() => Serve(client, portName)) { IsBackground = true }.Start();
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        private void Serve(TcpClient client, string portName)
+        {
+            var stream = client.GetStream();
+            lock (mutex) connections[portName] = stream;
+            var line = new StringBuilder();
+            var buffer = new byte[4096];
+            try
+            {
+                int read;
+                while ((read = stream.Read(buffer)) > 0)
+                {
+                    foreach (var c in Encoding.ASCII.GetString(buffer, 0, read))
+                    {
+                        if (c != '\r' && c != '\n') { line.Append(c); continue; }
+                        var command = line.ToString().Trim();
+                        line.Clear();
+                        if (command.Length > 0)
+                            Reply(stream, portName, Handle(command, portName));
+                    }
+                }
+            }
+            catch (Exception) { }
+            client.Dispose();
+        }
+
+        private void Reply(NetworkStream stream, string portName, string error)
+        {
+            var ack = error == null ? "<OK\r\n" : "<ERROR:" + error + "\r\n";
+            Write(stream, Encoding.ASCII.GetBytes(ack + "[" + portName + "]"));
+        }
+
+        private void Write(NetworkStream stream, byte[] bytes)
+        {
+            lock (mutex)
+            {
+                try { stream.Write(bytes); } catch (Exception) { }
+            }
+        }
+
+        /// <summary>
+        /// Runs one ASCII command; returns null for OK or the error text.
+        /// </summary>
+        public string Handle(string command, string portName)
+        {
+            var words = command.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var keyword = words[0].ToUpperInvariant();
+            switch (keyword)
+            {
+                case "LOG":
+                    return Log(words.Skip(1).ToArray(), portName);
+                case "UNLOGALL":
+                    lock (mutex) { timers.ForEach(t => t.Dispose()); timers.Clear(); }
+                    return null;
+                case "SEND":
+                case "SAVECONFIG":
+                    return null;
+                case "AUTH":
+                    if (words.Length < 3 || words[1].ToUpperInvariant() != "ADD" || words[2].Count(c => c == ',') < 4)
+                        return "Invalid authorization code";
+                    lock (mutex) authCode = words[2];
+                    return null;
+                case "FRESET":
+                    lock (mutex)
+                    {
+                        settings.Clear();
+                        authCode = null;
+                        // A factory reset clears the almanac (receiver status bit 18).
+                        status |= 1u << 18;
+                    }
+                    return null;
+                default:
+                    lock (mutex) settings[keyword] = command;
+                    return null;
+            }
+        }
+
+        private string Log(string[] words, string portName)
+        {
+            var target = portName;
+            if (words.Length > 1 && lookupFrame(words[0]) == null)
+            {
+                target = words[0].ToUpperInvariant();
+                words = words.Skip(1).ToArray();
+            }
+            if (words.Length == 0 || lookupFrame(words[0]) == null)
+                return "Invalid Message ID";
+            var name = words[0];
+            var trigger = words.Length > 1 ? words[1].ToUpperInvariant() : "ONCE";
+            NetworkStream stream;
+            lock (mutex) connections.TryGetValue(target, out stream);
+            if (stream == null)
+                return "Invalid port";
+            if (trigger == "ONTIME" && words.Length > 2 && double.TryParse(words[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var period))
+            {
+                var ms = (int)(period * 1000);
+                lock (mutex) timers.Add(new Timer(_ => Write(stream, lookupFrame(name)()), null, 0, ms));
+            }
+            else
+            {
+                ThreadPool.QueueUserWorkItem(_ => { Thread.Sleep(20); Write(stream, lookupFrame(name)()); });
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The frame builder for a binary log name such as VERSIONB, or null when there is none.
+        /// </summary>
+        private Func<byte[]> lookupFrame(string name)
+        {
+            switch (name.ToUpperInvariant())
+            {
+                case "VERSIONB": return Version;
+                case "LORLERIXINFOB": return LorlerixInfo;
+                case "RXSTATUSB": return RxStatus;
+                default: return null;
+            }
+        }
+
+        private byte[] Version()
+        {
+            string model;
+            lock (mutex) model = Model;
+            var body = new BinaryCommand((ushort)MessageID.Version).Long(2);
+            Component(body, 1, model, Serial.ToString(), "OM7MR0810RN0000");
+            Component(body, 0x3a7a000A, "LUA", "", authCode == null ? "LUA-1.0" : "LUA-1.1");
+            return Frame(body);
+        }
+
+        private static void Component(BinaryCommand body, int type, string model, string serial, string firmware)
+        {
+            body.Long(type).FixedString(model, 16).FixedString(serial, 16).FixedString("OEM7-HW", 16)
+                .FixedString(firmware, 16).FixedString("BOOT-1", 16).FixedString("2026/Dec/01", 12).FixedString("12:00:00", 12);
+        }
+
+        private byte[] LorlerixInfo()
+        {
+            bool authorised;
+            lock (mutex) authorised = authCode != null;
+            // Subscriptions follow the authorisation: Standard always, Ultra and Apex once authorised.
+            var body = new BinaryCommand((ushort)MessageID.LorlerixInfo).ULong(Serial).Long(authorised ? 7 : 0).ULong(authorised ? 0x0111u : 0x0001u).FixedString("SC01", 4);
+            return Frame(body);
+        }
+
+        private byte[] RxStatus()
+        {
+            uint word;
+            lock (mutex) word = status;
+            var body = new BinaryCommand((ushort)MessageID.RxStatus).ULong(word == 0 ? 0u : 1u).ULong(5);
+            for (int i = 0; i < 5; i++)
+                body.ULong(i == 0 ? word : 0).ULong(0).ULong(0).ULong(0);
+            return Frame(body);
+        }
+
+        /// <summary>
+        /// A log frame with GNSS time (time status 180) and the receiver status word in its header.
+        /// </summary>
+        private byte[] Frame(BinaryCommand body)
+        {
+            var frame = body.Generate();
+            var gpsTime = DateTime.UtcNow - new DateTime(1980, 1, 6) + TimeSpan.FromSeconds(18);
+            lock (mutex)
+            {
+                BitConverter.GetBytes(sequence++).CopyTo(frame, 10);
+                BitConverter.GetBytes(status).CopyTo(frame, 20);
+            }
+            frame[13] = 180;
+            BitConverter.GetBytes((ushort)(gpsTime.Days / 7)).CopyTo(frame, 14);
+            BitConverter.GetBytes((int)(gpsTime - TimeSpan.FromDays(gpsTime.Days / 7 * 7)).TotalMilliseconds).CopyTo(frame, 16);
+            BitConverter.GetBytes(WelteRexCRC.CalculateBlockCRC32(frame.AsSpan(0, frame.Length - 4))).CopyTo(frame, frame.Length - 4);
+            return frame;
+        }
+
+        public void Dispose()
+        {
+            listeners.ForEach(l => l.Stop());
+            lock (mutex) timers.ForEach(t => t.Dispose());
+        }
+
+        /// <summary>
+        /// Arguments: command port, data port, and optionally the model and serial number.
+        /// The command connection is ICOM1 and the data connection ICOM2.
+        /// </summary>
+        public static void Main(string[] args)
+        {
+            var receiver = new Receiver(args.Length > 2 ? args[2] : "DDNRNNTBN", args.Length > 3 ? uint.Parse(args[3]) : 1000u + uint.Parse(args[0]));
+            receiver.Listen(int.Parse(args[0]), "ICOM1");
+            receiver.Listen(int.Parse(args[1]), "ICOM2");
+            Console.WriteLine($"WelteRex receiver stand-in {receiver.Model} on ports {args[0]} (ICOM1) and {args[1]} (ICOM2)");
+            Thread.Sleep(Timeout.Infinite);
+        }
+    }
+}
