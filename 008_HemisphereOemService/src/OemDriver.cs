@@ -1,4 +1,5 @@
 using System;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Hemisphere;
@@ -63,8 +64,15 @@ namespace HemisphereOemService
 
             // Three-second timeout with a count of 3 passed to Send. Only the success flag is
             // reported, not the receiver's reply text.
-            var response = await manager.Send(command, TimeSpan.FromSeconds(3), 3);
-            return response.success ? CommandResponse.Succeeded() : CommandResponse.Failed("No response received");
+            try
+            {
+                var response = await manager.Send(command, TimeSpan.FromSeconds(3), 3);
+                return response.success ? CommandResponse.Succeeded() : CommandResponse.Failed("No response received");
+            }
+            catch (Exception)
+            {
+                return CommandResponse.Failed("No response received");
+            }
         }
 
         private void SetupModels()
@@ -81,7 +89,7 @@ namespace HemisphereOemService
 
         private void OnMessage(HemisphereMessage message)
         {
-            if (message.Type == HemisphereMessage.MessageType.BeaconStatus)
+            if (message.Type == HemisphereMessage.MessageType.CS0)
             {
                 Update(new BeaconStatus(message));
             }
@@ -89,7 +97,7 @@ namespace HemisphereOemService
 
         private void Update(BeaconStatus message)
         {
-            if (message.FrequencyMode == BeaconStatus.Mode.Automatic)
+            if (message.FrequencyMode == BeaconStatus.Mode.Auto)
             {
                 // The receiver's reported mode overrides the cached tuning on every status
                 // message.
@@ -151,8 +159,15 @@ namespace HemisphereOemService
                         return tuning.State.OperatingMode;
                     case MessageType.MF_GetFrequency:
                         return tuning.State.Frequency;
+                    case MessageType.MF_GetTuning when request.Direction == MessageDirection.WRITE:
+                        {
+                            var next = JsonSerializer.Deserialize<MfTuning>(((JsonElement)request.Data).GetRawText());
+                            return tuning.Update(next.OperatingMode == "Auto" ? new MfTuning() : new MfTuning(next.Frequency)).Result;
+                        }
                     case MessageType.MF_GetTuning:
                         return this.tuning.State;
+                    case MessageType.LinuxFReset:
+                        return tuning.ForceUpdate(new MfTuning()).Result;
                     case MessageType.GPS_SerialNumber:
                         return serial;
                     case MessageType.GPS_Firmware:
