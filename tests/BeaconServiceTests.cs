@@ -13,7 +13,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class BeaconServiceTests : IClassFixture<UIHost>
+    [Collection("UI")]
+    public class BeaconServiceTests
     {
         private static GenericConfiguration Config(int port) => new GenericConfiguration
         {

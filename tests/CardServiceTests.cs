@@ -31,7 +31,7 @@ namespace Tests
         {
             Receiver.Listen(3101, "ICOM1");
             Receiver.Listen(3102, "ICOM2");
-            var hub = "http://127.0.0.1:5081/api/notify";
+            var hub = UIHost.Url + "/api/notify";
             var config = new GenericConfiguration
             {
                 Version = "test",
@@ -58,6 +58,7 @@ namespace Tests
         }
     }
 
+    [Collection("UI")]
     public class CardServiceTests : IClassFixture<CardService>
     {
         private readonly CardService card;

@@ -84,7 +84,14 @@ namespace Tests
         public void Dispose() => queue.Dispose();
     }
 
-    public class UIServiceTests : IClassFixture<UIHost>
+    /// <summary>
+    /// One UI host for every class that needs it: its queue "UI" must have a single consumer.
+    /// </summary>
+    [CollectionDefinition("UI")]
+    public class UICollection : ICollectionFixture<UIHost> { }
+
+    [Collection("UI")]
+    public class UIServiceTests
     {
         private readonly UIHost ui;
 

@@ -22,9 +22,9 @@ namespace Moxa.Messages
         }
         protected override ManagerCommandResponse ParseResponse(ReadOnlySpan<byte> response)
         {
-            // Verified is set by the first step only, so success means the password prompt
-            // arrived.
-            if (!Verified)
+            // Verified is set by the first step (the password prompt arrived); the main menu after
+            // the password is the response, and a refused password leaves it empty.
+            if (!Verified || response.IsEmpty)
                 return new ManagerCommandResponse(false, "The MOXA not operate correctly.");
             return new ManagerCommandResponse(true, "");
         }
