@@ -15,6 +15,16 @@ using Xunit;
 
 namespace Tests
 {
+    internal static class TestProcess
+    {
+        /// <summary>
+        /// The services of the unit, each a process of its own when run, share this one test
+        /// process and block pool threads while they wait on their devices: start with enough.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Start() => System.Threading.ThreadPool.SetMinThreads(100, 100);
+    }
+
     public class SharedLibrariesTests
     {
         public static IConfiguration Broker() => new ConfigurationBuilder()
