@@ -49,19 +49,20 @@ namespace DataLogger
             using var client = new SocketClient(_configHost, _configPort);
 			using var manager = new WelteRexMessageManager(client);
 
+			// SocketClient drops what it is sent until it is connected, so the requests wait for it.
+			using var connected = new System.Threading.ManualResetEventSlim();
+			client.onConnect += connected.Set;
 			client.connect();
+			connected.Wait(TimeSpan.FromSeconds(20));
             _logger?.LogInformation("Start sending msg to WelteRex card");
             try
             {
                 // Each request waits up to 20 seconds; a timeout or failure is logged and does not
                 // stop the data stream.
                 Task.WaitAll(
-                    manager.Send("LOG " + _portName + " VERSIONB ONCE", TimeSpan.FromSeconds(20),
-                        commandType: CommandType.Binary),
-                    manager.Send("LOG " + _portName + " RXCONFIGB ONCE", TimeSpan.FromSeconds(20),
-                        commandType: CommandType.Binary),
-                    manager.Send("LOG " + _portName + " LORLERIXINFOB ONCE", TimeSpan.FromSeconds(20),
-                        commandType: CommandType.Binary)    
+                    manager.Send("LOG " + _portName + " VERSIONB ONCE", TimeSpan.FromSeconds(20)),
+                    manager.Send("LOG " + _portName + " RXCONFIGB ONCE", TimeSpan.FromSeconds(20)),
+                    manager.Send("LOG " + _portName + " LORLERIXINFOB ONCE", TimeSpan.FromSeconds(20))    
                 );
             }
             catch (Exception e)
@@ -124,7 +125,7 @@ namespace DataLogger
 
 		private static bool IsConfigMessage(NBFMessage nbf)
 		{
-			return nbf.messageID == MessageID.VERSION || nbf.messageID == MessageID.LORLERIXINFO || nbf.messageID == MessageID.RXCONFIG;
+			return nbf.messageID == MessageID.Version || nbf.messageID == MessageID.LorlerixInfo || nbf.messageID == MessageID.RxConfig;
 		}
 	}
 }

@@ -169,6 +169,7 @@ namespace WelteRexReceiver
                 case "VERSIONB": return Version;
                 case "LORLERIXINFOB": return LorlerixInfo;
                 case "RXSTATUSB": return RxStatus;
+                case "RXCONFIGB": return RxConfig;
                 default: return null;
             }
         }
@@ -195,6 +196,26 @@ namespace WelteRexReceiver
             lock (mutex) authorised = authCode != null;
             // Subscriptions follow the authorisation: Standard always, Ultra and Apex once authorised.
             var body = new BinaryCommand((ushort)MessageID.LorlerixInfo).ULong(Serial).Long(authorised ? 7 : 0).ULong(authorised ? 0x0111u : 0x0001u).FixedString("SC01", 4);
+            return Frame(body);
+        }
+
+        /// <summary>
+        /// The header of an RXCONFIG entry, then one embedded frame per stored setting (its
+        /// command text as the body, the frame's CRC and 4 spare bytes).
+        /// </summary>
+        private byte[] RxConfig()
+        {
+            var body = new BinaryCommand((ushort)MessageID.RxConfig);
+            foreach (var b in new BinaryCommand((ushort)MessageID.RxConfig).Generate().Take(28))
+                body.UChar(b);
+            List<string> commands;
+            lock (mutex) commands = settings.Values.ToList();
+            foreach (var command in commands)
+            {
+                foreach (var b in new BinaryCommand(0).FixedString(command, (command.Length + 3) / 4 * 4).Generate())
+                    body.UChar(b);
+                body.ULong(0);
+            }
             return Frame(body);
         }
 
