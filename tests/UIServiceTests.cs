@@ -43,6 +43,8 @@ namespace Tests
                 .ConfigureAppConfiguration(c => c.AddInMemoryCollection(new Dictionary<string, string>
                 {
                     ["Configuration:WebUI"] = Path.Combine(Root, "stubs/webui"),
+                    // The test output holds the appsettings.json of one of the programs it references.
+                    ["Configuration:MessageBrokerHost"] = "localhost",
                 }))
                 .Build();
             host.Start();
