@@ -6,6 +6,8 @@ namespace WelteRex
     public enum CommandType
     {
         Binary,
-        ASCII
+        ASCII,
+        // A binary command whose answer is an ASCII <OK.
+        WAIT_FOR_OK = ASCII
     }
 }

@@ -56,7 +56,11 @@ namespace WelteRex.Messages {
             BAD_FLASH_ERASE,
             BAD_FLASH_WRITE,
             TIMEOUT,
-            INCOMPATIBLE_FLASH
+            INCOMPATIBLE_FLASH,
+            // The names the firmware manager waits on.
+            IDLE = NOT_STARTED,
+            LOADREADY = READY_FOR_SETUP,
+            RECORDLOADED = COMPLETE
         }
     }
 }

@@ -1,4 +1,4 @@
-using FirmwareManagerService.Models;
+using Models;
 using IO;
 using Microsoft.Extensions.Logging;
 using WelteRex;
@@ -92,7 +92,7 @@ namespace FirmwareManagerService.SoftLoad
 
                         // Records in SHEX format are converted and sent as commands. Every other
                         // type is streamed as raw bytes over the same socket.
-                        if (upgrade.Type == Models.UpgradeType.SHEX)
+                        if (upgrade.Type == RxSection.UpgradeType.HEX)
                         {
                             return UpgradeSHEX(mm, fHandler).Result;
                         }
@@ -235,7 +235,7 @@ namespace FirmwareManagerService.SoftLoad
         /// </summary>
         void OnNBF(NBFMessage msg)
         {
-            if (msg.messageID == MessageID.SOFTLOADSTATUS)
+            if (msg.messageID == MessageID.SoftloadStatus)
             {
                 SoftloadStatus status = new SoftloadStatus(msg);
                 fmsLogger?.LogInformation("Softload status: " + status.status.ToString());
