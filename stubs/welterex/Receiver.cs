@@ -23,6 +23,10 @@ namespace WelteRexReceiver
         private string authCode;
         private uint status;
         private ushort sequence;
+        private string firmware = "OM7MR0810RN0000", lua = "1.0", module;
+        private int softload = 1;
+        private NetworkStream softloadListener;
+        private readonly List<TcpClient> clients = new List<TcpClient>();
 
         public readonly uint Serial;
 
@@ -36,6 +40,8 @@ namespace WelteRexReceiver
         /// The model the auth code unlocks (its last field), else the model the card was built as.
         /// </summary>
         public string Model => authCode?.Split(',').Last() ?? defaultModel;
+
+        public string Firmware { get { lock (mutex) return firmware; } }
 
         public IReadOnlyDictionary<string, string> Settings { get { lock (mutex) return new Dictionary<string, string>(settings); } }
 
@@ -58,16 +64,31 @@ namespace WelteRexReceiver
         private void Serve(TcpClient client, string portName)
         {
             var stream = client.GetStream();
-            lock (mutex) connections[portName] = stream;
+            lock (mutex) { connections[portName] = stream; clients.Add(client); }
             var line = new StringBuilder();
+            var bytes = new List<byte>();
             var buffer = new byte[4096];
             try
             {
                 int read;
                 while ((read = stream.Read(buffer)) > 0)
                 {
-                    foreach (var c in Encoding.ASCII.GetString(buffer, 0, read))
+                    bytes.AddRange(buffer.Take(read));
+                    while (bytes.Count > 0)
                     {
+                        // A binary command frame: sync, 28-byte header, body, CRC.
+                        if (bytes[0] == 0xAA)
+                        {
+                            if (bytes.Count < 10) break;
+                            var length = 28 + BitConverter.ToUInt16(bytes.ToArray(), 8) + 4;
+                            if (bytes.Count < length) break;
+                            var frame = bytes.Take(length).ToArray();
+                            bytes.RemoveRange(0, length);
+                            Reply(stream, portName, HandleBinary(frame));
+                            continue;
+                        }
+                        var c = (char)bytes[0];
+                        bytes.RemoveAt(0);
                         if (c != '\r' && c != '\n') { line.Append(c); continue; }
                         var command = line.ToString().Trim();
                         line.Clear();
@@ -78,6 +99,42 @@ namespace WelteRexReceiver
             }
             catch (Exception) { }
             client.Dispose();
+        }
+
+        /// <summary>
+        /// SOFTLOADDATA (id 1218) is the one binary command taken; its CRC must check.
+        /// </summary>
+        private string HandleBinary(byte[] frame)
+        {
+            if (WelteRexCRC.CalculateBlockCRC32(frame) != 0)
+                return "Invalid CRC";
+            if (BitConverter.ToUInt16(frame, 4) != 1218)
+                return "Invalid Message ID";
+            SetSoftload(3);
+            return null;
+        }
+
+        /// <summary>
+        /// A new soft-load status goes to the connection that logged SOFTLOADSTATUSB ONCHANGED.
+        /// </summary>
+        private void SetSoftload(int value)
+        {
+            NetworkStream listener;
+            lock (mutex)
+            {
+                if (softload == value) return;
+                softload = value;
+                listener = softloadListener;
+            }
+            if (listener != null)
+                ThreadPool.QueueUserWorkItem(_ => { Thread.Sleep(20); Write(listener, SoftloadStatus()); });
+        }
+
+        private byte[] SoftloadStatus()
+        {
+            int value;
+            lock (mutex) value = softload;
+            return Frame(new BinaryCommand((ushort)MessageID.SoftloadStatus).Long(value));
         }
 
         private void Reply(NetworkStream stream, string portName, string error)
@@ -110,6 +167,31 @@ namespace WelteRexReceiver
                     return null;
                 case "SEND":
                 case "SAVECONFIG":
+                    return null;
+                case "RESET":
+                    // The receiver restarts: it answers, then drops every connection.
+                    ThreadPool.QueueUserWorkItem(_ =>
+                    {
+                        Thread.Sleep(100);
+                        lock (mutex) { clients.ForEach(c => c.Dispose()); clients.Clear(); softload = 1; softloadListener = null; }
+                    });
+                    return null;
+                case "SOFTLOADRESET":
+                    lock (mutex) module = null;
+                    SetSoftload(2);
+                    return null;
+                case "SOFTLOADSREC":
+                    var record = words.Length > 1 ? words[1].Trim('"') : "";
+                    if (record.StartsWith("S0") && record.Length > 10)
+                        lock (mutex) module = Encoding.ASCII.GetString(Convert.FromHexString(record.Substring(8, record.Length - 10)));
+                    return null;
+                case "SOFTLOADCOMMIT":
+                    lock (mutex)
+                    {
+                        if (module == null) return "No module loaded";
+                        if (module.StartsWith("lua_")) lua = module.Substring(4); else firmware = module;
+                    }
+                    SetSoftload(8);
                     return null;
                 case "AUTH":
                     if (words.Length < 3 || words[1].ToUpperInvariant() != "ADD" || words[2].Count(c => c == ',') < 4)
@@ -147,6 +229,8 @@ namespace WelteRexReceiver
             lock (mutex) connections.TryGetValue(target, out stream);
             if (stream == null)
                 return "Invalid port";
+            if (name.ToUpperInvariant() == "SOFTLOADSTATUSB")
+                lock (mutex) softloadListener = stream;
             if (trigger == "ONTIME" && words.Length > 2 && double.TryParse(words[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var period))
             {
                 var ms = (int)(period * 1000);
@@ -170,17 +254,18 @@ namespace WelteRexReceiver
                 case "LORLERIXINFOB": return LorlerixInfo;
                 case "RXSTATUSB": return RxStatus;
                 case "RXCONFIGB": return RxConfig;
+                case "SOFTLOADSTATUSB": return SoftloadStatus;
                 default: return null;
             }
         }
 
         private byte[] Version()
         {
-            string model;
-            lock (mutex) model = Model;
+            string model, firmwareVersion, luaVersion;
+            lock (mutex) { model = Model; firmwareVersion = firmware; luaVersion = lua; }
             var body = new BinaryCommand((ushort)MessageID.Version).Long(2);
-            Component(body, 1, model, Serial.ToString(), "OM7MR0810RN0000");
-            Component(body, 0x3a7a000A, "LUA", "", authCode == null ? "LUA-1.0" : "LUA-1.1");
+            Component(body, 1, model, Serial.ToString(), firmwareVersion);
+            Component(body, 0x3a7a000A, "LUA", "", luaVersion);
             return Frame(body);
         }
 

@@ -58,11 +58,15 @@ namespace FirmwareManagerService.SoftLoad
                 {
                     using (AutoResetEvent connected = new AutoResetEvent(false))
                     {
-                        sock.onConnect += () => { connected.Set(); };
+                        // The handler goes before the event is disposed: the receiver's RESET
+                        // drops the connection and the socket connects again later.
+                        OnConnect onConnected = () => { connected.Set(); };
+                        sock.onConnect += onConnected;
                         sock.connect();
                         // The receiver has only connectTimeout (1 s) to connect before the upgrade
                         // fails.
                         bool con = connected.WaitOne(connectTimeout);
+                        sock.onConnect -= onConnected;
                         if (con == false)
                         {
                             return new SoftLoadProgress(false, "Could not connect to receiver");
