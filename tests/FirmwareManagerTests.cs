@@ -1,9 +1,13 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
 using FirmwareManagerService;
 using MessageQueue;
+using Microsoft.Extensions.Logging.Abstractions;
+using Models;
 using Xunit;
 
 namespace Tests
@@ -41,6 +45,33 @@ namespace Tests
             Assert.Equal(MessageType.FirmwareUpgradeStatus, systems.Next(MessageType.FirmwareUpgradeStatus).Type);
             Assert.Equal("OM7MR0900RN0000", receiver.Firmware);
             File.Delete(file);
+        }
+
+        [Fact]
+        public void OnlyCardsReportingOtherVersionsAreUpgraded()
+        {
+            using var queue = new MessageQueue.MessageQueue("FMS", SharedLibrariesTests.Broker());
+            using var card = new Responder("CardVersions", m => new RxVersionModel("CardVersions", "DDNRNNTBN", "OM7MR0810RN0000", "1.0"));
+            var section = new RxSection
+            {
+                RxName = "CardVersions", Port = 1,
+                Firmware = new RxSection.Upgrade { File = "OM7MR0810RN0000.shex", UpgradeVersion = "OM7MR0810RN0000" },
+                Lua = new RxSection.Upgrade { File = "lua_1.1.shex", UpgradeVersion = "1.1" },
+            };
+            var entry = new KeyValuePair<string, RxSection>("CardVersions", section);
+            var errors = new ConcurrentBag<string>();
+            int total = 0, done = 0;
+
+            Assert.True(Utils.CollectCardInformation(queue, entry, errors, null, ref total).Result);
+            Assert.Equal(MessageType.UrlGetVersion, card.Next(MessageType.UrlGetVersion).Type);
+            Assert.Equal(1, total);
+            Assert.False(section.Firmware.NeedsUpgrade);
+            Assert.True(section.Lua.NeedsUpgrade);
+
+            section.Lua.UpgradeVersion = "1.0";
+            Utils.UpgradeCard(queue, entry, errors, null, NullLoggerFactory.Instance, ref total, ref done).Wait();
+            Assert.Equal(0, done);
+            Assert.Empty(errors);
         }
     }
 }
