@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using FirmwareManagerService;
+using FirmwareManagerService.SoftLoad;
 using MessageQueue;
 using Microsoft.Extensions.Logging.Abstractions;
 using Models;
@@ -44,6 +45,25 @@ namespace Tests
 
             Assert.Equal(MessageType.FirmwareUpgradeStatus, systems.Next(MessageType.FirmwareUpgradeStatus).Type);
             Assert.Equal("OM7MR0900RN0000", receiver.Firmware);
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void BadRecordFailsTheSoftLoad()
+        {
+            using var receiver = new WelteRexReceiver.Receiver("DSNRNNTBN", 9);
+            receiver.Listen(3171, "ICOM1");
+            var file = Path.Combine(Path.GetTempPath(), "OM7MR0901RN0000.shex");
+            var header = Record("S0", "0000" + Convert.ToHexString(Encoding.ASCII.GetBytes("OM7MR0901RN0000")));
+            File.WriteAllLines(file, new[] { header.Substring(0, header.Length - 2) + "00", Record("S7", "00000000") });
+            var section = new RxSection { RxName = "OEM7600_2", IpAddress = "127.0.0.1", Port = 3171 };
+            var upgrade = new RxSection.Upgrade { File = file, Type = RxSection.UpgradeType.HEX, UpgradeVersion = "OM7MR0901RN0000" };
+
+            var result = new SoftLoadProcess(section, upgrade, null).Upgrade();
+
+            Assert.False(result.Success);
+            Assert.Contains("Invalid S-record", result.Message);
+            Assert.Equal("OM7MR0810RN0000", receiver.Firmware);
             File.Delete(file);
         }
 

@@ -93,7 +93,7 @@ namespace WelteRexReceiver
                         var command = line.ToString().Trim();
                         line.Clear();
                         if (command.Length > 0)
-                            Reply(stream, portName, Handle(command, portName));
+                            Reply(stream, portName, Handle(command, portName, stream));
                     }
                 }
             }
@@ -154,14 +154,14 @@ namespace WelteRexReceiver
         /// <summary>
         /// Runs one ASCII command; returns null for OK or the error text.
         /// </summary>
-        public string Handle(string command, string portName)
+        public string Handle(string command, string portName, NetworkStream from = null)
         {
             var words = command.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             var keyword = words[0].ToUpperInvariant();
             switch (keyword)
             {
                 case "LOG":
-                    return Log(words.Skip(1).ToArray(), portName);
+                    return Log(words.Skip(1).ToArray(), portName, from);
                 case "UNLOGALL":
                     lock (mutex) { timers.ForEach(t => t.Dispose()); timers.Clear(); }
                     return null;
@@ -182,6 +182,9 @@ namespace WelteRexReceiver
                     return null;
                 case "SOFTLOADSREC":
                     var record = words.Length > 1 ? words[1].Trim('"') : "";
+                    // The bytes after the type, checksum included, sum to 0xFF.
+                    if (record.Length < 4 || Convert.FromHexString(record.Substring(2)).Sum(b => b) % 256 != 0xFF)
+                        return "Invalid S-record";
                     if (record.StartsWith("S0") && record.Length > 10)
                         lock (mutex) module = Encoding.ASCII.GetString(Convert.FromHexString(record.Substring(8, record.Length - 10)));
                     return null;
@@ -213,7 +216,7 @@ namespace WelteRexReceiver
             }
         }
 
-        private string Log(string[] words, string portName)
+        private string Log(string[] words, string portName, NetworkStream from)
         {
             var target = portName;
             if (words.Length > 1 && lookupFrame(words[0]) == null)
@@ -226,7 +229,9 @@ namespace WelteRexReceiver
             var name = words[0];
             var trigger = words.Length > 1 ? words[1].ToUpperInvariant() : "ONCE";
             NetworkStream stream;
-            lock (mutex) connections.TryGetValue(target, out stream);
+            // Without a port the logs go to the connection that asked for them.
+            if (target == portName && from != null) stream = from;
+            else lock (mutex) connections.TryGetValue(target, out stream);
             if (stream == null)
                 return "Invalid port";
             if (name.ToUpperInvariant() == "SOFTLOADSTATUSB")
