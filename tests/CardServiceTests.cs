@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
@@ -36,7 +37,7 @@ namespace Tests
             {
                 Version = "test",
                 Configuration = new Configuration { DeviceType = "OEM7600_1", HostAddress = "127.0.0.1", CtrlPort = 3101, CtrlRspPort = "ICOM1", DataPort = 3102, DataRspPort = "ICOM2" },
-                HubUrls = new HubUrls { Position = hub, Gnss = hub, Corrections = hub, LBand = hub, Ins = hub, Interference = hub, Notification = hub },
+                HubUrls = new HubUrls { Position = UIHost.Url + "/api/status/position", Gnss = UIHost.Url + "/api/status/gnss", Corrections = hub, LBand = hub, Ins = hub, Interference = hub, Notification = hub },
             };
             IHubClient Hub() => new HubClient<WelteRexOemService.WelteRexOemService>(null);
             service = new WelteRexOemService.WelteRexOemService(NullLogger<WelteRexOemService.WelteRexOemService>.Instance, null, queue,
@@ -103,6 +104,55 @@ namespace Tests
             var errors = card.Ask<ErrorStatus>(MessageType.GetErrorStatus);
             Assert.Equal("00040000", errors.ErrorCode);
             Assert.Equal(StatusType.WARRNING_ERROR, errors.Errors.Single(e => e.Error == ErrorEnum.ALMANAC_UNKNOWN).Status);
+        }
+
+        [Fact]
+        public void SettingsAreReadBackFromTheReceiversConfiguration()
+        {
+            Assert.True(card.Ask<CommandResponse>(MessageType.PpsControl, MessageDirection.Set, new Pps(PPSPolarity.NEGATIVE, 250)).Success);
+            Assert.True(card.Ask<CommandResponse>(MessageType.Set_HeadingOffset, MessageDirection.Set, 12.5).Success);
+            Assert.True(card.Ask<CommandResponse>(MessageType.GetPtpMode, MessageDirection.Response, true).Success);
+
+            var pps = card.Ask<Pps>(MessageType.PpsControl);
+            Assert.Equal((PPSControl.ENABLE, PPSPolarity.NEGATIVE, 250), (pps.Control, pps.Polarity, pps.PulseWidth));
+            Assert.Equal(12.5, card.Ask<double>(MessageType.Set_HeadingOffset));
+            Assert.True(card.Ask<bool>(MessageType.GetPtpMode));
+            Assert.Equal(0, card.Ask<int>(MessageType.GetPtpStatus));
+            Assert.False(card.Ask<CommandResponse>(MessageType.PpsControl, MessageDirection.Set, new Pps { PulseWidth = -5 }).Success);
+        }
+
+        [Fact]
+        public void ASignalIsTrackedOnlyWhileItsConstellationIs()
+        {
+            var set = new TrackSignal { GPS = false, GPSL5_SBASL5 = true, GLONASS = true, GLOL3 = true };
+            Assert.True(card.Ask<CommandResponse>(MessageType.TrackingSignal, MessageDirection.Set, set).Success);
+
+            var signals = card.Ask<TrackSignal>(MessageType.TrackingSignal);
+            Assert.Equal((false, false, true, true, false), (signals.GPS, signals.GPSL5_SBASL5, signals.GLONASS, signals.GLOL3, signals.GLOL2));
+        }
+
+        [Fact]
+        public void HubsCarryTheReceiversPositionAndSatellites()
+        {
+            using var positionHub = new HubClient<Position>(null);
+            using var gnssHub = new HubClient<Gnss>(null);
+            var positions = new BlockingCollection<Position>();
+            var satellites = new BlockingCollection<Gnss>();
+            positionHub.SetupProxy(UIHost.Url + "/api/status/position");
+            positionHub.On<Position>("SecPosition", positions.Add);
+            gnssHub.SetupProxy(UIHost.Url + "/api/status/gnss");
+            gnssHub.On<Gnss>("SecGnss", satellites.Add);
+            positionHub.StartConnection().Wait();
+            gnssHub.StartConnection().Wait();
+            card.Receiver.Position = (-33.86, 151.21, 12.0);
+
+            Position position;
+            do Assert.True(positions.TryTake(out position, 5000)); while (position.Latitude != -33.86);
+            Assert.Equal((151.21, 12.0, SolutionType.STANDARD), (position.Longitude, position.Height, position.SolType));
+            Assert.InRange(position.UTCTime, DateTime.UtcNow.AddSeconds(-5), DateTime.UtcNow.AddSeconds(1));
+            Assert.True(satellites.TryTake(out var gnss, 5000));
+            // Of BeiDou 17-22 only 19-22 are Phase 3.
+            Assert.Equal((8, 8, 5, 4, 0), (gnss.GPS.NumberOfTrackedSats, gnss.GPS.NumberOfUsedSats, gnss.GAL.NumberOfTrackedSats, gnss.BDS.NumberOfUsedSats, gnss.GLO.NumberOfTrackedSats));
         }
 
         [Fact]

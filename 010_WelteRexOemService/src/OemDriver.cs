@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -12,6 +14,7 @@ using WelteRex;
 using WelteRexOemService.Utils;
 using Version = WelteRex.Messages.Version;
 using MessageType = MessageQueue.MessageType;
+using Rx = WelteRex.Messages;
 
 namespace WelteRexOemService
 {
@@ -34,6 +37,8 @@ namespace WelteRexOemService
         private readonly ConfigState<RxInfo> rxInfo;
         private readonly ConfigState<ReceiverModel> receiverModel;
         private readonly ConfigState<ErrorStatus> errorStatus;
+        private readonly ConcurrentDictionary<MessageID, TaskCompletionSource<NBFMessage>> logsAwaited = new ConcurrentDictionary<MessageID, TaskCompletionSource<NBFMessage>>();
+        private Rx.LorlerixBestSolution bestSolution;
         private string luaVersion = string.Empty;
         private bool ready;
 
@@ -101,14 +106,102 @@ namespace WelteRexOemService
             var port = _config.Configuration.DataRspPort;
             foreach (var log in new[] { "VERSIONB ONCE", "LORLERIXINFOB ONCE", "RXSTATUSB ONCE" })
                 await sender.SendLogMessage($"LOG {port} {log}");
+            // The two GNSS cards report their position and satellites at the update rate.
+            if (_cardType != CardType.OEM7600_2)
+                foreach (var log in new[] { "LORLERIXBESTSOLUTIONB", "LORLERIXTRACKSTATB" })
+                    await sender.SendLogMessage($"LOG {port} {log} ONTIME {1.0 / Math.Max(1, _config.Configuration.UpdateRate)}");
+        }
+
+        /// <summary>
+        /// Asks for one log on the data connection and waits for it.
+        /// </summary>
+        private NBFMessage ReadLog(MessageID id, string log)
+        {
+            var next = logsAwaited[id] = new TaskCompletionSource<NBFMessage>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var ack = sender.SendLogMessage($"LOG {_config.Configuration.DataRspPort} {log} ONCE").Result;
+            if (!ack.success || !next.Task.Wait(5000))
+                throw new TimeoutException($"The receiver sent no {log}: {ack.response}");
+            return next.Task.Result;
+        }
+
+        /// <summary>
+        /// A setting as the receiver reports it in RXCONFIG, or a failed reply when it reports none.
+        /// </summary>
+        private object ReadSetting(MessageID id, Func<NBFMessage, object> read)
+        {
+            var entries = new Rx.RxConfig(ReadLog(MessageID.RxConfig, "RXCONFIGB")).GetMessages(id);
+            return entries.Count == 0 ? CommandResponse.Failed($"The receiver reports no {id}") : read(entries.Last());
+        }
+
+        private object ReadTrackSignals()
+        {
+            var entries = new Rx.RxConfig(ReadLog(MessageID.RxConfig, "RXCONFIGB")).GetMessages(MessageID.TrackSignal);
+            var enabled = entries.SelectMany(m => new Rx.TrackSignal(m).Signals).GroupBy(s => s.Signal)
+                .ToDictionary(g => g.Key, g => g.Last().Status == Rx.TrackSignal.TRACK.ENABLE);
+            bool Any(string names) => names.Split(' ').Any(n => enabled.GetValueOrDefault(Enum.Parse<Rx.TrackSignal.SINGLESIGNAL>(n)));
+            object signals = new TrackSignal();
+            foreach (var property in typeof(TrackSignal).GetProperties())
+                property.SetValue(signals, Any(TrackSignals[property.Name]));
+            return signals;
+        }
+
+        /// <summary>
+        /// The receiver's signals behind each flag; a constellation's flag stands for its signals that
+        /// have no flag of their own, and a signal is tracked only while its constellation is.
+        /// </summary>
+        private static readonly Dictionary<string, string> TrackSignals = new Dictionary<string, string>
+        {
+            [nameof(TrackSignal.GPS)] = "GPSL2 GPSL2P GPSL2C GPSL1C", [nameof(TrackSignal.GPSL5_SBASL5)] = "GPSL5 SBASL5",
+            [nameof(TrackSignal.GLONASS)] = "GLOL2P GLOL2C", [nameof(TrackSignal.GLOL2)] = "GLOL2", [nameof(TrackSignal.GLOL3)] = "GLOL3",
+            [nameof(TrackSignal.GALILEO)] = "GALE5A GALALTBOC GALE5B GALE6", [nameof(TrackSignal.GALE5A_GALALTBOC)] = "GALE5A GALALTBOC",
+            [nameof(TrackSignal.GALE5B)] = "GALE5B", [nameof(TrackSignal.GALE6)] = "GALE6",
+            [nameof(TrackSignal.BEIDOU)] = "BEIDOUB1C", [nameof(TrackSignal.BEIDOUB2A)] = "BEIDOUB2", [nameof(TrackSignal.BEIDOUB3)] = "BEIDOUB3",
+            [nameof(TrackSignal.BEIDOUB2B)] = "BEIDOUB2B",
+        };
+
+        private CommandResponse SetTrackSignals(TrackSignal signals)
+        {
+            var flags = typeof(TrackSignal).GetProperties().ToDictionary(p => p.Name, p => (bool)p.GetValue(signals));
+            var constellations = new Dictionary<string, string> { ["GPS"] = "GPS", ["SBA"] = "GPS", ["GLO"] = "GLONASS", ["GAL"] = "GALILEO", ["BEI"] = "BEIDOU" };
+            var commands = new Dictionary<string, string>();
+            foreach (var flag in flags.OrderBy(f => !constellations.ContainsValue(f.Key)))
+                foreach (var signal in TrackSignals[flag.Key].Split(' '))
+                    commands[signal] = $"TRACKSIGNAL {signal} {(flag.Value && flags[constellations[signal.Substring(0, 3)]] ? "ENABLE" : "DISABLE")}";
+            return sender.SendMessage(commands.Values).Result;
+        }
+
+        private CommandResponse Set(string command) => sender.SendMessage(command).Result;
+
+        /// <summary>
+        /// The receiver's PTP state as the UI's PtpStatus number.
+        /// </summary>
+        private int ReadPtpStatus()
+        {
+            switch (new Rx.PTPDeltatime(ReadLog(MessageID.PTPDeltatime, "PTPDELTATIMEB")).PtpState)
+            {
+                case Rx.PtpStateEnum.MASTER: return (int)Rx.PtpStatus.TRANSMITTER;
+                case Rx.PtpStateEnum.SLAVE: return (int)Rx.PtpStatus.RECEIVER;
+                case Rx.PtpStateEnum.FAULTY: return (int)Rx.PtpStatus.ERROR;
+                case Rx.PtpStateEnum.DISABLED:
+                case Rx.PtpStateEnum.PASSIVE: return (int)Rx.PtpStatus.NONE;
+                default: return (int)Rx.PtpStatus.INITIALISING;
+            }
         }
 
         private void OnMessage(NBFMessage message)
         {
             try
             {
+                if (logsAwaited.TryRemove(message.messageID, out var awaited))
+                    awaited.TrySetResult(message);
                 switch (message.messageID)
                 {
+                    case MessageID.LorlerixBestSolution:
+                        Update(new Rx.LorlerixBestSolution(message), message);
+                        break;
+                    case MessageID.LorlerixTrackStat:
+                        Update(new Rx.LorlerixTrackStat(message));
+                        break;
                     case MessageID.Version:
                         Update(new Version(message));
                         break;
@@ -174,6 +267,59 @@ namespace WelteRexOemService
             errorStatus.Force(next);
         }
 
+        private void Update(Rx.LorlerixBestSolution solution, NBFMessage message)
+        {
+            bestSolution = solution;
+            var type = solution.solution.ToString();
+            var position = new Position
+            {
+                SolType = Enum.TryParse<SolutionType>(type.Replace("INS_", ""), true, out var solutionType) ? solutionType : SolutionType.UNKNOWN,
+                SolStatus = (SolutionStatus)(int)solution.status,
+                Latitude = solution.latitude,
+                Longitude = solution.longitude,
+                Height = solution.height,
+                Heading = solution.heading,
+                HeadingAvailable = receiverModel.State.HeadingModel,
+                HeadingSD = solution.headingStdDev,
+                UTCTime = solution.utcOffset.GetDateTime(message),
+                TwoDStdDev = Math.Sqrt(solution.latitudeStdDev * solution.latitudeStdDev + solution.longitudeStdDev * solution.longitudeStdDev),
+                INSAided = type.StartsWith("INS"),
+                RTKId = solution.stations.FirstOrDefault(),
+                VerticalSD = solution.heightStdDev,
+            };
+            _hubClients[0].Send(_cardType == CardType.OEM7700 ? "UpdatePosition" : "UpdateSecPosition", position);
+        }
+
+        /// <summary>
+        /// Satellites tracked from the track status, used from the last best solution; of BeiDou
+        /// only the Phase 3 satellites count.
+        /// </summary>
+        private void Update(Rx.LorlerixTrackStat trackStat)
+        {
+            var used = bestSolution?.constellationsUsed ?? new List<Rx.LorlerixBestSolution.Constellation>();
+            Sats Count(Rx.LorlerixTrackStat.Constellation constellation)
+            {
+                bool Counted(int svid) => constellation != Rx.LorlerixTrackStat.Constellation.BEIDOU || SateliteUtils.IsBeidouPhase3(svid);
+                return new Sats
+                {
+                    NumberOfTrackedSats = trackStat.satellites.Count(s => s.constellation == constellation && Counted(s.svid)),
+                    NumberOfUsedSats = used.Where(c => (int)c.type == (int)constellation).SelectMany(c => c.satellites).Count(Counted),
+                };
+            }
+            var gnss = new Gnss
+            {
+                GPS = Count(Rx.LorlerixTrackStat.Constellation.GPS),
+                GLO = Count(Rx.LorlerixTrackStat.Constellation.GLONASS),
+                GAL = Count(Rx.LorlerixTrackStat.Constellation.GALILEO),
+                BDS = Count(Rx.LorlerixTrackStat.Constellation.BEIDOU),
+                QZSS = Count(Rx.LorlerixTrackStat.Constellation.QZSS),
+                HDOP = trackStat.hdop,
+                VDOP = trackStat.vdop,
+                PDOP = trackStat.pdop,
+            };
+            _hubClients[1].Send(_cardType == CardType.OEM7700 ? "UpdateGnss" : "UpdateSecGnss", gnss);
+        }
+
         private async Task<CommandResponse> FactoryReset()
         {
             var response = await sender.SendMessage("FRESET", 10000, false);
@@ -199,8 +345,61 @@ namespace WelteRexOemService
             try
             {
                 var request = new Message(message);
+                var read = request.Direction == MessageDirection.Request;
                 switch (request.Type)
                 {
+                    case MessageType.PpsControl when read:
+                        return ReadSetting(MessageID.PPSControl, m =>
+                        {
+                            var pps = new Rx.PPSControl(m);
+                            return new Pps
+                            {
+                                Control = pps.state == Rx.PPSControl.State.Disabled ? PPSControl.DISABLE : PPSControl.ENABLE,
+                                Polarity = pps.polarity == Rx.PPSControl.Polarity.Positive ? PPSPolarity.POSITIVE : PPSPolarity.NEGATIVE,
+                                PulseWidth = (int)pps.pulseWidth,
+                            };
+                        });
+                    case MessageType.PpsControl:
+                        var pulse = request.Data.Convert<Pps>();
+                        return Set($"PPSCONTROL {(pulse.Control == PPSControl.ENABLE ? "ENABLE" : "DISABLE")} {pulse.Polarity} 1.0 {pulse.PulseWidth}");
+                    case MessageType.AngleCutOff when read:
+                        return ReadSetting(MessageID.ElevationCutoff, m => new Rx.ElevationCutoff(m).angle);
+                    case MessageType.AngleCutOff:
+                        return Set($"ELEVATIONCUTOFF ALL {request.Data.Convert<int>()}");
+                    case MessageType.TrackingSignal when read:
+                        return ReadTrackSignals();
+                    case MessageType.TrackingSignal:
+                        return SetTrackSignals(request.Data.Convert<TrackSignal>());
+                    case MessageType.TimeSource when read:
+                        return ReadSetting(MessageID.SetTimeBase, m => new TimeSource(Enum.Parse<CONSTELLATION>(new Rx.SetTimeBase(m).PrimarySystem.ToString())));
+                    case MessageType.TimeSource:
+                        return Set($"SETTIMEBASE {request.Data.Convert<TimeSource>().Constellation} ON");
+                    case MessageType.Set_HeadingState when read:
+                        return ReadSetting(MessageID.MovingBaseStation, m => new Rx.MovingBaseStation(m).enabled);
+                    case MessageType.Set_HeadingState:
+                        return Set($"MOVINGBASESTATION {(request.Data.Convert<bool>() ? "ENABLE" : "DISABLE")}");
+                    case MessageType.Set_HeadingOffset when read:
+                        return ReadSetting(MessageID.HeadingOffset, m => (double)new Rx.HeadingOffset(m).heading);
+                    case MessageType.Set_HeadingOffset:
+                        return Set(FormattableString.Invariant($"HEADINGOFFSET {request.Data.Convert<double>()} 0"));
+                    case MessageType.Get_RaimMode when read:
+                        return ReadSetting(MessageID.RAIMMODE, m => new Rx.RaimMode(m).Mode != Rx.RaimMode.RAIMMODE.DISABLE);
+                    case MessageType.Get_RaimMode:
+                        return Set($"RAIMMODE {(request.Data.Convert<bool>() ? "DEFAULT" : "DISABLE")}");
+                    case MessageType.GetPtpMode when read:
+                        return ReadSetting(MessageID.PTPMode, m => new Rx.PTPMode(m).PtpMode != Rx.PtpModeEnum.DISABLE);
+                    case MessageType.GetPtpMode:
+                        return Set($"PTPMODE {(request.Data.Convert<bool>() ? "ENABLE" : "DISABLE")}");
+                    case MessageType.GetPtpProfile when read:
+                        return ReadSetting(MessageID.PTPProfile, m => (int)new Rx.PTPProfile(m).Profile);
+                    case MessageType.GetPtpProfile:
+                        return Set($"PTPPROFILE {(Rx.PtpProfileEnum)request.Data.Convert<int>()}");
+                    case MessageType.GetPtpTimescale when read:
+                        return ReadSetting(MessageID.PTPTimeScale, m => (int)new Rx.PTPTimeScale(m).PtpTimeScale);
+                    case MessageType.GetPtpTimescale:
+                        return Set($"PTPTIMESCALE {(Rx.TimeScaleEnum)request.Data.Convert<int>()}");
+                    case MessageType.GetPtpStatus:
+                        return ReadPtpStatus();
                     case MessageType.WelteRexInfoRequest:
                     case MessageType.GetRxInfo:
                         return rxInfo.State;

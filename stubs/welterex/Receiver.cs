@@ -1,6 +1,7 @@
 // Stand-in for a WelteRex GNSS receiver card (shared/PROTOCOLS.md). It listens on a command port and
 // a data port, answers ASCII commands with <OK / <ERROR: followed by the connection's port name,
-// keeps the settings it is sent, and answers LOG requests with binary frames built from that state.
+// keeps the settings it is sent, and answers LOG requests with binary frames built from that state:
+// its configuration, and a position and satellite set that tests may change.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,6 +10,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using WelteRex;
+using WelteRex.Messages;
 
 namespace WelteRexReceiver
 {
@@ -17,7 +19,7 @@ namespace WelteRexReceiver
         private readonly object mutex = new object();
         private readonly Dictionary<string, string> settings = new Dictionary<string, string>();
         private readonly Dictionary<string, NetworkStream> connections = new Dictionary<string, NetworkStream>();
-        private readonly List<Timer> timers = new List<Timer>();
+        private readonly Dictionary<string, Timer> timers = new Dictionary<string, Timer>();
         private readonly List<TcpListener> listeners = new List<TcpListener>();
         private readonly string defaultModel;
         private string authCode;
@@ -29,6 +31,34 @@ namespace WelteRexReceiver
         private readonly List<TcpClient> clients = new List<TcpClient>();
 
         public readonly uint Serial;
+
+        public (double Latitude, double Longitude, double Height) Position { get; set; } = (51.05, -114.07, 1048.5);
+
+        /// <summary>
+        /// The satellites tracked and used, as (constellation, SVID).
+        /// </summary>
+        public List<(LorlerixTrackStat.Constellation, int)> Satellites { get; set; } = Enumerable.Range(1, 8).Select(n => (LorlerixTrackStat.Constellation.GPS, n))
+            .Concat(Enumerable.Range(1, 5).Select(n => (LorlerixTrackStat.Constellation.GALILEO, n)))
+            .Concat(Enumerable.Range(17, 6).Select(n => (LorlerixTrackStat.Constellation.BEIDOU, n))).ToList();
+
+        /// <summary>
+        /// The binary form of each setting RXCONFIG reports: its id and, for each argument, the
+        /// enum of 012's decoder or d/f (double/float), u (microseconds, sent as ns), b (ENABLE = 1)
+        /// or 0 (four zero bytes, no argument).
+        /// </summary>
+        private static readonly Dictionary<string, (MessageID Id, object[] Args)> encodings = new Dictionary<string, (MessageID, object[])>
+        {
+            ["PPSCONTROL"] = (MessageID.PPSControl, new object[] { typeof(PPSControl.State), typeof(PPSControl.Polarity), 'd', 'u' }),
+            ["ELEVATIONCUTOFF"] = (MessageID.ElevationCutoff, new object[] { typeof(ElevationCutoff.Constellation), 'f' }),
+            ["TRACKSIGNAL"] = (MessageID.TrackSignal, new object[] { typeof(TrackSignal.SINGLESIGNAL), typeof(TrackSignal.TRACK), '0', '0', '0', '0', '0', '0', '0', '0' }),
+            ["SETTIMEBASE"] = (MessageID.SetTimeBase, new object[] { typeof(SetTimeBase.TimingSystem), '0', '0', '0' }),
+            ["HEADINGOFFSET"] = (MessageID.HeadingOffset, new object[] { 'f', 'f' }),
+            ["MOVINGBASESTATION"] = (MessageID.MovingBaseStation, new object[] { 'b' }),
+            ["RAIMMODE"] = (MessageID.RAIMMODE, new object[] { typeof(RaimMode.RAIMMODE) }),
+            ["PTPMODE"] = (MessageID.PTPMode, new object[] { typeof(PtpModeEnum) }),
+            ["PTPPROFILE"] = (MessageID.PTPProfile, new object[] { typeof(PtpProfileEnum) }),
+            ["PTPTIMESCALE"] = (MessageID.PTPTimeScale, new object[] { typeof(TimeScaleEnum) }),
+        };
 
         public Receiver(string model, uint serial)
         {
@@ -163,7 +193,7 @@ namespace WelteRexReceiver
                 case "LOG":
                     return Log(words.Skip(1).ToArray(), portName, from);
                 case "UNLOGALL":
-                    lock (mutex) { timers.ForEach(t => t.Dispose()); timers.Clear(); }
+                    lock (mutex) { foreach (var t in timers.Values) t.Dispose(); timers.Clear(); }
                     return null;
                 case "SEND":
                 case "SAVECONFIG":
@@ -211,7 +241,10 @@ namespace WelteRexReceiver
                     }
                     return null;
                 default:
-                    lock (mutex) settings[keyword] = command;
+                    try { Encode(command); } catch (Exception) { return "Invalid argument"; }
+                    // Each signal's tracking is a setting of its own.
+                    var key = keyword == "TRACKSIGNAL" && words.Length > 1 ? keyword + " " + words[1].ToUpperInvariant() : keyword;
+                    lock (mutex) settings[key] = command;
                     return null;
             }
         }
@@ -239,7 +272,12 @@ namespace WelteRexReceiver
             if (trigger == "ONTIME" && words.Length > 2 && double.TryParse(words[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var period))
             {
                 var ms = (int)(period * 1000);
-                lock (mutex) timers.Add(new Timer(_ => Write(stream, lookupFrame(name)()), null, 0, ms));
+                // A log asked for again on the same port replaces the earlier one.
+                lock (mutex)
+                {
+                    if (timers.Remove(target + name.ToUpperInvariant(), out var earlier)) earlier.Dispose();
+                    timers.Add(target + name.ToUpperInvariant(), new Timer(_ => Write(stream, lookupFrame(name)()), null, 0, ms));
+                }
             }
             else
             {
@@ -260,6 +298,9 @@ namespace WelteRexReceiver
                 case "RXSTATUSB": return RxStatus;
                 case "RXCONFIGB": return RxConfig;
                 case "SOFTLOADSTATUSB": return SoftloadStatus;
+                case "LORLERIXBESTSOLUTIONB": return BestSolution;
+                case "LORLERIXTRACKSTATB": return TrackStat;
+                case "PTPDELTATIMEB": return PtpDeltaTime;
                 default: return null;
             }
         }
@@ -302,11 +343,96 @@ namespace WelteRexReceiver
             lock (mutex) commands = settings.Values.ToList();
             foreach (var command in commands)
             {
-                foreach (var b in new BinaryCommand(0).FixedString(command, (command.Length + 3) / 4 * 4).Generate())
+                foreach (var b in Encode(command).Generate())
                     body.UChar(b);
                 body.ULong(0);
             }
             return Frame(body);
+        }
+
+        /// <summary>
+        /// A command as the frame RXCONFIG embeds: binary arguments for the settings in
+        /// encodings, else the command text.
+        /// </summary>
+        private static BinaryCommand Encode(string command)
+        {
+            var words = command.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (!encodings.TryGetValue(words[0].ToUpperInvariant(), out var encoding))
+                return new BinaryCommand(0).FixedString(command, (command.Length + 3) / 4 * 4);
+            var body = new BinaryCommand((ushort)encoding.Id);
+            var given = words.Skip(1).GetEnumerator();
+            foreach (var arg in encoding.Args)
+            {
+                if (arg is '0') { body.Long(0); continue; }
+                if (!given.MoveNext()) throw new ArgumentException("Too few arguments");
+                var word = given.Current;
+                var number = System.Globalization.CultureInfo.InvariantCulture;
+                // An enum argument is its member's name, or the start of it (ENABLE for Enabled).
+                if (arg is Type type)
+                    body.Long((int)(Enum.GetNames(type).FirstOrDefault(n => n.Equals(word, StringComparison.OrdinalIgnoreCase))
+                        is string name ? Enum.Parse(type, name) : Enum.Parse(type, Enum.GetNames(type).First(n => n.StartsWith(word, StringComparison.OrdinalIgnoreCase)))));
+                else if (arg is 'd') body.Double(double.Parse(word, number));
+                else if (arg is 'f') body.Float(float.Parse(word, number));
+                else if (arg is 'u') body.ULong(uint.Parse(word, number) * 1000);
+                else body.Long(word.Equals("ENABLE", StringComparison.OrdinalIgnoreCase) ? 1 : 0);
+            }
+            return body;
+        }
+
+        private string Setting(string keyword)
+        {
+            lock (mutex) return settings.TryGetValue(keyword, out var command) ? command : null;
+        }
+
+        /// <summary>
+        /// The held position with every satellite used; the heading is the set heading offset.
+        /// </summary>
+        private byte[] BestSolution()
+        {
+            var satellites = Satellites.ToList();
+            var dop = Dop(satellites.Count);
+            var offset = Setting("HEADINGOFFSET")?.Split(' ')[1] ?? "0";
+            var body = new BinaryCommand((ushort)MessageID.LorlerixBestSolution).Long((int)LorlerixBestSolution.SolutionType.Standard).Long(0)
+                .Double(Position.Latitude).Double(Position.Longitude).Double(Position.Height).Float(-17f).Float(0.03f).Float(0.04f).Float(0.08f);
+            for (int i = 0; i < 9; i++) body.Float(0);
+            body.Float(0).Float(1f).Float(dop.p).Float(dop.h).Float(dop.v).Float(5f)
+                .Float(float.Parse(offset, System.Globalization.CultureInfo.InvariantCulture)).Float(0.2f).Float(0).Long(18).ULong(0);
+            var constellations = satellites.GroupBy(s => s.Item1).ToList();
+            body.ULong((uint)constellations.Count);
+            foreach (var constellation in constellations)
+            {
+                ulong mask = constellation.Aggregate(0ul, (m, s) => m | 1ul << (s.Item2 - 1));
+                body.Long((int)constellation.Key).ULong((uint)(mask >> 32)).ULong((uint)mask);
+            }
+            return Frame(body.ULong(0));
+        }
+
+        private byte[] TrackStat()
+        {
+            var satellites = Satellites.ToList();
+            var dop = Dop(satellites.Count);
+            var body = new BinaryCommand((ushort)MessageID.LorlerixTrackStat).Float(dop.p).Float(dop.h).Float(dop.v).ULong((uint)satellites.Count);
+            foreach (var (constellation, svid) in satellites)
+                body.Long((int)constellation).ULong((uint)svid).ULong(3).Float(svid * 11 % 360).Float(15 + svid % 60).ULong(1).Long(0).Float(45);
+            return Frame(body);
+        }
+
+        /// <summary>
+        /// Dilutions of precision shrink as more satellites are used.
+        /// </summary>
+        private static (float p, float h, float v) Dop(int satellites)
+        {
+            var h = satellites > 0 ? 4f / (float)Math.Sqrt(satellites) : 99f;
+            return (h * 1.5f, h, h * 1.2f);
+        }
+
+        /// <summary>
+        /// The PTP state follows the PTP mode: disabled, or the receiver is the time master.
+        /// </summary>
+        private byte[] PtpDeltaTime()
+        {
+            var mode = Setting("PTPMODE")?.Split(' ')[1].ToUpperInvariant() ?? "DISABLE";
+            return Frame(new BinaryCommand((ushort)MessageID.PTPDeltatime).Long((int)(mode == "DISABLE" ? PtpStateEnum.DISABLED : PtpStateEnum.MASTER)));
         }
 
         private byte[] RxStatus()
@@ -341,7 +467,7 @@ namespace WelteRexReceiver
         public void Dispose()
         {
             listeners.ForEach(l => l.Stop());
-            lock (mutex) timers.ForEach(t => t.Dispose());
+            lock (mutex) foreach (var t in timers.Values) t.Dispose();
         }
 
         /// <summary>

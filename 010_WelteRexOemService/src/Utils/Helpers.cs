@@ -9,7 +9,7 @@ namespace WelteRexOemService.Utils
     using Models;
     using MessageType = Models.Stream.Data;
 
-    public static class Helpers
+    public static partial class Helpers
     {
         public static bool IsOutputMessage(MessageType msgType)
         {
@@ -134,19 +134,6 @@ namespace WelteRexOemService.Utils
             }
 
             return n;
-        }
-
-        public static DateTime GetDateTime(this int utcOffset, NBFMessage nbf)
-        {
-            // Get GPS Time
-            var baseTime = new DateTime(1980, 1, 6, 0, 0, 0);
-            // Example: week 2000 with 0 ms and utcOffset 18 gives 14000 days after 1980-01-06,
-            // less 18 seconds. The offset is subtracted to turn receiver time into UTC.
-            var timeSinceBase = TimeSpan.FromDays(nbf.week * 7)
-                                + TimeSpan.FromMilliseconds(nbf.milliseconds)
-                                - TimeSpan.FromSeconds(utcOffset);
-
-            return baseTime + timeSinceBase;
         }
 
         /// <summary>

@@ -23,25 +23,26 @@ namespace WelteRex.Messages {
                 message.skip(4);
                 var id = (MessageID)message.getUShort();
                 tot += 6;
-                // An embedded RxConfig entry is a fixed 26-byte record after the 6 header bytes
-                // read so far; it only advances the start of the next slice and is not stored.
+                // An embedded RxConfig entry is a bare 28-byte header, 22 bytes after the 6 read so
+                // far; it only advances the start of the next slice and is not stored.
                 if(id == MessageID.RxConfig) {
                     message.skip(22);
-                    tot += 26;
+                    tot += 22;
                     lastEnd = tot;
                 }
                 else {
                     message.skip(2);
                     // The value at this position gives the variable body length, so the command
-                    // spans 18 header bytes, the body and 8 trailing bytes.
+                    // spans 18 more header bytes, the body and 8 trailing bytes (its CRC and 4
+                    // more); the stored frame ends with its CRC.
                     var offset = message.getUShort();
                     message.skip(18 + offset + 8);
-                    tot += 18 + offset + 8;
+                    tot += 4 + 18 + offset + 8;
                     Messages.Add(new Msg {
                         Id = id,
-                        Message = GetRange(message.FullMessage, lastEnd, tot)
+                        Message = GetRange(message.FullMessage, lastEnd, lastEnd + 28 + offset + 3)
                     });
-                    lastEnd += tot + 4;
+                    lastEnd = tot;
                 }
             } while(message.RemainingBodyLength > 0);
         }
