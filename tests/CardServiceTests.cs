@@ -99,7 +99,7 @@ namespace Tests
 
             Assert.True(card.Ask<CommandResponse>(MessageType.WelteRexInfoResponse, MessageDirection.Response, false).Success);
 
-            Assert.Empty(card.Receiver.Settings);
+            Assert.Equal("ELEVATIONCUTOFF ALL 5", card.Receiver.Settings["ELEVATIONCUTOFF"]);
             Thread.Sleep(500);
             var errors = card.Ask<ErrorStatus>(MessageType.GetErrorStatus);
             Assert.Equal("00040000", errors.ErrorCode);

@@ -34,7 +34,7 @@ namespace Tests
             using var receiver = new WelteRexReceiver.Receiver("DDNRNNTBN", 5);
             receiver.Listen(3160, "ICOM1");
             receiver.Listen(3161, "ICOM2");
-            receiver.Handle("ELEVATIONCUTOFF ALL 10", "ICOM1");
+            receiver.Handle("DYNAMICS AIR", "ICOM1");
             var stream = new StreamConfiguration(new IO.Stream { Name = "GNSS1", HostAddress = "127.0.0.1", Port = 3161, PortName = "ICOM2", CtrlPort = 3160 });
 
             using (var manager = new StreamManager(new GlobalConfiguration(root), new[] { stream }, NullLoggerFactory.Instance))
@@ -46,7 +46,7 @@ namespace Tests
             }
 
             Assert.Equal(new[] { MessageID.Version, MessageID.RxConfig, MessageID.LorlerixInfo }, Frames(Path.Combine(folder, "CONFIG.gps")).OrderBy(id => id));
-            Assert.Contains("ELEVATIONCUTOFF ALL 10", File.ReadAllText(Path.Combine(folder, "CONFIG.gps")));
+            Assert.Contains("DYNAMICS AIR", File.ReadAllText(Path.Combine(folder, "CONFIG.gps")));
             Assert.False(File.Exists(old));
             Assert.True(File.Exists(recent));
             var recorded = Directory.GetFiles(folder).Single(f => f != recent && !f.EndsWith("CONFIG.gps"));

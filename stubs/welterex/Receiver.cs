@@ -64,6 +64,28 @@ namespace WelteRexReceiver
         {
             defaultModel = model;
             Serial = serial;
+            FactorySettings();
+        }
+
+        /// <summary>
+        /// The settings a new or factory-reset receiver reports: every signal tracked.
+        /// </summary>
+        private void FactorySettings()
+        {
+            settings.Clear();
+            var defaults = new[] { "PPSCONTROL ENABLE POSITIVE 1.0 1000", "ELEVATIONCUTOFF ALL 5", "SETTIMEBASE GPS ON", "HEADINGOFFSET 0 0",
+                "MOVINGBASESTATION DISABLE", "RAIMMODE DEFAULT", "PTPMODE DISABLE", "PTPPROFILE PTP_UDP", "PTPTIMESCALE PTP_TIME" };
+            foreach (var command in defaults.Concat(Enum.GetNames<TrackSignal.SINGLESIGNAL>().Select(n => $"TRACKSIGNAL {n} ENABLE")))
+                settings[Key(command.Split(' '))] = command;
+        }
+
+        /// <summary>
+        /// A setting is kept under its keyword; each signal's tracking is a setting of its own.
+        /// </summary>
+        private static string Key(string[] words)
+        {
+            var keyword = words[0].ToUpperInvariant();
+            return keyword == "TRACKSIGNAL" && words.Length > 1 ? keyword + " " + words[1].ToUpperInvariant() : keyword;
         }
 
         /// <summary>
@@ -234,7 +256,7 @@ namespace WelteRexReceiver
                 case "FRESET":
                     lock (mutex)
                     {
-                        settings.Clear();
+                        FactorySettings();
                         authCode = null;
                         // A factory reset clears the almanac (receiver status bit 18).
                         status |= 1u << 18;
@@ -242,9 +264,7 @@ namespace WelteRexReceiver
                     return null;
                 default:
                     try { Encode(command); } catch (Exception) { return "Invalid argument"; }
-                    // Each signal's tracking is a setting of its own.
-                    var key = keyword == "TRACKSIGNAL" && words.Length > 1 ? keyword + " " + words[1].ToUpperInvariant() : keyword;
-                    lock (mutex) settings[key] = command;
+                    lock (mutex) settings[Key(words)] = command;
                     return null;
             }
         }
