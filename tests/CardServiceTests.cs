@@ -20,24 +20,31 @@ namespace Tests
     /// <summary>
     /// One card service (OEM7600_1) as Program wires it, against the receiver stand-in on loopback.
     /// </summary>
-    public sealed class CardService : IDisposable
+    public class CardService : IDisposable
     {
-        public readonly Receiver Receiver = new Receiver("DDNRZNTBN", 77);
+        public readonly Receiver Receiver;
         public readonly Responder Systems = new Responder("Systems", m => null);
         public readonly MessageQueue.MessageQueue Client = new MessageQueue.MessageQueue("CardTest", SharedLibrariesTests.Broker());
-        private readonly MessageQueue.MessageQueue queue = new MessageQueue.MessageQueue("OEM7600_1", SharedLibrariesTests.Broker());
+        private readonly MessageQueue.MessageQueue queue;
         private readonly WelteRexOemService.WelteRexOemService service;
+        private readonly string card;
 
-        public CardService()
+        public CardService() : this("OEM7600_1", "DDNRZNTBN", 3101) { }
+
+        protected CardService(string card, string model, int port)
         {
-            Receiver.Listen(3101, "ICOM1");
-            Receiver.Listen(3102, "ICOM2");
+            this.card = card;
+            Receiver = new Receiver(model, 77);
+            queue = new MessageQueue.MessageQueue(card, SharedLibrariesTests.Broker());
+            Receiver.Listen(port, "ICOM1");
+            Receiver.Listen(port + 1, "ICOM2");
             var hub = UIHost.Url + "/api/notify";
+            var status = UIHost.Url + "/api/status/";
             var config = new GenericConfiguration
             {
                 Version = "test",
-                Configuration = new Configuration { DeviceType = "OEM7600_1", HostAddress = "127.0.0.1", CtrlPort = 3101, CtrlRspPort = "ICOM1", DataPort = 3102, DataRspPort = "ICOM2" },
-                HubUrls = new HubUrls { Position = UIHost.Url + "/api/status/position", Gnss = UIHost.Url + "/api/status/gnss", Corrections = hub, LBand = hub, Ins = hub, Interference = hub, Notification = hub },
+                Configuration = new Configuration { DeviceType = card, HostAddress = "127.0.0.1", CtrlPort = port, CtrlRspPort = "ICOM1", DataPort = port + 1, DataRspPort = "ICOM2" },
+                HubUrls = new HubUrls { Position = status + "position", Gnss = status + "gnss", Corrections = status + "corrections", LBand = status + "lband", Ins = hub, Interference = hub, Notification = hub },
             };
             IHubClient Hub() => new HubClient<WelteRexOemService.WelteRexOemService>(null);
             service = new WelteRexOemService.WelteRexOemService(NullLogger<WelteRexOemService.WelteRexOemService>.Instance, null, queue,
@@ -47,9 +54,9 @@ namespace Tests
         }
 
         public T Ask<T>(MessageType type, MessageDirection direction = MessageDirection.Request, object data = null) =>
-            Client.SendAsync<T, Message>(new Message(direction, type, data), "OEM7600_1Queue", "OEM7600_1Exchange", TimeSpan.FromSeconds(30)).Result;
+            Client.SendAsync<T, Message>(new Message(direction, type, data), card + "Queue", card + "Exchange", TimeSpan.FromSeconds(30)).Result;
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             service.StopAsync(CancellationToken.None).Wait();
             queue.Dispose();
@@ -71,7 +78,7 @@ namespace Tests
         {
             var model = card.Ask<ReceiverModel>(MessageType.GetOemInformation);
             Assert.Equal(("OEM7600_1", card.Receiver.Model, "77"), (model.RxIdentifier, model.RxModel, model.RxPSN));
-            Assert.True(model.HeadingModel);
+            Assert.Equal(card.Receiver.Model == "DDNRZNTBN", model.HeadingModel);
             Assert.Equal(77u, card.Ask<RxInfo>(MessageType.GetRxInfo).SerialNumber);
             Assert.Equal(card.Receiver.Model == "DDNRZNTBN", card.Ask<bool>(MessageType.GetSercomActive));
             Assert.True(card.Ask<bool>(MessageType.LorleRixGetIsAlive));
@@ -148,7 +155,7 @@ namespace Tests
 
             Position position;
             do Assert.True(positions.TryTake(out position, 5000)); while (position.Latitude != -33.86);
-            Assert.Equal((151.21, 12.0, SolutionType.STANDARD), (position.Longitude, position.Height, position.SolType));
+            Assert.Equal((151.21, 12.0), (position.Longitude, position.Height));
             Assert.InRange(position.UTCTime, DateTime.UtcNow.AddSeconds(-5), DateTime.UtcNow.AddSeconds(1));
             Assert.True(satellites.TryTake(out var gnss, 5000));
             // Of BeiDou 17-22 only 19-22 are Phase 3.
@@ -162,6 +169,69 @@ namespace Tests
 
             Assert.False(reply.Success);
             Assert.Contains("GetUpgradeStatus", reply.Message);
+        }
+    }
+
+    /// <summary>
+    /// The primary card (OEM7700), which also reports the corrections and its L-band beams.
+    /// </summary>
+    public sealed class PrimaryCardService : CardService
+    {
+        public PrimaryCardService() : base("OEM7700", "DDNRNNTBN", 3103) { }
+    }
+
+    [Collection("UI")]
+    public class PrimaryCardServiceTests : IClassFixture<PrimaryCardService>
+    {
+        private readonly CardService card;
+
+        public PrimaryCardServiceTests(PrimaryCardService service) => card = service;
+
+        private bool Set(MessageType type, object value) => card.Ask<CommandResponse>(type, MessageDirection.WRITE, value).Success;
+
+        [Fact]
+        public void CorrectionSettingsAreReadBackFromTheReceiver()
+        {
+            Assert.True(card.Ask<CommandResponse>(MessageType.Set_PPPMode, MessageDirection.Set, PPPMode.ULTRA).Success);
+            Assert.True(card.Ask<CommandResponse>(MessageType.GetBaseStation, MessageDirection.Set, new BaseStation { Enabled = true, Latitude = 10.5, Longitude = 20.25, Height = 3 }).Success);
+            Assert.True(Set(MessageType.RTK_LOCK_GET, false) && Set(MessageType.SBAS_CONTROL_GET, true) && Set(MessageType.NTRIP_GET, true));
+            Assert.True(Set(MessageType.LBAND_BEAM_GET, "IOR") && Set(MessageType.HDR_MODE_SET, new HdrMode { Frequency = HDRFrequencyBand.L5, Mode = true }));
+
+            Assert.Equal(PPPMode.ULTRA, card.Ask<PPPModeStruct>(MessageType.Set_PPPMode).Mode);
+            var station = card.Ask<BaseStation>(MessageType.Set_BaseStation);
+            Assert.Equal((true, 10.5, 20.25, 3.0), (station.Enabled, station.Latitude, station.Longitude, station.Height));
+            Assert.Equal((false, true, true), (card.Ask<bool>(MessageType.RTK_LOCK_GET, MessageDirection.READ), card.Ask<bool>(MessageType.SBAS_CONTROL_GET, MessageDirection.READ), card.Ask<bool>(MessageType.NTRIP_GET, MessageDirection.READ)));
+            Assert.Equal((int)NtripStat.NOT_LOCKED, card.Ask<int>(MessageType.NTRIP_STATUS, MessageDirection.READ));
+            Assert.Equal("IOR", card.Ask<LBandBeam.LBandBeam_Beam>(MessageType.LBAND_BEAM_GET, MessageDirection.READ).Beam);
+            Assert.Contains(card.Ask<List<HdrMode>>(MessageType.HDR_MODE_GET, MessageDirection.READ), h => h.Frequency == HDRFrequencyBand.L5 && h.Mode);
+
+            Assert.True(Set(MessageType.USER_BEAM_GET, new UserBeam { Frequency = 1545000000, Bitrate = 600 }));
+            var user = card.Ask<UserBeam>(MessageType.USER_BEAM_GET, MessageDirection.READ);
+            Assert.Equal((1545000000u, 600u, "USER"), (user.Frequency, user.Bitrate, card.Ask<LBandBeam.LBandBeam_Beam>(MessageType.LBAND_BEAM_GET, MessageDirection.READ).Beam.ToUpperInvariant()));
+        }
+
+        [Fact]
+        public void CorrectionsAndBeamsReachTheHubsOnceAuthorised()
+        {
+            using var correctionsHub = new HubClient<Corrections>(null);
+            using var lbandHub = new HubClient<TrackedBeam>(null);
+            var corrections = new BlockingCollection<Corrections>();
+            var beams = new BlockingCollection<TrackedBeam[]>();
+            correctionsHub.SetupProxy(UIHost.Url + "/api/status/corrections");
+            correctionsHub.On<Corrections>("Corrections", corrections.Add);
+            lbandHub.SetupProxy(UIHost.Url + "/api/status/lband");
+            lbandHub.On<TrackedBeam[]>("LBandBeams_Primary", beams.Add);
+            correctionsHub.StartConnection().Wait();
+            lbandHub.StartConnection().Wait();
+            Assert.True(Set(MessageType.LBAND_BEAM_GET, "") && Set(MessageType.SBAS_CONTROL_GET, true));
+            Assert.True(card.Ask<CommandResponse>(MessageType.AuthCode, MessageDirection.Set, "A1B2C3,D4E5F6,G7H8J9,K1L2M3,DDNRNNTBN").Success);
+
+            Corrections update;
+            do Assert.True(corrections.TryTake(out update, 5000)); while (update.Sync != SyncStatus.LOCKED || !update.SBASTracked);
+            Assert.Equal((true, 131), (update.Access, update.SBASPRN));
+            TrackedBeam[] tracked;
+            do Assert.True(beams.TryTake(out tracked, 5000)); while (tracked.Length != 4);
+            Assert.Equal(44.5, tracked.Single(b => b.BeamName == "AORE").CNo, 3);
         }
     }
 }

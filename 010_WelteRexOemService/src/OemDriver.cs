@@ -39,6 +39,9 @@ namespace WelteRexOemService
         private readonly ConfigState<ErrorStatus> errorStatus;
         private readonly ConcurrentDictionary<MessageID, TaskCompletionSource<NBFMessage>> logsAwaited = new ConcurrentDictionary<MessageID, TaskCompletionSource<NBFMessage>>();
         private Rx.LorlerixBestSolution bestSolution;
+        private Rx.LorlerixTrackStat trackStat;
+        private Rx.RTKSource rtkSource;
+        private readonly ConcurrentDictionary<string, Queue<float>> beamStrengths = new ConcurrentDictionary<string, Queue<float>>();
         private string luaVersion = string.Empty;
         private bool ready;
 
@@ -107,9 +110,18 @@ namespace WelteRexOemService
             foreach (var log in new[] { "VERSIONB ONCE", "LORLERIXINFOB ONCE", "RXSTATUSB ONCE" })
                 await sender.SendLogMessage($"LOG {port} {log}");
             // The two GNSS cards report their position and satellites at the update rate.
+            // The primary card its corrections, the primary and L-band cards their beams.
+            var logs = new List<string>();
             if (_cardType != CardType.OEM7600_2)
-                foreach (var log in new[] { "LORLERIXBESTSOLUTIONB", "LORLERIXTRACKSTATB" })
-                    await sender.SendLogMessage($"LOG {port} {log} ONTIME {1.0 / Math.Max(1, _config.Configuration.UpdateRate)}");
+                logs.AddRange(new[] { "LORLERIXBESTSOLUTIONB", "LORLERIXTRACKSTATB" });
+            if (_cardType == CardType.OEM7700)
+                logs.Add("LORLERIXSTATUSB");
+            if (_cardType != CardType.OEM7600_1)
+                logs.AddRange(new[] { "LBANDTRACKSTATB", "LORLERIXDECODERSTATUSB" });
+            foreach (var log in logs)
+                await sender.SendLogMessage($"LOG {port} {log} ONTIME {1.0 / Math.Max(1, _config.Configuration.UpdateRate)}");
+            if (_cardType == CardType.OEM7700)
+                await sender.SendLogMessage($"LOG {port} RTKSOURCEB ONCE");
         }
 
         /// <summary>
@@ -172,6 +184,39 @@ namespace WelteRexOemService
 
         private CommandResponse Set(string command) => sender.SendMessage(command).Result;
 
+        private CommandResponse SetRtkSource(bool enabled)
+        {
+            var response = Set(enabled ? "RTKSOURCE AUTO ANY" : "RTKSOURCE NONE");
+            sender.SendLogMessage($"LOG {_config.Configuration.DataRspPort} RTKSOURCEB ONCE").Wait();
+            return response;
+        }
+
+        /// <summary>
+        /// Locked while the solution uses the RTK corrections NTRIP brings; unknown while NTRIP is off.
+        /// </summary>
+        private object ReadNtripStatus()
+        {
+            var client = ReadSetting(MessageID.NTRIPConfig, m => new Rx.NTRIPConfig(m).type == Rx.NTRIPConfig.Type.Client);
+            if (!(client is bool enabled))
+                return client;
+            var solution = bestSolution?.solution;
+            return (int)(!enabled ? NtripStat.UNKNOWN
+                : solution == Rx.LorlerixBestSolution.SolutionType.RTK || solution == Rx.LorlerixBestSolution.SolutionType.INS_RTK ? NtripStat.LOCKED : NtripStat.NOT_LOCKED);
+        }
+
+        private object ReadHdrModes()
+        {
+            var entries = new Rx.RxConfig(ReadLog(MessageID.RxConfig, "RXCONFIGB")).GetMessages(MessageID.ITFrontEndMode).Select(m => new Rx.ITFrontEndMode(m));
+            return entries.Select(e => new HdrMode { Frequency = (HDRFrequencyBand)(int)e.frequency, Mode = e.mode == Rx.ITFrontEndMode.FrontEndMode.HDR, CardType = _cardType }).ToList();
+        }
+
+        /// <summary>
+        /// Where the correction radios feed the primary card: the UHF radio on COM6 (the UI's
+        /// monitoring port), the MF beacon on COM2.
+        /// </summary>
+        private CommandResponse SetCorrectionInput(string port, string protocol, bool installed) =>
+            Set($"INTERFACEMODE {port} {(installed ? protocol : "NONE")} NONE OFF");
+
         /// <summary>
         /// The receiver's PTP state as the UI's PtpStatus number.
         /// </summary>
@@ -201,6 +246,18 @@ namespace WelteRexOemService
                         break;
                     case MessageID.LorlerixTrackStat:
                         Update(new Rx.LorlerixTrackStat(message));
+                        break;
+                    case MessageID.RTKSource:
+                        rtkSource = new Rx.RTKSource(message);
+                        break;
+                    case MessageID.LorlerixStatus:
+                        Update(new Rx.LorlerixStatus(message));
+                        break;
+                    case MessageID.LBandTrackStat:
+                        Update(new Rx.LBandTrackStat(message));
+                        break;
+                    case MessageID.LorlerixDecoderStatus:
+                        Update(new Rx.LorlerixDecoderStatus(message));
                         break;
                     case MessageID.Version:
                         Update(new Version(message));
@@ -284,6 +341,9 @@ namespace WelteRexOemService
                 UTCTime = solution.utcOffset.GetDateTime(message),
                 TwoDStdDev = Math.Sqrt(solution.latitudeStdDev * solution.latitudeStdDev + solution.longitudeStdDev * solution.longitudeStdDev),
                 INSAided = type.StartsWith("INS"),
+                RTKAvailable = type.EndsWith("RTK"),
+                DGNSSAvailable = type.EndsWith("Differential") || type.EndsWith("SBAS"),
+                PPPAvailable = type.EndsWith("Ultra") || type.EndsWith("Apex"),
                 RTKId = solution.stations.FirstOrDefault(),
                 VerticalSD = solution.heightStdDev,
             };
@@ -296,6 +356,7 @@ namespace WelteRexOemService
         /// </summary>
         private void Update(Rx.LorlerixTrackStat trackStat)
         {
+            this.trackStat = trackStat;
             var used = bestSolution?.constellationsUsed ?? new List<Rx.LorlerixBestSolution.Constellation>();
             Sats Count(Rx.LorlerixTrackStat.Constellation constellation)
             {
@@ -318,6 +379,56 @@ namespace WelteRexOemService
                 PDOP = trackStat.pdop,
             };
             _hubClients[1].Send(_cardType == CardType.OEM7700 ? "UpdateGnss" : "UpdateSecGnss", gnss);
+        }
+
+        /// <summary>
+        /// The correction service's state with the RTK source and the SBAS satellite tracked.
+        /// </summary>
+        private void Update(Rx.LorlerixStatus status)
+        {
+            var solution = bestSolution?.solution.ToString() ?? string.Empty;
+            var sbas = trackStat?.satellites.Where(s => s.constellation == Rx.LorlerixTrackStat.Constellation.SBAS).ToList() ?? new List<Rx.LorlerixTrackStat.Satellite>();
+            var corrections = new Corrections
+            {
+                Access = status.enabled,
+                Sync = (SyncStatus)(int)status.locked,
+                RTKAvailable = solution.EndsWith("RTK"),
+                RTKSourceId = int.TryParse(rtkSource?.id, out var id) ? id : 0,
+                RTKCorrectionLatency = solution.EndsWith("RTK") ? bestSolution.correctionLatency : 0,
+                SBASTracked = sbas.Count > 0,
+                SBASPRN = sbas.Select(s => s.svid).FirstOrDefault(),
+                SBASSignalStrength = sbas.SelectMany(s => s.signals).Select(s => (double)s.signalToNoise).DefaultIfEmpty().Max(),
+            };
+            _hubClients[2].Send("UpdateCorrections", corrections);
+        }
+
+        /// <summary>
+        /// Each beam's signal strength is averaged over its last ten reports.
+        /// </summary>
+        private void Update(Rx.LBandTrackStat trackStat)
+        {
+            foreach (var beam in trackStat.beams)
+            {
+                var strengths = beamStrengths.GetOrAdd(beam.beamName, _ => new Queue<float>());
+                lock (strengths)
+                {
+                    strengths.Enqueue(beam.signalStrength);
+                    while (strengths.Count > 10) strengths.Dequeue();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The beams the decoder reports, with their averaged signal strength.
+        /// </summary>
+        private void Update(Rx.LorlerixDecoderStatus status)
+        {
+            var beams = status.Beams.Select(b =>
+            {
+                var strengths = beamStrengths.GetOrAdd(b.beamName, _ => new Queue<float>());
+                lock (strengths) return new TrackedBeam(_cardType, b.beamName, strengths.Count > 0 ? Helpers.AvgData(strengths) : 0);
+            }).ToArray();
+            _hubClients[3].Send(_cardType == CardType.OEM7700 ? "UpdateLbandPrimary" : "UpdateLbandSecondary", beams);
         }
 
         private async Task<CommandResponse> FactoryReset()
@@ -345,7 +456,7 @@ namespace WelteRexOemService
             try
             {
                 var request = new Message(message);
-                var read = request.Direction == MessageDirection.Request;
+                var read = request.Direction == MessageDirection.Request || request.Direction == MessageDirection.READ;
                 switch (request.Type)
                 {
                     case MessageType.PpsControl when read:
@@ -400,6 +511,60 @@ namespace WelteRexOemService
                         return Set($"PTPTIMESCALE {(Rx.TimeScaleEnum)request.Data.Convert<int>()}");
                     case MessageType.GetPtpStatus:
                         return ReadPtpStatus();
+                    case MessageType.Set_PPPMode when read:
+                        return ReadSetting(MessageID.PPPSource, m => new PPPModeStruct { Mode = Enum.Parse<PPPMode>(new Rx.PPPSource(m).source.ToString(), true), CardType = _cardType });
+                    case MessageType.Set_PPPMode:
+                        return Set($"PPPSOURCE {request.Data.Convert<PPPMode>()}");
+                    case MessageType.Set_BaseStation when read:
+                        return ReadSetting(MessageID.Fix, m =>
+                        {
+                            var fix = new Rx.Fix(m);
+                            return new BaseStation { Enabled = fix.type == Rx.Fix.Type.Position, Latitude = fix.latitude ?? 0, Longitude = fix.longitude ?? 0, Height = fix.height ?? 0 };
+                        });
+                    case MessageType.GetBaseStation when !read:
+                        var station = request.Data.Convert<BaseStation>();
+                        return Set(station.Enabled ? FormattableString.Invariant($"FIX POSITION {station.Latitude} {station.Longitude} {station.Height}") : "FIX NONE");
+                    case MessageType.RTK_LOCK_GET when read:
+                        return ReadSetting(MessageID.RTKSource, m => new Rx.RTKSource(m).type != Rx.RTKSource.Type.NONE);
+                    case MessageType.RTK_LOCK_GET:
+                        return SetRtkSource(request.Data.Convert<bool>());
+                    case MessageType.SBAS_CONTROL_GET when read:
+                        return ReadSetting(MessageID.SBASControl, m => new Rx.SBASControl(m).enabled);
+                    case MessageType.SBAS_CONTROL_GET:
+                        return Set($"SBASCONTROL {(request.Data.Convert<bool>() ? "ENABLE" : "DISABLE")} AUTO 0 NONE");
+                    case MessageType.NTRIP_GET when read:
+                        return ReadSetting(MessageID.NTRIPConfig, m => new Rx.NTRIPConfig(m).type == Rx.NTRIPConfig.Type.Client);
+                    case MessageType.NTRIP_GET:
+                        return Set($"NTRIPCONFIG NCOM1 {(request.Data.Convert<bool>() ? "CLIENT V2" : "DISABLED")}");
+                    case MessageType.NTRIP_STATUS:
+                        return ReadNtripStatus();
+                    case MessageType.LBAND_BEAM_GET when read:
+                        return ReadSetting(MessageID.AssignLBandBeam, m =>
+                        {
+                            var beam = new Rx.AssignLBandBeam(m);
+                            return new LBandBeam.LBandBeam_Beam { Beam = beam.mode == Rx.AssignLBandBeam.BeamMode.Manual ? beam.name : beam.mode.ToString().ToUpperInvariant(), CardType = _cardType };
+                        });
+                    case MessageType.LBAND_BEAM_GET:
+                        var name = request.Data.Convert<string>();
+                        return Set(string.IsNullOrEmpty(name) ? "ASSIGNLBANDBEAM AUTO" : $"ASSIGNLBANDBEAM MANUAL {name}");
+                    case MessageType.USER_BEAM_GET when read:
+                        return ReadSetting(MessageID.AssignLBandBeam, m =>
+                        {
+                            var beam = new Rx.AssignLBandBeam(m);
+                            return new UserBeam { Frequency = beam.frequency, Bitrate = beam.baudRate, CardType = _cardType };
+                        });
+                    case MessageType.USER_BEAM_GET:
+                        var userBeam = request.Data.Convert<UserBeam>();
+                        return Set($"ASSIGNLBANDBEAM MANUAL User {userBeam.Frequency} {userBeam.Bitrate} 6000");
+                    case MessageType.HDR_MODE_GET:
+                        return ReadHdrModes();
+                    case MessageType.HDR_MODE_SET:
+                        var hdr = request.Data.Convert<HdrMode>();
+                        return Set($"ITFRONTENDMODE {(Rx.ITFrontEndMode.FrequencyBand)(int)hdr.Frequency} {(hdr.Mode ? "HDR" : "CIC3")}");
+                    case MessageType.MF_INSTALL_SET:
+                        return SetCorrectionInput("COM2", "RTCM", request.Data.Convert<bool>());
+                    case MessageType.HW_INSTALLSTATE_SET:
+                        return SetCorrectionInput("COM6", "RTCMV3", request.Data.Convert<bool>());
                     case MessageType.WelteRexInfoRequest:
                     case MessageType.GetRxInfo:
                         return rxInfo.State;

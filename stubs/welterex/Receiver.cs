@@ -43,8 +43,9 @@ namespace WelteRexReceiver
 
         /// <summary>
         /// The binary form of each setting RXCONFIG reports: its id and, for each argument, the
-        /// enum of 012's decoder or d/f (double/float), u (microseconds, sent as ns), b (ENABLE = 1)
-        /// or 0 (four zero bytes, no argument).
+        /// enum of 012's decoder or d/f (double/float), n (uint), u (microseconds, sent as ns),
+        /// b (ENABLE = 1), s4/s8 (fixed string), z (null-ended string padded to 4 bytes) or 0 (four
+        /// zero bytes, no argument). Missing trailing arguments are 0 or empty.
         /// </summary>
         private static readonly Dictionary<string, (MessageID Id, object[] Args)> encodings = new Dictionary<string, (MessageID, object[])>
         {
@@ -58,7 +59,20 @@ namespace WelteRexReceiver
             ["PTPMODE"] = (MessageID.PTPMode, new object[] { typeof(PtpModeEnum) }),
             ["PTPPROFILE"] = (MessageID.PTPProfile, new object[] { typeof(PtpProfileEnum) }),
             ["PTPTIMESCALE"] = (MessageID.PTPTimeScale, new object[] { typeof(TimeScaleEnum) }),
+            ["PPPSOURCE"] = (MessageID.PPPSource, new object[] { typeof(PPPSource.SourceID) }),
+            ["FIX"] = (MessageID.Fix, new object[] { typeof(Fix.Type), 'd', 'd', 'd' }),
+            ["RTKSOURCE"] = (MessageID.RTKSource, new object[] { typeof(RTKSource.Type), "s4" }),
+            ["SBASCONTROL"] = (MessageID.SBASControl, new object[] { 'b', typeof(SBASControl.System), 'n', typeof(SBASControl.TestMode) }),
+            ["NTRIPCONFIG"] = (MessageID.NTRIPConfig, new object[] { typeof(PhysicalPort), typeof(NTRIPConfig.Type), typeof(NTRIPConfig.Protocol), 'z', 'z', 'z', 'z', typeof(NTRIPConfig.Bind) }),
+            ["ASSIGNLBANDBEAM"] = (MessageID.AssignLBandBeam, new object[] { typeof(AssignLBandBeam.BeamMode), "s8", 'n', 'n', 'n' }),
+            ["ITFRONTENDMODE"] = (MessageID.ITFrontEndMode, new object[] { typeof(ITFrontEndMode.FrequencyBand), typeof(ITFrontEndMode.FrontEndMode) }),
         };
+
+        /// <summary>
+        /// The L-band beams in view: name, frequency (Hz), baud rate and signal strength (dB-Hz).
+        /// </summary>
+        private static readonly (string Name, uint Frequency, ushort Baud, float CNo)[] beams =
+            { ("AORE", 1545865000, 1200, 44.5f), ("AORW", 1545845000, 1200, 41.0f), ("IOR", 1545905000, 1200, 39.5f), ("POR", 1545885000, 600, 37.0f) };
 
         public Receiver(string model, uint serial)
         {
@@ -74,18 +88,21 @@ namespace WelteRexReceiver
         {
             settings.Clear();
             var defaults = new[] { "PPSCONTROL ENABLE POSITIVE 1.0 1000", "ELEVATIONCUTOFF ALL 5", "SETTIMEBASE GPS ON", "HEADINGOFFSET 0 0",
-                "MOVINGBASESTATION DISABLE", "RAIMMODE DEFAULT", "PTPMODE DISABLE", "PTPPROFILE PTP_UDP", "PTPTIMESCALE PTP_TIME" };
+                "MOVINGBASESTATION DISABLE", "RAIMMODE DEFAULT", "PTPMODE DISABLE", "PTPPROFILE PTP_UDP", "PTPTIMESCALE PTP_TIME",
+                "PPPSOURCE AUTO", "FIX NONE", "RTKSOURCE AUTO ANY", "SBASCONTROL DISABLE AUTO 0 NONE", "NTRIPCONFIG NCOM1 DISABLED", "ASSIGNLBANDBEAM AUTO",
+                "ITFRONTENDMODE L1 CIC3", "ITFRONTENDMODE L2 CIC3", "ITFRONTENDMODE LBAND CIC3", "ITFRONTENDMODE L5 CIC3" };
             foreach (var command in defaults.Concat(Enum.GetNames<TrackSignal.SINGLESIGNAL>().Select(n => $"TRACKSIGNAL {n} ENABLE")))
                 settings[Key(command.Split(' '))] = command;
         }
 
         /// <summary>
-        /// A setting is kept under its keyword; each signal's tracking is a setting of its own.
+        /// A setting is kept under its keyword; each signal's tracking, each band's front end and
+        /// each port's interface mode is a setting of its own.
         /// </summary>
         private static string Key(string[] words)
         {
             var keyword = words[0].ToUpperInvariant();
-            return keyword == "TRACKSIGNAL" && words.Length > 1 ? keyword + " " + words[1].ToUpperInvariant() : keyword;
+            return new[] { "TRACKSIGNAL", "ITFRONTENDMODE", "INTERFACEMODE" }.Contains(keyword) && words.Length > 1 ? keyword + " " + words[1].ToUpperInvariant() : keyword;
         }
 
         /// <summary>
@@ -256,8 +273,8 @@ namespace WelteRexReceiver
                 case "FRESET":
                     lock (mutex)
                     {
+                        // The auth code survives a factory reset.
                         FactorySettings();
-                        authCode = null;
                         // A factory reset clears the almanac (receiver status bit 18).
                         status |= 1u << 18;
                     }
@@ -321,6 +338,12 @@ namespace WelteRexReceiver
                 case "LORLERIXBESTSOLUTIONB": return BestSolution;
                 case "LORLERIXTRACKSTATB": return TrackStat;
                 case "PTPDELTATIMEB": return PtpDeltaTime;
+                case "LORLERIXSTATUSB": return LorlerixStatus;
+                case "LBANDTRACKSTATB": return LBandTrackStat;
+                case "LORLERIXDECODERSTATUSB": return DecoderStatus;
+                // A setting's own log (RTKSOURCEB) is its RXCONFIG entry.
+                case string log when log.EndsWith("B") && encodings.ContainsKey(log.TrimEnd('B')) && Setting(log.TrimEnd('B')) != null:
+                    return () => Frame(Encode(Setting(log.TrimEnd('B'))));
                 default: return null;
             }
         }
@@ -384,16 +407,19 @@ namespace WelteRexReceiver
             foreach (var arg in encoding.Args)
             {
                 if (arg is '0') { body.Long(0); continue; }
-                if (!given.MoveNext()) throw new ArgumentException("Too few arguments");
-                var word = given.Current;
+                var present = given.MoveNext();
+                var word = present ? given.Current : "0";
                 var number = System.Globalization.CultureInfo.InvariantCulture;
                 // An enum argument is its member's name, or the start of it (ENABLE for Enabled).
                 if (arg is Type type)
-                    body.Long((int)(Enum.GetNames(type).FirstOrDefault(n => n.Equals(word, StringComparison.OrdinalIgnoreCase))
+                    body.Long(!present ? 0 : (int)(Enum.GetNames(type).FirstOrDefault(n => n.Equals(word, StringComparison.OrdinalIgnoreCase))
                         is string name ? Enum.Parse(type, name) : Enum.Parse(type, Enum.GetNames(type).First(n => n.StartsWith(word, StringComparison.OrdinalIgnoreCase)))));
                 else if (arg is 'd') body.Double(double.Parse(word, number));
                 else if (arg is 'f') body.Float(float.Parse(word, number));
+                else if (arg is 'n') body.ULong(uint.Parse(word, number));
                 else if (arg is 'u') body.ULong(uint.Parse(word, number) * 1000);
+                else if (arg is "s4" || arg is "s8") body.FixedString(present ? word : "", arg is "s4" ? 4 : 8);
+                else if (arg is 'z') body.FixedString(present ? word : "", ((present ? word.Length : 0) / 4 + 1) * 4);
                 else body.Long(word.Equals("ENABLE", StringComparison.OrdinalIgnoreCase) ? 1 : 0);
             }
             return body;
@@ -405,14 +431,19 @@ namespace WelteRexReceiver
         }
 
         /// <summary>
-        /// The held position with every satellite used; the heading is the set heading offset.
+        /// The held position with every satellite used; the heading is the set heading offset. The
+        /// solution is PPP once authorised with a PPP source and a beam, else SBAS when enabled.
         /// </summary>
         private byte[] BestSolution()
         {
             var satellites = Satellites.ToList();
             var dop = Dop(satellites.Count);
             var offset = Setting("HEADINGOFFSET")?.Split(' ')[1] ?? "0";
-            var body = new BinaryCommand((ushort)MessageID.LorlerixBestSolution).Long((int)LorlerixBestSolution.SolutionType.Standard).Long(0)
+            var ppp = Setting("PPPSOURCE")?.Split(' ')[1].ToUpperInvariant();
+            var solution = Locked() && ppp == "ULTRA" ? LorlerixBestSolution.SolutionType.Ultra
+                : Locked() && (ppp == "APEX" || ppp == "AUTO") ? LorlerixBestSolution.SolutionType.Apex
+                : SbasEnabled() ? LorlerixBestSolution.SolutionType.SBAS : LorlerixBestSolution.SolutionType.Standard;
+            var body = new BinaryCommand((ushort)MessageID.LorlerixBestSolution).Long((int)solution).Long(0)
                 .Double(Position.Latitude).Double(Position.Longitude).Double(Position.Height).Float(-17f).Float(0.03f).Float(0.04f).Float(0.08f);
             for (int i = 0; i < 9; i++) body.Float(0);
             body.Float(0).Float(1f).Float(dop.p).Float(dop.h).Float(dop.v).Float(5f)
@@ -427,9 +458,74 @@ namespace WelteRexReceiver
             return Frame(body.ULong(0));
         }
 
+        private bool SbasEnabled() => Setting("SBASCONTROL")?.Split(' ')[1].ToUpperInvariant() == "ENABLE";
+
+        /// <summary>
+        /// The correction service is locked once authorised and a beam is assigned.
+        /// </summary>
+        private bool Locked()
+        {
+            lock (mutex) return authCode != null && Setting("ASSIGNLBANDBEAM")?.Split(' ')[1].ToUpperInvariant() != "IDLE";
+        }
+
+        /// <summary>
+        /// All beams in view on AUTO, the named one on MANUAL, the user's frequency and baud rate on
+        /// MANUAL User, none when idle.
+        /// </summary>
+        private List<(string Name, uint Frequency, ushort Baud, float CNo)> Beams()
+        {
+            var words = (Setting("ASSIGNLBANDBEAM") ?? "ASSIGNLBANDBEAM IDLE").Split(' ');
+            var mode = words[1].ToUpperInvariant();
+            if (mode == "AUTO") return beams.ToList();
+            if (mode != "MANUAL" || words.Length < 3) return new List<(string, uint, ushort, float)>();
+            if (words[2].Equals("USER", StringComparison.OrdinalIgnoreCase))
+                return new List<(string, uint, ushort, float)> { ("User", words.Length > 3 ? uint.Parse(words[3]) : 0, (ushort)(words.Length > 4 ? uint.Parse(words[4]) : 1200), 35f) };
+            return beams.Where(b => b.Name.Equals(words[2], StringComparison.OrdinalIgnoreCase)).ToList();
+        }
+
+        private byte[] LorlerixStatus()
+        {
+            bool authorised;
+            lock (mutex) authorised = authCode != null;
+            var sync = !authorised ? WelteRex.Messages.LorlerixStatus.Sync.NoSignal : Locked() && Beams().Count > 0 ? WelteRex.Messages.LorlerixStatus.Sync.Locked : WelteRex.Messages.LorlerixStatus.Sync.Searching;
+            return Frame(new BinaryCommand((ushort)MessageID.LorlerixStatus).Long(authorised ? 1 : 0).Long((int)sync));
+        }
+
+        private byte[] LBandTrackStat()
+        {
+            var tracked = Beams();
+            var body = new BinaryCommand((ushort)MessageID.LBandTrackStat).ULong((uint)tracked.Count);
+            foreach (var beam in tracked)
+            {
+                body.FixedString(beam.Name, 8).ULong(beam.Frequency).UShort(beam.Baud).UShort(0).UShort(3 | 64 | 128).UShort(0)
+                    .Float(0).Float(beam.CNo).Float(0.5f).Float(60).ULong(0).ULong(0).ULong(0).ULong(0).ULong(0).Float(0);
+            }
+            return Frame(body);
+        }
+
+        private byte[] DecoderStatus()
+        {
+            bool authorised;
+            lock (mutex) authorised = authCode != null;
+            var tracked = Beams();
+            var body = new BinaryCommand((ushort)MessageID.LorlerixDecoderStatus).ULong((uint)tracked.Count);
+            foreach (var beam in tracked)
+            {
+                body.FixedString(beam.Name, 8).Long((int)(authorised ? LorlerixDecoderStatus.SyncState.LOCKED : LorlerixDecoderStatus.SyncState.SEARCH))
+                    .ULong(0).Long((int)LorlerixDecoderStatus.CommPort.NOPORT).UShort(0).UShort(0);
+            }
+            return Frame(body);
+        }
+
         private byte[] TrackStat()
         {
             var satellites = Satellites.ToList();
+            // With SBAS on, the SBAS satellite set (or the first of the system) is tracked too.
+            if (SbasEnabled())
+            {
+                var prn = Setting("SBASCONTROL").Split(' ').Skip(3).FirstOrDefault() ?? "0";
+                satellites.Add((LorlerixTrackStat.Constellation.SBAS, prn == "0" ? 131 : int.Parse(prn)));
+            }
             var dop = Dop(satellites.Count);
             var body = new BinaryCommand((ushort)MessageID.LorlerixTrackStat).Float(dop.p).Float(dop.h).Float(dop.v).ULong((uint)satellites.Count);
             foreach (var (constellation, svid) in satellites)

@@ -302,18 +302,5 @@ namespace WelteRexOemService.Utils
                     return SystemHealthState.Red;
             }
         }
-
-        public static float AvgData(Queue<float> collection)
-        {
-            var avg = 0f;
-
-            foreach (var item in collection)
-            {
-                avg += item;
-            }
-
-            // An empty queue gives 0/0, which is NaN, rather than throwing.
-            return avg / collection.Count;
-        }
     }
 }

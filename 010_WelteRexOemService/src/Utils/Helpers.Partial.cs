@@ -1,6 +1,7 @@
 namespace WelteRexOemService.Utils
 {
     using System;
+    using System.Collections.Generic;
     using WelteRex;
 
     public static partial class Helpers
@@ -16,6 +17,19 @@ namespace WelteRexOemService.Utils
                                 - TimeSpan.FromSeconds(utcOffset);
 
             return baseTime + timeSinceBase;
+        }
+
+        public static float AvgData(Queue<float> collection)
+        {
+            var avg = 0f;
+
+            foreach (var item in collection)
+            {
+                avg += item;
+            }
+
+            // An empty queue gives 0/0, which is NaN, rather than throwing.
+            return avg / collection.Count;
         }
     }
 }
