@@ -44,7 +44,7 @@ namespace Tests
             {
                 Version = "test",
                 Configuration = new Configuration { DeviceType = card, HostAddress = "127.0.0.1", CtrlPort = port, CtrlRspPort = "ICOM1", DataPort = port + 1, DataRspPort = "ICOM2" },
-                HubUrls = new HubUrls { Position = status + "position", Gnss = status + "gnss", Corrections = status + "corrections", LBand = status + "lband", Ins = hub, Interference = hub, Notification = hub },
+                HubUrls = new HubUrls { Position = status + "position", Gnss = status + "gnss", Corrections = status + "corrections", LBand = status + "lband", Ins = status + "ins", Interference = status + "interference", Notification = hub },
             };
             IHubClient Hub() => new HubClient<WelteRexOemService.WelteRexOemService>(null);
             service = new WelteRexOemService.WelteRexOemService(NullLogger<WelteRexOemService.WelteRexOemService>.Instance, null, queue,
@@ -232,6 +232,68 @@ namespace Tests
             TrackedBeam[] tracked;
             do Assert.True(beams.TryTake(out tracked, 5000)); while (tracked.Length != 4);
             Assert.Equal(44.5, tracked.Single(b => b.BeamName == "AORE").CNo, 3);
+        }
+
+        [Fact]
+        public void InsAndInterferenceSettingsAreReadBackFromTheReceiver()
+        {
+            Assert.True(card.Ask<CommandResponse>(MessageType.GetIns_Offset, MessageDirection.Set, new INSTranslation { Translation = TRANSLATION_TYPE.USER, Offset = new INSOffset { XOffset = 1, YOffset = -2, ZOffset = 3.5 } }).Success);
+            Assert.True(card.Ask<CommandResponse>(MessageType.GetIns_HeaveFilter, MessageDirection.Set, 35).Success);
+            Assert.True(card.Ask<CommandResponse>(MessageType.InterferenceConfig, MessageDirection.Set, new InterferenceMsg { Frequency = InterferenceConfig.FrequencyTypes.GPSL5, Mode = InterferenceConfig.DataSourcePSDSamples.POSTFILTER }).Success);
+            var filter = new InterferenceFilterDataModel { FilterId = FILTERID.PF1, Frequency = InterferenceConfig.FrequencyTypes.GPSL2, Status = 1, FilterMode = FILTERMODE.NOTCHFILTER, FilterFrequency = 1227.5f, NotchWidth = NOTCHWIDTH.MHZ_1 };
+            Assert.True(card.Ask<CommandResponse>(MessageType.InterferenceFilter, MessageDirection.Set, filter).Success);
+
+            var user = card.Ask<List<INSTranslation>>(MessageType.GetIns_Offset).Single(t => t.Translation == TRANSLATION_TYPE.USER).Offset;
+            Assert.Equal((1.0, -2.0, 3.5), (user.XOffset, user.YOffset, user.ZOffset));
+            Assert.Equal(35, card.Ask<int>(MessageType.GetIns_HeaveFilter));
+            var config = card.Ask<InterferenceConfig>(MessageType.InterferenceConfig);
+            Assert.Equal((InterferenceConfig.FrequencyTypes.GPSL5, InterferenceConfig.DataSourcePSDSamples.POSTFILTER), (config.Frequency, config.Mode));
+            var read = card.Ask<List<InterferenceFilter>>(MessageType.InterferenceFilter).Single(f => f.FilterId == FILTERID.PF1);
+            Assert.Equal((InterferenceConfig.FrequencyTypes.GPSL2, 1, 1227.5f, NOTCHWIDTH.MHZ_1), (read.Frequency, read.Status, read.FilterFrequency, read.NotchWidth));
+            Assert.InRange(read.LastUpdate, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
+        }
+
+        [Fact]
+        public void SpoofingNeedsACalibrationUntilOnePasses()
+        {
+            card.Receiver.Spoofed = true;
+            Assert.Equal(SpoofingStatus.CalibrationRequiredEnum.REQUIRED, card.Ask<SpoofingStatus>(MessageType.SpoofingStatus).CalibrationRequired);
+            Assert.Equal(SpoofingStatus.DetectStatusEnum.NOT_DETECTED, card.Ask<SpoofingStatus>(MessageType.SpoofingStatus).DetectStatus);
+
+            Assert.True(card.Ask<CommandResponse>(MessageType.TestSpoofing, MessageDirection.Set, true).Success && card.Ask<CommandResponse>(MessageType.SpoofingState, MessageDirection.Set).Success);
+
+            var status = card.Ask<SpoofingStatus>(MessageType.SpoofingStatus);
+            Assert.Equal((SpoofingStatus.DetectStatusEnum.DETECTED, SpoofingStatus.CalibrationStatusEnum.INPROGRESS), (status.DetectStatus, status.CalibrationStatus));
+            Thread.Sleep(2100);
+            status = card.Ask<SpoofingStatus>(MessageType.SpoofingStatus);
+            Assert.Equal((SpoofingStatus.CalibrationStatusEnum.PASS, SpoofingStatus.CalibrationRequiredEnum.NOT_REQUIRED), (status.CalibrationStatus, status.CalibrationRequired));
+            Assert.InRange(status.LastSuccessCalibration.Value, DateTime.UtcNow.AddSeconds(-10), DateTime.UtcNow);
+            Assert.True(card.Ask<bool>(MessageType.TestSpoofing));
+        }
+
+        [Fact]
+        public void InsAndInterferenceReachTheHubs()
+        {
+            using var insHub = new HubClient<INS>(null);
+            using var interferenceHub = new HubClient<PsdSample>(null);
+            var ins = new BlockingCollection<INS>();
+            var statuses = new BlockingCollection<InterferenceStatus>();
+            insHub.SetupProxy(UIHost.Url + "/api/status/ins");
+            insHub.On<INS>("InsData", ins.Add);
+            interferenceHub.SetupProxy(UIHost.Url + "/api/status/interference");
+            interferenceHub.On<InterferenceStatus>("InterferenceStatus", statuses.Add);
+            insHub.StartConnection().Wait();
+            interferenceHub.StartConnection().Wait();
+            Assert.True(card.Ask<CommandResponse>(MessageType.InterferenceState, MessageDirection.Set, true).Success && card.Ask<CommandResponse>(MessageType.ResetIns, MessageDirection.Set).Success);
+            card.Receiver.Motion = (3.0, 4.0, 0.75);
+            card.Receiver.Interferences = new List<(InterferenceStatus.RFPath, float, int)> { (InterferenceStatus.RFPath.L2, 1227.6f, 2) };
+
+            INS update;
+            do Assert.True(ins.TryTake(out update, 5000)); while (update.Roll != 3.0 || update.Heave != 0.75);
+            Assert.Equal((IMUState.Warning, INSStatus.ALIGNING), (update.Status, update.INS_DetStatus));
+            InterferenceStatus status;
+            do Assert.True(statuses.TryTake(out status, 5000)); while (status.Interferences.Count == 0);
+            Assert.Equal((InterferenceStatus.RFPath.L2, 1227.6f, 2), (status.Interferences[0].RFPath, status.Interferences[0].CenterFrequency.Value, status.Interferences[0].Severity.Value));
         }
     }
 }

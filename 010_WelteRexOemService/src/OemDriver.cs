@@ -41,6 +41,8 @@ namespace WelteRexOemService
         private Rx.LorlerixBestSolution bestSolution;
         private Rx.LorlerixTrackStat trackStat;
         private Rx.RTKSource rtkSource;
+        private double heave;
+        private readonly ConcurrentDictionary<FILTERID, DateTime> filtersSet = new ConcurrentDictionary<FILTERID, DateTime>();
         private readonly ConcurrentDictionary<string, Queue<float>> beamStrengths = new ConcurrentDictionary<string, Queue<float>>();
         private string luaVersion = string.Empty;
         private bool ready;
@@ -117,7 +119,9 @@ namespace WelteRexOemService
             if (_cardType == CardType.OEM7700)
                 logs.Add("LORLERIXSTATUSB");
             if (_cardType != CardType.OEM7600_1)
-                logs.AddRange(new[] { "LBANDTRACKSTATB", "LORLERIXDECODERSTATUSB" });
+                logs.AddRange(new[] { "LBANDTRACKSTATB", "LORLERIXDECODERSTATUSB", "ITDETECTSTATUSB", "ITPSDFINALB" });
+            if (_cardType == CardType.OEM7700)
+                logs.AddRange(new[] { "INSATTXB", "SYNCHEAVEB", "INSCALSTATUSB" });
             foreach (var log in logs)
                 await sender.SendLogMessage($"LOG {port} {log} ONTIME {1.0 / Math.Max(1, _config.Configuration.UpdateRate)}");
             if (_cardType == CardType.OEM7700)
@@ -184,6 +188,73 @@ namespace WelteRexOemService
 
         private CommandResponse Set(string command) => sender.SendMessage(command).Result;
 
+        private static readonly Dictionary<TRANSLATION_TYPE, Rx.INSConfig.OffsetType> Translations = new Dictionary<TRANSLATION_TYPE, Rx.INSConfig.OffsetType>
+        {
+            [TRANSLATION_TYPE.ANT1] = Rx.INSConfig.OffsetType.Ant1, [TRANSLATION_TYPE.USER] = Rx.INSConfig.OffsetType.User,
+        };
+
+        private object ReadInsTranslations()
+        {
+            var offsets = new Rx.INSConfig(ReadLog(MessageID.INSConfig, "INSCONFIGB")).translations;
+            return offsets.Where(o => Translations.ContainsValue(o.type)).Select(o => new INSTranslation
+            {
+                Translation = Translations.First(t => t.Value == o.type).Key,
+                Offset = new INSOffset { XOffset = o.x, YOffset = o.y, ZOffset = o.z },
+            }).ToList();
+        }
+
+        private object ReadInsRotation()
+        {
+            var rotation = new Rx.INSConfig(ReadLog(MessageID.INSConfig, "INSCONFIGB")).rotations.First(o => o.type == Rx.INSConfig.OffsetType.RBV);
+            return new INSRotation { XRotation = rotation.x, YRotation = rotation.y, ZRotation = rotation.z };
+        }
+
+        /// <summary>
+        /// Spoofing detection from SKDETECTSTATUS (detection on, then detected), the calibration
+        /// from SKCALIBRATESTATUS; a calibration is needed until one passes.
+        /// </summary>
+        private object ReadSpoofingStatus()
+        {
+            var detect = ReadLog(MessageID.SKDetectStatus, "SKDETECTSTATUSB");
+            detect.getEnum();
+            var detected = detect.getEnum() == 1;
+            var calibration = new Rx.SKCalibrateStatus(ReadLog(MessageID.SKCalibrateStatus, "SKCALIBRATESTATUSB"));
+            var passed = calibration.CalibrationStatusSets.Where(c => c.CalibrationResult == Rx.SKCalibrateStatus.CalibRes.PASS).ToList();
+            var status = new SpoofingStatus
+            {
+                DetectStatus = detected ? SpoofingStatus.DetectStatusEnum.DETECTED : SpoofingStatus.DetectStatusEnum.NOT_DETECTED,
+                CalibrationStatus = (SpoofingStatus.CalibrationStatusEnum)(int)calibration.CalibeationResult,
+                CalibrationRequired = passed.Count > 0 ? SpoofingStatus.CalibrationRequiredEnum.NOT_REQUIRED : SpoofingStatus.CalibrationRequiredEnum.REQUIRED,
+            };
+            if (passed.Count > 0)
+                status.LastSuccessCalibration = Helpers.GetDateTime(0, (int)passed.Max(c => c.Timestamp));
+            return status;
+        }
+
+        private InterferenceConfig ReadInterferenceConfig()
+        {
+            var psd = new Rx.ItPSDFinal(ReadLog(MessageID.ITPSDFinal, "ITPSDFINALB"));
+            return new InterferenceConfig { Mode = psd.DataSource, Frequency = psd.Frequency, FftSize = psd.FftSize, TimeAvg = psd.TimeAvgWindow, IntegrationWindow = psd.IntegrationWindow };
+        }
+
+        /// <summary>
+        /// The programmable filters, each with the time this service last set it.
+        /// </summary>
+        private object ReadInterferenceFilters()
+        {
+            var entries = new Rx.RxConfig(ReadLog(MessageID.RxConfig, "RXCONFIGB")).GetMessages(MessageID.ITProgFiltConfig).Select(m => new Rx.ITProgFiltConfig(m));
+            return entries.Select(f => new InterferenceFilter(f.FilterId, f.Frequency, (int)f.Status, f.FilterMode, f.CutOffFreq,
+                filtersSet.GetValueOrDefault(f.FilterId), Helpers.FilterMhz(f.NotchWidth))).ToList();
+        }
+
+        private CommandResponse SetInterferenceFilter(InterferenceFilterDataModel filter)
+        {
+            var response = Set(FormattableString.Invariant($"ITPROGFILTCONFIG {filter.Frequency} {filter.FilterId} {(filter.Status == 1 ? "ENABLE" : "DISABLE")} {filter.FilterMode} {filter.FilterFrequency} {Helpers.FilterMhz(filter.NotchWidth)}"));
+            if (response.Success)
+                filtersSet[filter.FilterId] = DateTime.UtcNow;
+            return response;
+        }
+
         private CommandResponse SetRtkSource(bool enabled)
         {
             var response = Set(enabled ? "RTKSOURCE AUTO ANY" : "RTKSOURCE NONE");
@@ -237,8 +308,9 @@ namespace WelteRexOemService
         {
             try
             {
+                // The one who asked reads its own copy, as a message keeps its read position.
                 if (logsAwaited.TryRemove(message.messageID, out var awaited))
-                    awaited.TrySetResult(message);
+                    awaited.TrySetResult(new NBFMessage(message.FullMessage.ToArray()));
                 switch (message.messageID)
                 {
                     case MessageID.LorlerixBestSolution:
@@ -258,6 +330,23 @@ namespace WelteRexOemService
                         break;
                     case MessageID.LorlerixDecoderStatus:
                         Update(new Rx.LorlerixDecoderStatus(message));
+                        break;
+                    case MessageID.SYNCHEAVE:
+                        heave = new Rx.SyncHeave(message).Heave;
+                        break;
+                    case MessageID.INSAttX:
+                        Update(new Rx.INSAttX(message));
+                        break;
+                    case MessageID.INSCalStatus:
+                        Update(new Rx.INSCalStatus(message));
+                        break;
+                    case MessageID.ITDetectStatus:
+                        _hubClients[5].Send("UpdateInterferenceStatus", new InterferenceStatus(new Rx.ItDetectStatus(message).Interferences));
+                        break;
+                    case MessageID.ITPSDFinal:
+                        var psd = new Rx.ItPSDFinal(message);
+                        var config = new InterferenceConfig { Mode = psd.DataSource, Frequency = psd.Frequency, FftSize = psd.FftSize, TimeAvg = psd.TimeAvgWindow, IntegrationWindow = psd.IntegrationWindow };
+                        _hubClients[5].Send("UpdateInterferencePsdSample", new PsdSample { CardType = _cardType, InterferenceStatus = config, FrequencyStart = psd.FrequencyStart, ResolutionBandwidth = psd.ResolutionBandwidth, Samples = psd.PowerSpectralDensitySamples });
                         break;
                     case MessageID.Version:
                         Update(new Version(message));
@@ -431,6 +520,32 @@ namespace WelteRexOemService
             _hubClients[3].Send(_cardType == CardType.OEM7700 ? "UpdateLbandPrimary" : "UpdateLbandSecondary", beams);
         }
 
+        /// <summary>
+        /// The INS is good while its solution is, a warning while it aligns or converges, else bad.
+        /// </summary>
+        private void Update(Rx.INSAttX attitude)
+        {
+            var state = attitude.Status == INSStatus.SOLUTION_GOOD ? IMUState.Good
+                : attitude.Status == INSStatus.INACTIVE || attitude.Status == INSStatus.SOLUTION_FREE ? IMUState.Bad : IMUState.Warning;
+            _hubClients[4].Send("UpdateIns", new INS { Status = state, Pitch = attitude.Pitch, Roll = attitude.Roll, Heading = attitude.Heading, Heave = heave, INS_DetStatus = attitude.Status });
+        }
+
+        private void Update(Rx.INSCalStatus calibration)
+        {
+            var status = calibration.SourceStatus == Rx.SOURCESTATUS.CALIBRATING ? LEVERARMCALIBSTATUS.IN_PROGRESS
+                : calibration.SourceStatus == Rx.SOURCESTATUS.CALIBRATED ? LEVERARMCALIBSTATUS.COMPLETED
+                : calibration.SourceStatus == Rx.SOURCESTATUS.INSUFFICIENT_SPEED || calibration.SourceStatus == Rx.SOURCESTATUS.HIGH_ROTATION ? LEVERARMCALIBSTATUS.FAILURE
+                : LEVERARMCALIBSTATUS.NOT_STARTED;
+            _hubClients[4].Send("UpdateLeverArmCalib", new LeverArm
+            {
+                OffsetType = Enum.Parse<OFFSETTYPE>(calibration.OffsetType.ToString()),
+                AxisXOffset = calibration.XAxisOffset, AxisYOffset = calibration.YAxisOffset, AxisZOffset = calibration.ZAxisOffset,
+                XUncertainty = calibration.XUncertainty, YUncertainty = calibration.YUncertainty, ZUncertainty = calibration.ZUncertainty,
+                Status = status,
+                CalibrationCount = (int)calibration.CalibrationCount,
+            });
+        }
+
         private async Task<CommandResponse> FactoryReset()
         {
             var response = await sender.SendMessage("FRESET", 10000, false);
@@ -565,6 +680,48 @@ namespace WelteRexOemService
                         return SetCorrectionInput("COM2", "RTCM", request.Data.Convert<bool>());
                     case MessageType.HW_INSTALLSTATE_SET:
                         return SetCorrectionInput("COM6", "RTCMV3", request.Data.Convert<bool>());
+                    case MessageType.GetIns_Offset when read:
+                        return ReadInsTranslations();
+                    case MessageType.GetIns_Offset:
+                        var translation = request.Data.Convert<INSTranslation>();
+                        return Set(FormattableString.Invariant($"SETINSTRANSLATION {translation.Translation} {translation.Offset.XOffset} {translation.Offset.YOffset} {translation.Offset.ZOffset}"));
+                    case MessageType.GetIns_Rotation when read:
+                        return ReadInsRotation();
+                    case MessageType.GetIns_Rotation:
+                        var rotation = request.Data.Convert<INSRotation>();
+                        return Set(FormattableString.Invariant($"SETINSROTATION RBV {rotation.XRotation} {rotation.YRotation} {rotation.ZRotation}"));
+                    case MessageType.GetIns_HeaveFilter when read:
+                        return ReadSetting(MessageID.SetHeaveWindow, m => new Rx.SetHeaveWindow(m).FilterLength);
+                    case MessageType.GetIns_HeaveFilter:
+                        return Set($"SETHEAVEWINDOW {request.Data.Convert<int>()}");
+                    case MessageType.ResetIns:
+                        return Set("INSCOMMAND RESET");
+                    case MessageType.GetCaliOffset:
+                        var calibration = request.Data.Convert<LeverArmCalibration>();
+                        return Set($"INSCALIBRATE {calibration.Offset} {calibration.Trigger}");
+                    case MessageType.TestSpoofing when read:
+                        return new Rx.SKDetectConfig(ReadLog(MessageID.SKDetectStatus, "SKDETECTSTATUSB")).Configuration;
+                    case MessageType.TestSpoofing:
+                        return Set($"SKDETECTCONFIG {(request.Data.Convert<bool>() ? "ENABLE" : "DISABLE")}");
+                    case MessageType.SpoofingStatus:
+                        return ReadSpoofingStatus();
+                    case MessageType.SpoofingState:
+                        return Set("SKCALIBRATE START");
+                    case MessageType.InterferenceState when read:
+                        return ReadSetting(MessageID.ITDetectConfig, m => new Rx.ITDetectConfig(m).RFPath != Rx.ITDetectConfig.RFPathEnum.NONE);
+                    case MessageType.InterferenceState:
+                        return Set($"ITDETECTCONFIG {(request.Data.Convert<bool>() ? "ALL" : "NONE")}");
+                    case MessageType.InterferenceConfig when read:
+                        return ReadInterferenceConfig();
+                    case MessageType.InterferenceConfig:
+                        var interference = request.Data.Convert<InterferenceMsg>();
+                        return Set($"ITPSDDETECT {interference.Mode} {interference.Frequency}");
+                    case MessageType.InterferenceFilter when read:
+                        return ReadInterferenceFilters();
+                    case MessageType.InterferenceFilter:
+                        return SetInterferenceFilter(request.Data.Convert<InterferenceFilterDataModel>());
+                    case MessageType.InterferenceFilterStatus:
+                        return new InterferenceStatus(new Rx.ItDetectStatus(ReadLog(MessageID.ITDetectStatus, "ITDETECTSTATUSB")).Interferences);
                     case MessageType.WelteRexInfoRequest:
                     case MessageType.GetRxInfo:
                         return rxInfo.State;

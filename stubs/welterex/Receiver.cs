@@ -42,6 +42,22 @@ namespace WelteRexReceiver
             .Concat(Enumerable.Range(17, 6).Select(n => (LorlerixTrackStat.Constellation.BEIDOU, n))).ToList();
 
         /// <summary>
+        /// The attitude and heave its INS reports.
+        /// </summary>
+        public (double Roll, double Pitch, double Heave) Motion { get; set; } = (1.5, -0.5, 0.2);
+
+        /// <summary>
+        /// Interferences in view as (RF path, centre frequency MHz, severity 0-3), reported while
+        /// interference detection is on; Spoofed is reported while spoofing detection is on.
+        /// </summary>
+        public List<(Models.InterferenceStatus.RFPath, float, int)> Interferences { get; set; } = new List<(Models.InterferenceStatus.RFPath, float, int)>();
+
+        public bool Spoofed { get; set; }
+
+        private DateTime insReset = DateTime.MinValue, calibrated = DateTime.MinValue;
+        private int calibrations;
+
+        /// <summary>
         /// The binary form of each setting RXCONFIG reports: its id and, for each argument, the
         /// enum of 012's decoder or d/f (double/float), n (uint), u (microseconds, sent as ns),
         /// b (ENABLE = 1), s4/s8 (fixed string), z (null-ended string padded to 4 bytes) or 0 (four
@@ -66,6 +82,9 @@ namespace WelteRexReceiver
             ["NTRIPCONFIG"] = (MessageID.NTRIPConfig, new object[] { typeof(PhysicalPort), typeof(NTRIPConfig.Type), typeof(NTRIPConfig.Protocol), 'z', 'z', 'z', 'z', typeof(NTRIPConfig.Bind) }),
             ["ASSIGNLBANDBEAM"] = (MessageID.AssignLBandBeam, new object[] { typeof(AssignLBandBeam.BeamMode), "s8", 'n', 'n', 'n' }),
             ["ITFRONTENDMODE"] = (MessageID.ITFrontEndMode, new object[] { typeof(ITFrontEndMode.FrequencyBand), typeof(ITFrontEndMode.FrontEndMode) }),
+            ["SETHEAVEWINDOW"] = (MessageID.SetHeaveWindow, new object[] { 'n' }),
+            ["ITDETECTCONFIG"] = (MessageID.ITDetectConfig, new object[] { typeof(ITDetectConfig.RFPathEnum) }),
+            ["ITPROGFILTCONFIG"] = (MessageID.ITProgFiltConfig, new object[] { typeof(Models.InterferenceConfig.FrequencyTypes), typeof(Models.FILTERID), typeof(SWITCHFILTER), typeof(Models.FILTERMODE), 'f', 'f' }),
         };
 
         /// <summary>
@@ -90,7 +109,9 @@ namespace WelteRexReceiver
             var defaults = new[] { "PPSCONTROL ENABLE POSITIVE 1.0 1000", "ELEVATIONCUTOFF ALL 5", "SETTIMEBASE GPS ON", "HEADINGOFFSET 0 0",
                 "MOVINGBASESTATION DISABLE", "RAIMMODE DEFAULT", "PTPMODE DISABLE", "PTPPROFILE PTP_UDP", "PTPTIMESCALE PTP_TIME",
                 "PPPSOURCE AUTO", "FIX NONE", "RTKSOURCE AUTO ANY", "SBASCONTROL DISABLE AUTO 0 NONE", "NTRIPCONFIG NCOM1 DISABLED", "ASSIGNLBANDBEAM AUTO",
-                "ITFRONTENDMODE L1 CIC3", "ITFRONTENDMODE L2 CIC3", "ITFRONTENDMODE LBAND CIC3", "ITFRONTENDMODE L5 CIC3" };
+                "ITFRONTENDMODE L1 CIC3", "ITFRONTENDMODE L2 CIC3", "ITFRONTENDMODE LBAND CIC3", "ITFRONTENDMODE L5 CIC3",
+                "SETINSTRANSLATION ANT1 0 0 0", "SETINSTRANSLATION USER 0 0 0", "SETINSROTATION RBV 0 0 0", "SETHEAVEWINDOW 20", "SKDETECTCONFIG DISABLE",
+                "ITDETECTCONFIG NONE", "ITPSDDETECT OFF GPSL1", "ITPROGFILTCONFIG GPSL1 PF0 DISABLE NONE 0 0", "ITPROGFILTCONFIG GPSL1 PF1 DISABLE NONE 0 0" };
             foreach (var command in defaults.Concat(Enum.GetNames<TrackSignal.SINGLESIGNAL>().Select(n => $"TRACKSIGNAL {n} ENABLE")))
                 settings[Key(command.Split(' '))] = command;
         }
@@ -102,7 +123,9 @@ namespace WelteRexReceiver
         private static string Key(string[] words)
         {
             var keyword = words[0].ToUpperInvariant();
-            return new[] { "TRACKSIGNAL", "ITFRONTENDMODE", "INTERFACEMODE" }.Contains(keyword) && words.Length > 1 ? keyword + " " + words[1].ToUpperInvariant() : keyword;
+            if (keyword == "ITPROGFILTCONFIG" && words.Length > 2)
+                return keyword + " " + words[2].ToUpperInvariant();
+            return new[] { "TRACKSIGNAL", "ITFRONTENDMODE", "INTERFACEMODE", "SETINSTRANSLATION", "SETINSROTATION" }.Contains(keyword) && words.Length > 1 ? keyword + " " + words[1].ToUpperInvariant() : keyword;
         }
 
         /// <summary>
@@ -237,6 +260,21 @@ namespace WelteRexReceiver
                 case "SEND":
                 case "SAVECONFIG":
                     return null;
+                case "INSCOMMAND":
+                    lock (mutex) insReset = DateTime.UtcNow;
+                    return null;
+                case "SKCALIBRATE":
+                    lock (mutex) calibrated = DateTime.UtcNow;
+                    return null;
+                case "INSCALIBRATE":
+                    // A new or added calibration counts; a reset starts the count again.
+                    var trigger = words.Length > 2 ? words[2].ToUpperInvariant() : "NEW";
+                    lock (mutex)
+                    {
+                        calibrations = trigger == "RESET" ? 0 : trigger == "STOP" ? calibrations : calibrations + 1;
+                        settings[keyword] = command;
+                    }
+                    return null;
                 case "RESET":
                     // The receiver restarts: it answers, then drops every connection.
                     ThreadPool.QueueUserWorkItem(_ =>
@@ -341,6 +379,14 @@ namespace WelteRexReceiver
                 case "LORLERIXSTATUSB": return LorlerixStatus;
                 case "LBANDTRACKSTATB": return LBandTrackStat;
                 case "LORLERIXDECODERSTATUSB": return DecoderStatus;
+                case "INSCONFIGB": return InsConfig;
+                case "INSATTXB": return InsAttX;
+                case "SYNCHEAVEB": return () => Frame(new BinaryCommand((ushort)MessageID.SYNCHEAVE).Double(Motion.Heave));
+                case "INSCALSTATUSB": return InsCalStatus;
+                case "SKDETECTSTATUSB": return () => Frame(new BinaryCommand((ushort)MessageID.SKDetectStatus).Long(On("SKDETECTCONFIG") ? 1 : 0).Long(On("SKDETECTCONFIG") && Spoofed ? 1 : 0));
+                case "SKCALIBRATESTATUSB": return SpoofingCalibration;
+                case "ITDETECTSTATUSB": return InterferenceStatus;
+                case "ITPSDFINALB": return PsdFinal;
                 // A setting's own log (RTKSOURCEB) is its RXCONFIG entry.
                 case string log when log.EndsWith("B") && encodings.ContainsKey(log.TrimEnd('B')) && Setting(log.TrimEnd('B')) != null:
                     return () => Frame(Encode(Setting(log.TrimEnd('B'))));
@@ -456,6 +502,112 @@ namespace WelteRexReceiver
                 body.Long((int)constellation.Key).ULong((uint)(mask >> 32)).ULong((uint)mask);
             }
             return Frame(body.ULong(0));
+        }
+
+        private bool On(string keyword) => Setting(keyword)?.Split(' ')[1].ToUpperInvariant() is string state && state != "DISABLE" && state != "NONE" && state != "OFF";
+
+        private static float Number(string word) => float.Parse(word, System.Globalization.CultureInfo.InvariantCulture);
+
+        /// <summary>
+        /// The INS translations and rotations that were set.
+        /// </summary>
+        private byte[] InsConfig()
+        {
+            List<string> translations, rotations;
+            lock (mutex)
+            {
+                translations = settings.Where(s => s.Key.StartsWith("SETINSTRANSLATION")).Select(s => s.Value).ToList();
+                rotations = settings.Where(s => s.Key.StartsWith("SETINSROTATION")).Select(s => s.Value).ToList();
+            }
+            var body = new BinaryCommand((ushort)MessageID.INSConfig).Long(0).UChar(0).UChar(0).UShort(20).Long((int)INSConfig.INSProfile.Marine).Long(0)
+                .Long((int)INSConfig.INSAlignment.Automatic).Long((int)INSConfig.INSFrame.Rover).Long(0).Long(0).UChar(0).UChar(0);
+            for (int i = 0; i < 26; i++) body.UChar(0);
+            foreach (var offsets in new[] { translations, rotations })
+            {
+                body.ULong((uint)offsets.Count);
+                foreach (var words in offsets.Select(o => o.Split(' ')))
+                {
+                    body.Long((int)Enum.Parse<INSConfig.OffsetType>(words[1], true)).Long((int)INSConfig.OffsetFrame.IMUBody)
+                        .Float(Number(words[2])).Float(Number(words[3])).Float(Number(words[4])).Float(0.05f).Float(0.05f).Float(0.05f).Long((int)SourceStatus.FROM_COMMAND);
+                }
+            }
+            return Frame(body);
+        }
+
+        /// <summary>
+        /// The INS aligns for 5 s after a reset, then reports a good solution.
+        /// </summary>
+        private byte[] InsAttX()
+        {
+            bool aligning;
+            lock (mutex) aligning = DateTime.UtcNow - insReset < TimeSpan.FromSeconds(5);
+            var heading = Number(Setting("HEADINGOFFSET")?.Split(' ')[1] ?? "0");
+            return Frame(new BinaryCommand((ushort)MessageID.INSAttX).Long((int)(aligning ? Models.INSStatus.ALIGNING : Models.INSStatus.SOLUTION_GOOD)).Long(0)
+                .Double(Motion.Roll).Double(Motion.Pitch).Double(heading).Double(0).Float(0.1f));
+        }
+
+        private byte[] InsCalStatus()
+        {
+            var words = (Setting("INSCALIBRATE") ?? "INSCALIBRATE ANT1 RESET").Split(' ');
+            var translation = (Setting("SETINSTRANSLATION ANT1") ?? "SETINSTRANSLATION ANT1 0 0 0").Split(' ');
+            int count;
+            lock (mutex) count = calibrations;
+            var status = count == 0 ? SOURCESTATUS.FROM_NVM : words.Length > 2 && words[2].ToUpperInvariant() == "STOP" ? SOURCESTATUS.FROM_COMMAND : SOURCESTATUS.CALIBRATED;
+            return Frame(new BinaryCommand((ushort)MessageID.INSCalStatus).Long((int)Enum.Parse<OFFSETTYPE>(words[1], true))
+                .Float(Number(translation[2])).Float(Number(translation[3])).Float(Number(translation[4])).Float(0.02f).Float(0.02f).Float(0.02f).Long((int)status).ULong((uint)count));
+        }
+
+        /// <summary>
+        /// A calibration is in progress for 2 s after SKCALIBRATE, then passes.
+        /// </summary>
+        private byte[] SpoofingCalibration()
+        {
+            DateTime started;
+            lock (mutex) started = calibrated;
+            var result = started == DateTime.MinValue ? SKCalibrateStatus.CalibRes.NONE
+                : DateTime.UtcNow - started < TimeSpan.FromSeconds(2) ? SKCalibrateStatus.CalibRes.INPROGRESS : SKCalibrateStatus.CalibRes.PASS;
+            var body = new BinaryCommand((ushort)MessageID.SKCalibrateStatus).Long((int)result).Long(0).ULong(result == SKCalibrateStatus.CalibRes.NONE ? 0u : 1u);
+            if (result != SKCalibrateStatus.CalibRes.NONE)
+                body.Long(0).Long((int)SKCalibrateStatus.SpoofingCalibMode.START).Long(0).Long((int)result).ULong((uint)(started - new DateTime(1980, 1, 6)).TotalSeconds);
+            return Frame(body);
+        }
+
+        /// <summary>
+        /// The interferences in view, while detection is on, each as a narrow-band entry with its
+        /// severity in its path's bits.
+        /// </summary>
+        private byte[] InterferenceStatus()
+        {
+            var detected = On("ITDETECTCONFIG") ? Interferences.ToList() : new List<(Models.InterferenceStatus.RFPath, float, int)>();
+            var body = new BinaryCommand((ushort)MessageID.ITDetectStatus).ULong((uint)detected.Count);
+            foreach (var (path, frequency, severity) in detected)
+            {
+                var shift = path == Models.InterferenceStatus.RFPath.L1 ? 0 : path == Models.InterferenceStatus.RFPath.L2 ? 2 : 6;
+                body.Long((int)path).Long((int)Models.InterferenceStatus.InterferenceDetectionType.SpoofingNarrow).Float(frequency).ULong(0).ULong(0).ULong(0).ULong(0)
+                    .ULong((uint)severity << shift).ULong(0);
+            }
+            return Frame(body);
+        }
+
+        /// <summary>
+        /// The spectrum of the band ITPSDDETECT names: a -150 dB floor with a peak at each
+        /// interference, none while off.
+        /// </summary>
+        private byte[] PsdFinal()
+        {
+            var words = (Setting("ITPSDDETECT") ?? "ITPSDDETECT OFF GPSL1").Split(' ');
+            var mode = Enum.Parse<Models.InterferenceConfig.DataSourcePSDSamples>(words[1], true);
+            var band = words.Length > 2 ? Enum.Parse<Models.InterferenceConfig.FrequencyTypes>(words[2], true) : Models.InterferenceConfig.FrequencyTypes.GPSL1;
+            var start = 1565.42f;
+            var count = mode == Models.InterferenceConfig.DataSourcePSDSamples.OFF ? 0 : 64;
+            var mask = ((uint)band & 0x1F) | (uint)mode << 5 | 5u << 11 | 10u << 17;
+            var body = new BinaryCommand((ushort)MessageID.ITPSDFinal).ULong(mask).Float(start).Float(0.5f).ULong((uint)count);
+            for (int i = 0; i < count; i++)
+            {
+                var peak = Interferences.Any(it => Math.Abs(it.Item2 - (start + i * 0.5f)) < 0.5f);
+                body.UShort((ushort)((peak ? -110 : -150) + 200 << 8));
+            }
+            return Frame(body);
         }
 
         private bool SbasEnabled() => Setting("SBASCONTROL")?.Split(' ')[1].ToUpperInvariant() == "ENABLE";
