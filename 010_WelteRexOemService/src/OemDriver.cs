@@ -231,9 +231,10 @@ namespace WelteRexOemService
             return status;
         }
 
-        private InterferenceConfig ReadInterferenceConfig()
+        private InterferenceConfig ReadInterferenceConfig() => Config(new Rx.ItPSDFinal(ReadLog(MessageID.ITPSDFinal, "ITPSDFINALB")));
+
+        private static InterferenceConfig Config(Rx.ItPSDFinal psd)
         {
-            var psd = new Rx.ItPSDFinal(ReadLog(MessageID.ITPSDFinal, "ITPSDFINALB"));
             return new InterferenceConfig { Mode = psd.DataSource, Frequency = psd.Frequency, FftSize = psd.FftSize, TimeAvg = psd.TimeAvgWindow, IntegrationWindow = psd.IntegrationWindow };
         }
 
@@ -345,8 +346,7 @@ namespace WelteRexOemService
                         break;
                     case MessageID.ITPSDFinal:
                         var psd = new Rx.ItPSDFinal(message);
-                        var config = new InterferenceConfig { Mode = psd.DataSource, Frequency = psd.Frequency, FftSize = psd.FftSize, TimeAvg = psd.TimeAvgWindow, IntegrationWindow = psd.IntegrationWindow };
-                        _hubClients[5].Send("UpdateInterferencePsdSample", new PsdSample { CardType = _cardType, InterferenceStatus = config, FrequencyStart = psd.FrequencyStart, ResolutionBandwidth = psd.ResolutionBandwidth, Samples = psd.PowerSpectralDensitySamples });
+                        _hubClients[5].Send("UpdateInterferencePsdSample", new PsdSample { CardType = _cardType, InterferenceStatus = Config(psd), FrequencyStart = psd.FrequencyStart, ResolutionBandwidth = psd.ResolutionBandwidth, Samples = psd.PowerSpectralDensitySamples });
                         break;
                     case MessageID.Version:
                         Update(new Version(message));
