@@ -1,3 +1,4 @@
+using IO;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Models;

@@ -20,7 +20,7 @@ namespace SystemsService.Handlers
         public static async Task<bool> IsFirmwareUpgradeHealthy()
         {
             if (File.Exists(FirmwareHealthCheck))
-                if (int.Parse(await IO.ValueFile.Read(FirmwareHealthCheck)) > 3)
+                if (int.Parse(await global::IO.ValueFile.Read(FirmwareHealthCheck)) > 3)
                     return false;
 
             return true;
@@ -35,7 +35,7 @@ namespace SystemsService.Handlers
             if (!File.Exists(FirmwareHealthCheck))
                 File.Create(FirmwareHealthCheck).Dispose();
             else
-                data = int.Parse(await IO.ValueFile.Read(FirmwareHealthCheck));
+                data = int.Parse(await global::IO.ValueFile.Read(FirmwareHealthCheck));
 
             await WriteValue(data + 1);
         }
@@ -61,7 +61,7 @@ namespace SystemsService.Handlers
             {
                 try
                 {
-                    var firmware = JsonSerializer.Deserialize<IO.FirmwareConfig>(File.ReadAllText(path));
+                    var firmware = JsonSerializer.Deserialize<global::IO.FirmwareConfig>(File.ReadAllText(path));
                     var filesGNSS1 = Directory.GetFiles(FirmwareGNSS1Path);
                     var filesGNSS2 = Directory.GetFiles(FirmwareGNSS2Path);
                     var filesLBand = Directory.GetFiles(FirmwareLBandPath);
@@ -134,7 +134,7 @@ namespace SystemsService.Handlers
         /// </summary>
         static async Task WriteValue(int value)
         {
-            await IO.ValueFile.Write(FirmwareHealthCheck, value);
+            await global::IO.ValueFile.Write(FirmwareHealthCheck, value);
 
             await OSHandler.SynchroniseFilesystem();
         }

@@ -1,3 +1,4 @@
+using IO;
 using System;
 using System.Threading.Tasks;
 using SystemsService.IO;

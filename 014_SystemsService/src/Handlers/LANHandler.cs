@@ -1,3 +1,4 @@
+using PersistentStorage = IO.PersistentStorage;
 using Microsoft.Extensions.Logging;
 using Models;
 using System;

@@ -1,0 +1,31 @@
+#!/bin/bash
+# Stand-in for the unit's Linux (shared/DESIGN.md "Stand-ins"): runs a command in a private mount
+# namespace where /sys/class holds the unit's GPIO value files, /apps and /run/media are folders
+# under $DEVICE_LINUX (default /tmp/devicelinux), and sudo, ifconfig, route, ethtool and reboot are
+# the stand-in scripts of tools/, which keep their state in $DEVICE_LINUX/state. Nothing reaches
+# this machine's network or reboots it. Usage: stubs/devicelinux/run.sh <command> [args...]
+here=$(cd "$(dirname "$0")" && pwd)
+export DEVICE_LINUX=${DEVICE_LINUX:-/tmp/devicelinux}
+if [ "$1" != "--inside" ]; then
+    mkdir -p /apps /run/media
+    exec unshare -m --propagation private "$0" --inside "$@"
+fi
+shift
+root=$DEVICE_LINUX
+mkdir -p "$root/sys/class/gpio" "$root/apps/settings" "$root/apps/SystemsService" "$root/media/usbstick" "$root/state" "$root/sbin.real"
+for pin in $(seq 496 505); do
+    mkdir -p "$root/sys/class/gpio/gpio$pin"
+    [ -f "$root/sys/class/gpio/gpio$pin/value" ] || echo 0 > "$root/sys/class/gpio/gpio$pin/value"
+done
+touch "$root/apps/.device-linux"
+mount --bind "$root/sys/class" /sys/class
+mount --bind "$root/apps" /apps
+mount --bind "$root/media" /run/media
+# /usr/sbin becomes a folder of links to the real tools with the stand-ins in their place.
+mount --bind /usr/sbin "$root/sbin.real"
+rm -rf "$root/sbin" && mkdir -p "$root/sbin"
+for tool in "$root"/sbin.real/*; do ln -s "$tool" "$root/sbin/$(basename "$tool")"; done
+for tool in sudo ifconfig route ethtool reboot; do rm -f "$root/sbin/$tool"; cp "$here/tools/$tool" "$root/sbin/$tool"; chmod +x "$root/sbin/$tool"; done
+mount --bind "$root/sbin" /usr/sbin
+export PATH="/usr/sbin:$PATH"
+exec "$@"

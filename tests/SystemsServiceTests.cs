@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using System.Threading;
+using IO;
+using MessageQueue;
+using MessageQueue.Messages;
+using MessageQueue.SignalR;
+using Microsoft.Extensions.Logging.Abstractions;
+using Models;
+using SystemsService.API;
+using Monitor = SystemsService.API.Monitor;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The Systems service as Program wires it; the tests run inside stubs/devicelinux/run.sh, so
+    /// its GPIO, LAN and reboot jobs reach only the stand-in.
+    /// </summary>
+    public sealed class SystemsServiceHost : IDisposable
+    {
+        public static readonly string State = Path.Combine(Environment.GetEnvironmentVariable("DEVICE_LINUX") ?? "/tmp/devicelinux", "state");
+        public readonly MessageQueue.MessageQueue Client = new MessageQueue.MessageQueue("SystemsTest", SharedLibrariesTests.Broker());
+        private readonly MessageQueue.MessageQueue queue;
+        private readonly HubClient<IHubClient> notification = new HubClient<IHubClient>(null);
+
+        public SystemsServiceHost()
+        {
+            Assert.True(File.Exists("/apps/.device-linux"), "Run the tests inside stubs/devicelinux/run.sh");
+            queue = new MessageQueue.MessageQueue("Systems", SharedLibrariesTests.Broker());
+            var config = new GenericConfiguration
+            {
+                Version = "9.8.7",
+                Configuration = new Configuration { ExpectedServices = new[] { "OEM7700", "SBX4" }, Paths = new Paths { DataLog = "/apps/datalog" } },
+                HubUrls = new HubUrls { Notification = UIHost.Url + "/api/notify" },
+            };
+            notification.SetupProxy(config.HubUrls.Notification);
+            notification.StartConnection().Wait();
+            new SystemsDriver(config, NullLogger<SystemsDriver>.Instance, queue, notification, null, new Monitor(), new Monitor(config.Configuration.Paths.DataLog));
+        }
+
+        public T Ask<T>(MessageType type, MessageDirection direction = MessageDirection.Request) =>
+            Client.SendAsync<T, Message>(new Message(direction, type), "SystemsQueue", "SystemsExchange", TimeSpan.FromSeconds(30)).Result;
+
+        public static int Reboots() => File.Exists(Path.Combine(State, "reboot.log")) ? File.ReadAllLines(Path.Combine(State, "reboot.log")).Length : 0;
+
+        public void Dispose()
+        {
+            queue.Dispose();
+            Client.Dispose();
+            notification.Dispose();
+        }
+    }
+
+    [Collection("UI")]
+    public class SystemsServiceTests : IClassFixture<SystemsServiceHost>
+    {
+        private readonly SystemsServiceHost systems;
+
+        public SystemsServiceTests(UIHost ui, SystemsServiceHost host) => systems = host;
+
+        [Fact]
+        public void StartupCompletesOnceEveryExpectedServiceIsReady()
+        {
+            var browser = new HubClient<SystemStatus>(null);
+            var notifications = new BlockingCollection<JsonElement>();
+            browser.SetupProxy(UIHost.Url + "/api/notify");
+            browser.On<JsonElement>("Notification", notifications.Add);
+            browser.StartConnection().Wait();
+            var status = systems.Ask<SystemStatus>(MessageType.GetStartupStatus);
+            Assert.Equal((false, "Waiting for OEM7700, SBX4", 0), (status.Complete, status.Message, status.Progress));
+
+            systems.Client.SendMessage(new ServiceReady("OEM7700"), QueueAddress.SystemsQ, QueueAddress.SystemsEx);
+            systems.Client.SendMessage(new ServiceReady("SBX4"), QueueAddress.SystemsQ, QueueAddress.SystemsEx);
+
+            JsonElement update;
+            do Assert.True(notifications.TryTake(out update, 5000));
+            while (!update.TryGetProperty("StartupStatus", out var startup) || !startup.GetProperty("Complete").GetBoolean());
+            Assert.True(systems.Ask<bool>(MessageType.GetSystemReadiness));
+            Assert.Equal("9.8.7", systems.Ask<string>(MessageType.GetVersion));
+            browser.Dispose();
+        }
+
+        [Fact]
+        public void CardRestartHoldsItsResetPinLowThenReleasesIt()
+        {
+            var pin = "/sys/class/gpio/gpio497/value";
+            var restart = systems.Client.SendAsync<CommandResponse, Message>(new Message(MessageDirection.Command, MessageType.Gnss2Restart), "SystemsQueue", "SystemsExchange", TimeSpan.FromSeconds(30));
+
+            for (int i = 0; i < 40 && File.ReadAllText(pin).Trim() != "0"; i++)
+                Thread.Sleep(50);
+            Assert.Equal("0", File.ReadAllText(pin).Trim());
+            Assert.True(restart.Result.Success);
+            Assert.Equal("1", File.ReadAllText(pin).Trim());
+        }
+
+        [Fact]
+        public void RebootRequestReachesTheRebootStandIn()
+        {
+            var before = SystemsServiceHost.Reboots();
+
+            Assert.True(systems.Ask<CommandResponse>(MessageType.LinuxRestart, MessageDirection.Command).Success);
+
+            Assert.Equal(before + 1, SystemsServiceHost.Reboots());
+            Assert.Equal((false, "Rebooting"), (systems.Ask<SystemStatus>(MessageType.GetRebootStatus).Complete, systems.Ask<SystemStatus>(MessageType.GetRebootStatus).Message));
+        }
+
+        [Fact]
+        public void EmergencyCheckIgnoresAFileWhoseTextDoesNotMatch()
+        {
+            File.WriteAllText("/run/media/usbstick/ld900.shtf", "not a passphrase");
+            File.Delete("/apps/settings/serial_console");
+            var before = SystemsServiceHost.Reboots();
+            // The program as built, its hubs pointed at the test's web service.
+            var bin = Path.Combine(Path.GetTempPath(), "systems-" + Guid.NewGuid());
+            Directory.CreateDirectory(bin);
+            foreach (var file in Directory.GetFiles(Path.Combine(UIHost.Root, "014_SystemsService/bin/Debug/net10.0")))
+                File.Copy(file, Path.Combine(bin, Path.GetFileName(file)));
+            File.WriteAllText(Path.Combine(bin, "appsettings.json"), File.ReadAllText(Path.Combine(bin, "appsettings.json")).Replace("http://127.0.0.1/", UIHost.Url + "/"));
+            var program = Process.Start(new ProcessStartInfo("dotnet", Path.Combine(bin, "SystemsService.dll")) { RedirectStandardOutput = true });
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => program.StandardOutput.ReadLine()?.Contains("started") == true, 30000));
+            }
+            finally
+            {
+                program.Kill();
+                File.Delete("/run/media/usbstick/ld900.shtf");
+                Directory.Delete(bin, true);
+            }
+
+            Assert.Equal(before, SystemsServiceHost.Reboots());
+            Assert.False(File.Exists("/apps/settings/serial_console"));
+        }
+    }
+}
