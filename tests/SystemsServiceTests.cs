@@ -43,8 +43,18 @@ namespace Tests
             new SystemsDriver(config, NullLogger<SystemsDriver>.Instance, queue, notification, null, new Monitor(), new Monitor(config.Configuration.Paths.DataLog));
         }
 
-        public T Ask<T>(MessageType type, MessageDirection direction = MessageDirection.Request) =>
-            Client.SendAsync<T, Message>(new Message(direction, type), "SystemsQueue", "SystemsExchange", TimeSpan.FromSeconds(30)).Result;
+        public T Ask<T>(MessageType type, MessageDirection direction = MessageDirection.Request, object data = null) =>
+            Client.SendAsync<T, Message>(new Message(direction, type, data), "SystemsQueue", "SystemsExchange", TimeSpan.FromSeconds(30)).Result;
+
+        public static string Run(string tool, string args)
+        {
+            var process = Process.Start(new ProcessStartInfo(tool, args) { RedirectStandardOutput = true });
+            var output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            return output;
+        }
+
+        public static string Pin(int number) => File.ReadAllText($"/sys/class/gpio/gpio{number}/value").Trim();
 
         public static int Reboots() => File.Exists(Path.Combine(State, "reboot.log")) ? File.ReadAllLines(Path.Combine(State, "reboot.log")).Length : 0;
 
@@ -88,14 +98,13 @@ namespace Tests
         [Fact]
         public void CardRestartHoldsItsResetPinLowThenReleasesIt()
         {
-            var pin = "/sys/class/gpio/gpio497/value";
             var restart = systems.Client.SendAsync<CommandResponse, Message>(new Message(MessageDirection.Command, MessageType.Gnss2Restart), "SystemsQueue", "SystemsExchange", TimeSpan.FromSeconds(30));
 
-            for (int i = 0; i < 40 && File.ReadAllText(pin).Trim() != "0"; i++)
+            for (int i = 0; i < 40 && SystemsServiceHost.Pin(497) != "0"; i++)
                 Thread.Sleep(50);
-            Assert.Equal("0", File.ReadAllText(pin).Trim());
+            Assert.Equal("0", SystemsServiceHost.Pin(497));
             Assert.True(restart.Result.Success);
-            Assert.Equal("1", File.ReadAllText(pin).Trim());
+            Assert.Equal("1", SystemsServiceHost.Pin(497));
         }
 
         [Fact]
@@ -135,6 +144,43 @@ namespace Tests
 
             Assert.Equal(before, SystemsServiceHost.Reboots());
             Assert.False(File.Exists("/apps/settings/serial_console"));
+        }
+
+        [Fact]
+        public void LanSetIsAppliedByTheToolsAndReadBack()
+        {
+            var lan = new Lan { Dhcp = false, IpAddress = "10.20.30.40", Subnet = "255.255.0.0", Gateway = "10.20.0.1" };
+            Assert.True(systems.Ask<CommandResponse>(MessageType.GetLan, MessageDirection.Command, lan).Success);
+
+            Assert.Equal("10.20.30.40", systems.Ask<Lan>(MessageType.GetLan).IpAddress);
+            Assert.Contains("inet addr:10.20.30.40  Bcast:10.20.30.255  Mask:255.255.0.0", SystemsServiceHost.Run("/sbin/ifconfig", "eth0"));
+            Assert.Contains("10.20.0.1", SystemsServiceHost.Run("/sbin/route", "-n"));
+            Assert.False(systems.Ask<CommandResponse>(MessageType.GetLan, MessageDirection.Command, new Lan { IpAddress = "300.1.1.1", Subnet = "255.0.0.0", Gateway = "10.0.0.1" }).Success);
+            Assert.Equal("10.20.30.40", systems.Ask<Lan>(MessageType.GetLan).IpAddress);
+        }
+
+        [Fact]
+        public void AntennaSetDrivesItsPinsAndIsSaved()
+        {
+            var antenna = new AntennaVoltage { GnssPrimary = true, GnssSecondary = false, LbandVoltage = true, MfVoltage = true };
+            Assert.True(systems.Ask<CommandResponse>(MessageType.GetAntennaVoltage, MessageDirection.Command, antenna).Success);
+
+            Assert.Equal(("1", "0", "1", "1"), (SystemsServiceHost.Pin(500), SystemsServiceHost.Pin(501), SystemsServiceHost.Pin(502), SystemsServiceHost.Pin(503)));
+            Assert.False(systems.Ask<AntennaVoltage>(MessageType.GetAntennaVoltage).GnssSecondary);
+            Assert.True(PersistentStorage.GetAntenna(new AntennaVoltage()).Result.MfVoltage);
+        }
+
+        [Fact]
+        public void BrightnessStaysWithinItsRangeAndWifiIsKept()
+        {
+            Assert.True(systems.Ask<CommandResponse>(MessageType.GetBrightness, MessageDirection.Command, 9u).Success);
+            systems.Ask<CommandResponse>(MessageType.BrightnessUp, MessageDirection.Command);
+            Assert.Equal(9u, systems.Ask<uint>(MessageType.GetBrightness));
+            Assert.True(systems.Ask<CommandResponse>(MessageType.BrightnessDown, MessageDirection.Command).Success);
+            Assert.Equal(8u, systems.Ask<uint>(MessageType.GetBrightness));
+
+            Assert.True(systems.Ask<CommandResponse>(MessageType.GetWifi, MessageDirection.Command, new Wifi { WifiMode = true, ApName = "unit-7", ApPassword = "pw" }).Success);
+            Assert.Equal("unit-7", systems.Ask<Wifi>(MessageType.GetWifi).ApName);
         }
     }
 }

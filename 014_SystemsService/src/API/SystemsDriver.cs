@@ -17,11 +17,13 @@ namespace SystemsService.API
 {
     /// <summary>
     /// Answers SystemsQueue: the unit's start-up and readiness from the services' ServiceReady,
-    /// its versions, card and Linux restarts and the factory reset. Every request gets a reply.
+    /// its versions, card and Linux restarts, the factory reset and the unit's settings (each a
+    /// ConfigState whose update applies and saves it). Every request gets a reply.
     /// </summary>
     public class SystemsDriver
     {
         private const string SettingsFolder = "/apps/settings";
+        private const uint DefaultBrightness = 5;
 
         private readonly GenericConfiguration _config;
         private readonly ILogger _logger;
@@ -29,6 +31,13 @@ namespace SystemsService.API
         private readonly ConfigState<SystemStatus> startupStatus;
         private readonly ConfigState<SystemStatus> rebootStatus;
         private readonly ConfigState<SystemStatus> factoryResetStatus;
+        private readonly ConfigState<SystemStatus> authcodeStatus;
+        private readonly ConfigState<Lan> lan;
+        private readonly ConfigState<int> lanSpeed;
+        private readonly ConfigState<Wifi> wifi;
+        private readonly ConfigState<AntennaVoltage> antenna;
+        private readonly ConfigState<uint> brightness;
+        private readonly ConfigState<bool> displayReady;
 
         public SystemsDriver(GenericConfiguration config, ILogger logger, IRabbitMessageQueue messageQueue, IHubClient notificationClient,
             IHubClient positionClient, Monitor monitor, Monitor fileMonitor)
@@ -39,11 +48,53 @@ namespace SystemsService.API
             startupStatus = new ConfigState<SystemStatus>(StartupStatus(), ModelId.StartupStatus, ReadOnly, notificationClient);
             rebootStatus = new ConfigState<SystemStatus>(done, ModelId.RebootStatus, ReadOnly, notificationClient);
             factoryResetStatus = new ConfigState<SystemStatus>(done, ModelId.FactoryResetStatus, ReadOnly, notificationClient);
+            // An auth code being applied is remembered over the restart that completes it.
+            var updating = PersistentStorage.LoadModel(ModelId.AuthcodeUpdateStatus, false).Result;
+            authcodeStatus = new ConfigState<SystemStatus>(AuthcodeStatus(updating), ModelId.AuthcodeUpdateStatus, ReadOnly, notificationClient);
+            lan = new ConfigState<Lan>(PersistentStorage.GetLAN(LANHandler.FactoryDefaultLAN).Result, ModelId.Lan1,
+                (next, current) => LANHandler.SetLAN(next, lanSpeed.State, _logger), notificationClient);
+            lanSpeed = new ConfigState<int>(PersistentStorage.GetSpeed(LANHandler.FactoryDefaultSpeed).Result, ModelId.Lan2Speed,
+                (next, current) => LANHandler.SetSpeed(next, _logger), notificationClient);
+            wifi = new ConfigState<Wifi>(PersistentStorage.GetWiFi(new Wifi()).Result, ModelId.WiFi, Saved<Wifi>(PersistentStorage.UpdateWiFi), notificationClient);
+            antenna = new ConfigState<AntennaVoltage>(PersistentStorage.GetAntenna(AntennaHandler.FactoryDefault).Result, ModelId.AntVoltage, AntennaHandler.Update, notificationClient);
+            brightness = new ConfigState<uint>(PersistentStorage.LoadModel(ModelId.Brightness, DefaultBrightness).Result, ModelId.Brightness,
+                Saved<uint>(value => PersistentStorage.SaveModel(ModelId.Brightness, value)), notificationClient);
+            displayReady = new ConfigState<bool>(PersistentStorage.LoadModel(ModelId.DisplayReady, false).Result, ModelId.DisplayReady,
+                Saved<bool>(value => PersistentStorage.SaveModel(ModelId.DisplayReady, value)), notificationClient);
             messageQueue.onMessage += OnMessage;
             Task.Run(Start);
         }
 
         private static Task<CommandResponse> ReadOnly(SystemStatus next, SystemStatus current) => throw new NotSupportedException();
+
+        /// <summary>
+        /// An update that has no hardware to reach: the setting is only saved.
+        /// </summary>
+        private static Func<T, T, Task<CommandResponse>> Saved<T>(Func<T, Task> save) => async (next, current) =>
+        {
+            await save(next);
+            return CommandResponse.Succeeded();
+        };
+
+        private static SystemStatus AuthcodeStatus(bool updating) =>
+            new SystemStatus { Complete = !updating, Message = updating ? "Auth code update in progress" : string.Empty, Progress = updating ? 0 : 100 };
+
+        /// <summary>
+        /// A non-empty flag marks an auth code being applied; an empty one clears it.
+        /// </summary>
+        private CommandResponse SetAuthcodeUpdate(bool updating)
+        {
+            PersistentStorage.SaveModel(ModelId.AuthcodeUpdateStatus, updating).Wait();
+            authcodeStatus.Force(AuthcodeStatus(updating));
+            return CommandResponse.Succeeded();
+        }
+
+        /// <summary>
+        /// The protocol saved for each of the receiver's serial ports.
+        /// </summary>
+        private List<SerialPort> SerialProtocols() =>
+            new[] { Port.COM1, Port.COM2, Port.COM3, Port.COM4, Port.COM5, Port.COM6 }
+                .Select(port => new SerialPort { Port = port, Protocol = PersistentStorage.GetSerial(port, Protocol.RS232).Result }).ToList();
 
         /// <summary>
         /// Releases the cards from reset and applies the saved LAN and antenna settings again.
@@ -53,9 +104,8 @@ namespace SystemsService.API
             try
             {
                 await CardHandler.StartAll();
-                var lan = await PersistentStorage.GetLAN(LANHandler.FactoryDefaultLAN);
-                await LANHandler.SetLAN(lan, await PersistentStorage.GetSpeed(LANHandler.FactoryDefaultSpeed), _logger);
-                await AntennaHandler.Update(await PersistentStorage.GetAntenna(AntennaHandler.FactoryDefault), await AntennaHandler.GetCurrent());
+                await LANHandler.SetLAN(lan.State, lanSpeed.State, _logger);
+                await AntennaHandler.Update(antenna.State, await AntennaHandler.GetCurrent());
             }
             catch (Exception e)
             {
@@ -84,6 +134,9 @@ namespace SystemsService.API
             _logger?.LogInformation($"{service} is ready");
             lock (readyServices) readyServices.Add(service);
             startupStatus.Force(StartupStatus());
+            // An auth code update is complete once the unit has started again after it.
+            if (startupStatus.State.Complete && !authcodeStatus.State.Complete)
+                SetAuthcodeUpdate(false);
             return CommandResponse.Succeeded();
         }
 
@@ -101,7 +154,8 @@ namespace SystemsService.API
         }
 
         /// <summary>
-        /// Clears the saved settings and applies the factory LAN and antenna settings.
+        /// Clears the saved settings and applies the factory LAN and antenna settings; the others go
+        /// back to what a unit without saved settings starts with.
         /// </summary>
         private CommandResponse FactoryReset()
         {
@@ -109,11 +163,16 @@ namespace SystemsService.API
             if (Directory.Exists(SettingsFolder))
                 foreach (var file in Directory.GetFiles(SettingsFolder))
                     File.Delete(file);
-            var response = CommandResponse.FromAll(LANHandler.SetLAN(LANHandler.FactoryDefaultLAN, LANHandler.FactoryDefaultSpeed, _logger).Result,
-                AntennaHandler.Update(AntennaHandler.FactoryDefault, AntennaHandler.GetCurrent().Result).Result);
+            lanSpeed.ForceQuiet(LANHandler.FactoryDefaultSpeed);
+            var response = CommandResponse.FromAll(lan.ForceUpdate(LANHandler.FactoryDefaultLAN).Result, antenna.ForceUpdate(AntennaHandler.FactoryDefault).Result);
+            wifi.ForceQuiet(new Wifi());
+            brightness.ForceQuiet(DefaultBrightness);
+            displayReady.ForceQuiet(false);
             factoryResetStatus.Force(new SystemStatus { Complete = true, Message = response.Success ? "Factory reset complete" : response.Message, Progress = 100 });
             return response;
         }
+
+        private static T Data<T>(Message request) => ((JsonElement)request.Data).Deserialize<T>();
 
         private static string OsVersion()
         {
@@ -126,6 +185,7 @@ namespace SystemsService.API
             try
             {
                 var request = new Message(message);
+                var read = request.Direction == MessageDirection.Request;
                 switch (request.Type)
                 {
                     case MessageType.ServiceReady:
@@ -164,6 +224,44 @@ namespace SystemsService.API
                         return CommandResponse.Succeeded();
                     case MessageType.LinuxFReset:
                         return FactoryReset();
+                    case MessageType.GetLan when read:
+                        return lan.State;
+                    case MessageType.GetLan:
+                        return lan.Update(Data<Lan>(request)).Result;
+                    case MessageType.GetLan2Speed when read:
+                        return lanSpeed.State;
+                    case MessageType.GetLan2Speed:
+                        return lanSpeed.Update(Data<int>(request)).Result;
+                    case MessageType.GetWifi when read:
+                        return wifi.State;
+                    case MessageType.GetWifi:
+                        return wifi.Update(Data<Wifi>(request)).Result;
+                    case MessageType.GetAntennaVoltage when read:
+                        return antenna.State;
+                    case MessageType.GetAntennaVoltage:
+                        return antenna.Update(Data<AntennaVoltage>(request)).Result;
+                    case MessageType.GetBrightness when read:
+                        return brightness.State;
+                    case MessageType.GetBrightness:
+                        return brightness.Update(Data<uint>(request)).Result;
+                    case MessageType.BrightnessUp:
+                        return brightness.Update(Math.Min(9, brightness.State + 1)).Result;
+                    case MessageType.BrightnessDown:
+                        return brightness.Update(brightness.State == 0 ? 0 : brightness.State - 1).Result;
+                    case MessageType.GetDisplayStatus when read:
+                        return displayReady.State;
+                    case MessageType.GetDisplayStatus:
+                        return displayReady.Update(Data<bool>(request)).Result;
+                    case MessageType.GetSerialPort when read:
+                        return SerialProtocols();
+                    case MessageType.GetSerialPort:
+                        var serial = Data<SerialPort>(request);
+                        PersistentStorage.UpdateSerial(serial.Port, serial.Protocol).Wait();
+                        return CommandResponse.Succeeded();
+                    case MessageType.AuthCode:
+                        return SetAuthcodeUpdate(!string.IsNullOrEmpty(Data<string>(request)));
+                    case MessageType.GetAuthcodeUpdateStatus:
+                        return authcodeStatus.State;
                 }
                 return CommandResponse.Failed($"{request.Type} ({request.Direction}) is not handled by Systems");
             }
