@@ -23,9 +23,10 @@ mount --bind "$root/apps" /apps
 mount --bind "$root/media" /run/media
 # /usr/sbin becomes a folder of links to the real tools with the stand-ins in their place.
 mount --bind /usr/sbin "$root/sbin.real"
-rm -rf "$root/sbin" && mkdir -p "$root/sbin"
-for tool in "$root"/sbin.real/*; do ln -s "$tool" "$root/sbin/$(basename "$tool")"; done
-for tool in sudo ifconfig route ethtool reboot; do rm -f "$root/sbin/$tool"; cp "$here/tools/$tool" "$root/sbin/$tool"; chmod +x "$root/sbin/$tool"; done
+# Another run may be using the folder, so it is refreshed in place.
+mkdir -p "$root/sbin"
+for tool in "$root"/sbin.real/*; do ln -sfn "$tool" "$root/sbin/$(basename "$tool")"; done
+for tool in sudo ifconfig route ethtool reboot; do cp --remove-destination "$here/tools/$tool" "$root/sbin/$tool"; chmod +x "$root/sbin/$tool"; done
 mount --bind "$root/sbin" /usr/sbin
 export PATH="/usr/sbin:$PATH"
 exec "$@"
