@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text.Json;
 using System.Threading;
@@ -23,6 +24,7 @@ namespace Tests
     /// </summary>
     public sealed class SystemsServiceHost : IDisposable
     {
+        public const string Usb = "/run/media/usbstick";
         public static readonly string State = Path.Combine(Environment.GetEnvironmentVariable("DEVICE_LINUX") ?? "/tmp/devicelinux", "state");
         public readonly MessageQueue.MessageQueue Client = new MessageQueue.MessageQueue("SystemsTest", SharedLibrariesTests.Broker());
         private readonly MessageQueue.MessageQueue queue;
@@ -35,7 +37,12 @@ namespace Tests
             var config = new GenericConfiguration
             {
                 Version = "9.8.7",
-                Configuration = new Configuration { ExpectedServices = new[] { "OEM7700", "SBX4" }, Paths = new Paths { DataLog = "/apps/datalog" } },
+                Configuration = new Configuration
+                {
+                    ExpectedServices = new[] { "OEM7700", "SBX4" },
+                    Paths = new Paths { DataLog = "/apps/datalog", ArchiveSource = "/apps/datalog/", UpgradeFilesSource = Usb + "/upgrade", UpdateSystemSoftware = "/usr/sbin/update-software", FirmwareManagerService = "/apps/none/FirmwareManagerService.dll" },
+                    FileNames = new FileNames { ZipFile = "datalogs_" },
+                },
                 HubUrls = new HubUrls { Notification = UIHost.Url + "/api/notify" },
             };
             notification.SetupProxy(config.HubUrls.Notification);
@@ -121,6 +128,7 @@ namespace Tests
         [Fact]
         public void EmergencyCheckIgnoresAFileWhoseTextDoesNotMatch()
         {
+            Directory.CreateDirectory(SystemsServiceHost.Usb);
             File.WriteAllText("/run/media/usbstick/ld900.shtf", "not a passphrase");
             File.Delete("/apps/settings/serial_console");
             var before = SystemsServiceHost.Reboots();
@@ -181,6 +189,51 @@ namespace Tests
 
             Assert.True(systems.Ask<CommandResponse>(MessageType.GetWifi, MessageDirection.Command, new Wifi { WifiMode = true, ApName = "unit-7", ApPassword = "pw" }).Success);
             Assert.Equal("unit-7", systems.Ask<Wifi>(MessageType.GetWifi).ApName);
+        }
+
+        [Fact]
+        public void ExportZipsTheDataLogsOntoTheUsbStick()
+        {
+            if (Directory.Exists(SystemsServiceHost.Usb)) Directory.Delete(SystemsServiceHost.Usb, true);
+            Directory.CreateDirectory("/apps/datalog/GNSS1");
+            File.WriteAllText("/apps/datalog/GNSS1/261213_100000.gps", "recorded");
+            Assert.False(systems.Ask<bool>(MessageType.GetUSBStatus));
+            Assert.False(systems.Ask<CommandResponse>(MessageType.ExportDataLogs, MessageDirection.Command).Success);
+
+            Directory.CreateDirectory(SystemsServiceHost.Usb);
+            Assert.True(systems.Ask<bool>(MessageType.GetUSBStatus));
+            Assert.True(systems.Ask<DataLogStatus>(MessageType.GetArchiveStatus).Status);
+            Assert.True(systems.Ask<CommandResponse>(MessageType.ExportDataLogs, MessageDirection.Command).Success);
+
+            var zip = Directory.GetFiles(SystemsServiceHost.Usb, "datalogs_*.zip").Single();
+            using var archive = ZipFile.OpenRead(zip);
+            Assert.Contains(archive.Entries, e => e.FullName.EndsWith("GNSS1/261213_100000.gps"));
+        }
+
+        [Fact]
+        public void UpgradeRunsTheUpgradeScriptOnTheFileFoundOnTheStick()
+        {
+            Directory.CreateDirectory(SystemsServiceHost.Usb + "/upgrade");
+            File.WriteAllText(SystemsServiceHost.Usb + "/upgrade/unit-2.1.swu", "image");
+            Assert.Equal(SystemsServiceHost.Usb + "/upgrade/unit-2.1.swu", systems.Ask<string>(MessageType.GetUpgradeFileName));
+
+            Assert.True(systems.Ask<CommandResponse>(MessageType.UpdateSystemSw, MessageDirection.Command, string.Empty).Success);
+
+            Assert.Contains(SystemsServiceHost.Usb + "/upgrade/unit-2.1.swu 5", File.ReadAllText(Path.Combine(SystemsServiceHost.State, "upgrade.log")));
+            Assert.Equal(UploadStatus.READY, systems.Ask<FileUploadStatus>(MessageType.GetUpgradeStatus).Status);
+            Assert.False(systems.Ask<CommandResponse>(MessageType.UpdateSystemSw, MessageDirection.Command, "/apps/none/unit.swu").Success);
+        }
+
+        [Fact]
+        public void FirmwareProgressUpdatesTheFirmwareReadiness()
+        {
+            Assert.True(SpinWait.SpinUntil(() => systems.Ask<FirmwareStatus>(MessageType.GetFirmwareReadiness).Complete, 20000));
+            Assert.False(systems.Ask<FirmwareStatus>(MessageType.GetFirmwareReadiness).Success);
+
+            systems.Client.SendMessage(new Message(MessageDirection.Output, MessageType.FirmwareUpgradeStatus, new FirmwareStatus { Progress = 30, Message = "Upgrade 1/4, attempt 1/3" }), QueueAddress.SystemsQ, QueueAddress.SystemsEx);
+
+            Assert.True(SpinWait.SpinUntil(() => systems.Ask<FirmwareStatus>(MessageType.GetFirmwareReadiness).Progress == 30, 5000));
+            Assert.False(systems.Ask<FirmwareStatus>(MessageType.GetFirmwareReadiness).Complete);
         }
     }
 }

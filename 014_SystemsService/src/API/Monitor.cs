@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace SystemsService.API
 {
@@ -18,6 +19,13 @@ namespace SystemsService.API
         {
             Path = path;
         }
+
+        /// <summary>
+        /// The folder is there: the USB stick is mounted, the data logger has started.
+        /// </summary>
+        public bool Exists => Directory.Exists(Path);
+
+        public string[] Files => Exists ? Directory.GetFiles(Path, "*", SearchOption.AllDirectories) : new string[0];
 
         public void Dispose() { }
     }

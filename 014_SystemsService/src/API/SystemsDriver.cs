@@ -12,6 +12,7 @@ using Microsoft.Extensions.Logging;
 using Models;
 using SystemsService.Handlers;
 using SystemsService.IO;
+using ScriptRunner = SystemsService.Utils.ScriptRunner;
 
 namespace SystemsService.API
 {
@@ -38,12 +39,20 @@ namespace SystemsService.API
         private readonly ConfigState<AntennaVoltage> antenna;
         private readonly ConfigState<uint> brightness;
         private readonly ConfigState<bool> displayReady;
+        private readonly ConfigState<FirmwareStatus> firmwareStatus;
+        private readonly ConfigState<FileUploadStatus> upgradeStatus;
+        private readonly Monitor usb;
+        private readonly Monitor dataLog;
 
         public SystemsDriver(GenericConfiguration config, ILogger logger, IRabbitMessageQueue messageQueue, IHubClient notificationClient,
             IHubClient positionClient, Monitor monitor, Monitor fileMonitor)
         {
             _config = config;
             _logger = logger;
+            usb = monitor;
+            dataLog = fileMonitor;
+            firmwareStatus = new ConfigState<FirmwareStatus>(new FirmwareStatus { Message = "Waiting for the firmware check" }, ModelId.FirmwareUpdateStatus, ReadOnly, notificationClient);
+            upgradeStatus = new ConfigState<FileUploadStatus>(new FileUploadStatus(), ModelId.UpgradeStatus, ReadOnly, notificationClient);
             var done = new SystemStatus { Complete = true, Progress = 100 };
             startupStatus = new ConfigState<SystemStatus>(StartupStatus(), ModelId.StartupStatus, ReadOnly, notificationClient);
             rebootStatus = new ConfigState<SystemStatus>(done, ModelId.RebootStatus, ReadOnly, notificationClient);
@@ -65,7 +74,7 @@ namespace SystemsService.API
             Task.Run(Start);
         }
 
-        private static Task<CommandResponse> ReadOnly(SystemStatus next, SystemStatus current) => throw new NotSupportedException();
+        private static Task<CommandResponse> ReadOnly<T>(T next, T current) => throw new NotSupportedException();
 
         /// <summary>
         /// An update that has no hardware to reach: the setting is only saved.
@@ -106,11 +115,88 @@ namespace SystemsService.API
                 await CardHandler.StartAll();
                 await LANHandler.SetLAN(lan.State, lanSpeed.State, _logger);
                 await AntennaHandler.Update(antenna.State, await AntennaHandler.GetCurrent());
+                await CheckFirmware();
             }
             catch (Exception e)
             {
                 _logger?.LogError($"Start-up failed: {e.Message}");
             }
+        }
+
+        /// <summary>
+        /// Runs the firmware manager (its exit code is its number of errors) unless upgrades kept
+        /// failing to finish: the health counter counts the runs that did not come back.
+        /// </summary>
+        private async Task CheckFirmware()
+        {
+            var paths = _config.Configuration.Paths;
+            await FirmwareHandler.VerifyFirmwareFolder(paths.FirmwareConfig, _logger);
+            if (!await FirmwareHandler.IsFirmwareUpgradeHealthy())
+            {
+                firmwareStatus.Force(new FirmwareStatus { Complete = true, Success = false, Progress = 100, Message = "Firmware upgrade stopped after repeated failures" });
+                return;
+            }
+            await FirmwareHandler.FirmwareUpgradeHealthCount();
+            var errors = await ScriptRunner.DotNetExitCode(paths.FirmwareManagerService, _logger);
+            await FirmwareHandler.ResetFirmwareUpgradeHealthCounter();
+            firmwareStatus.Force(new FirmwareStatus
+            {
+                Complete = true, Success = errors == 0, Progress = 100,
+                Message = errors == 0 ? "Firmware up to date" : $"Firmware upgrade failed with {errors} errors",
+            });
+        }
+
+        /// <summary>
+        /// The newest file in the upgrade folder (Paths:UpgradeFilesSource, on the USB stick) or in
+        /// the given folder, else the given file.
+        /// </summary>
+        private string UpgradeFile(string path = null)
+        {
+            path = string.IsNullOrEmpty(path) ? _config.Configuration.Paths.UpgradeFilesSource : path;
+            if (!Directory.Exists(path))
+                return File.Exists(path) ? path : string.Empty;
+            return new DirectoryInfo(path).GetFiles().OrderByDescending(f => f.LastWriteTimeUtc).Select(f => f.FullName).FirstOrDefault() ?? string.Empty;
+        }
+
+        private CommandResponse UpdateSystemSoftware(string path)
+        {
+            var file = UpgradeFile(path);
+            if (file.Length == 0)
+                return CommandResponse.Failed("No upgrade file");
+            upgradeStatus.Force(new FileUploadStatus { Path = file, Progress = 0, Status = UploadStatus.INPROGRESS });
+            var response = ScriptRunner.RunRootScript(_config.Configuration.Paths.UpdateSystemSoftware, $"\"{file}\"", _logger).Result;
+            upgradeStatus.Force(new FileUploadStatus { Path = file, Progress = response.Success ? 100 : 0, Status = response.Success ? UploadStatus.READY : UploadStatus.NONE });
+            return response;
+        }
+
+        /// <summary>
+        /// Zips Paths:ArchiveSource onto the USB stick.
+        /// </summary>
+        private CommandResponse ExportDataLogs()
+        {
+            if (!usb.Exists)
+                return CommandResponse.Failed("No USB stick");
+            var zip = new ZipObject
+            {
+                SourceDir = _config.Configuration.Paths.ArchiveSource,
+                DestinationDir = usb.Path.TrimEnd('/') + "/",
+                OutputZipFileName = _config.Configuration.FileNames.ZipFile,
+                TimeStamp = DateTime.UtcNow,
+            };
+            return ExportHandler.DoExport(zip, _logger).Result;
+        }
+
+        /// <summary>
+        /// The data logger's folder: recording once it holds files, an hour for each hourly file.
+        /// </summary>
+        private DataLogStatus ArchiveStatus()
+        {
+            var files = dataLog.Files;
+            return new DataLogStatus
+            {
+                Status = files.Length > 0,
+                Size = new DataSize { Hours = files.Count(f => f.EndsWith(".gps") && !f.EndsWith("CONFIG.gps")), MBytes = (int)(files.Sum(f => new FileInfo(f).Length) / (1024 * 1024)) },
+            };
         }
 
         /// <summary>
@@ -262,6 +348,23 @@ namespace SystemsService.API
                         return SetAuthcodeUpdate(!string.IsNullOrEmpty(Data<string>(request)));
                     case MessageType.GetAuthcodeUpdateStatus:
                         return authcodeStatus.State;
+                    case MessageType.FirmwareUpgradeStatus:
+                        firmwareStatus.Force(Data<FirmwareStatus>(request));
+                        return CommandResponse.Succeeded();
+                    case MessageType.GetFirmwareReadiness:
+                        return firmwareStatus.State;
+                    case MessageType.UpdateSystemSw:
+                        return UpdateSystemSoftware(Data<string>(request));
+                    case MessageType.GetUpgradeStatus:
+                        return upgradeStatus.State;
+                    case MessageType.GetUpgradeFileName:
+                        return UpgradeFile();
+                    case MessageType.ExportDataLogs:
+                        return ExportDataLogs();
+                    case MessageType.GetArchiveStatus:
+                        return ArchiveStatus();
+                    case MessageType.GetUSBStatus:
+                        return usb.Exists;
                 }
                 return CommandResponse.Failed($"{request.Type} ({request.Direction}) is not handled by Systems");
             }
