@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
@@ -49,11 +50,15 @@ namespace Tests
             Assert.Equal(42, reply);
         }
 
-        private class RecordingHub : IHubClient
+        /// <summary>
+        /// Records what is sent, and hands it on to Inner when there is one.
+        /// </summary>
+        public class RecordingHub : IHubClient
         {
-            public readonly List<(string, object)> Sent = new List<(string, object)>();
+            public readonly ConcurrentQueue<(string, object)> Sent = new ConcurrentQueue<(string, object)>();
+            public IHubClient Inner;
             public void SetupProxy(string url) { }
-            public Task Send<T>(string method, T data) { Sent.Add((method, data)); return Task.CompletedTask; }
+            public Task Send<T>(string method, T data) { Sent.Enqueue((method, data)); return Inner?.Send(method, data) ?? Task.CompletedTask; }
             public Task StartConnection() => Task.CompletedTask;
             public bool IsDisconnected() => false;
             public void On(string method, Action<byte[]> action) { }

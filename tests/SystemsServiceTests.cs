@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
@@ -29,6 +30,7 @@ namespace Tests
         public readonly MessageQueue.MessageQueue Client = new MessageQueue.MessageQueue("SystemsTest", SharedLibrariesTests.Broker());
         private readonly MessageQueue.MessageQueue queue;
         private readonly HubClient<IHubClient> notification = new HubClient<IHubClient>(null);
+        public readonly SharedLibrariesTests.RecordingHub Pushed = new SharedLibrariesTests.RecordingHub();
 
         public SystemsServiceHost()
         {
@@ -40,14 +42,19 @@ namespace Tests
                 Configuration = new Configuration
                 {
                     ExpectedServices = new[] { "OEM7700", "SBX4" },
-                    Paths = new Paths { DataLog = "/apps/datalog", ArchiveSource = "/apps/datalog/", UpgradeFilesSource = Usb + "/upgrade", UpdateSystemSoftware = "/usr/sbin/update-software", FirmwareManagerService = "/apps/none/FirmwareManagerService.dll" },
+                    Paths = new Paths { DataLog = "/apps/datalog", ArchiveSource = "/apps/datalog/", UpgradeFilesSource = Usb + "/upgrade", UpdateSystemSoftware = "/usr/sbin/update-software", FirmwareManagerService = Path.Combine(UIHost.Root, "003_FirmwareManagerService/bin/Debug/net10.0/FirmwareManagerService.dll") },
                     FileNames = new FileNames { ZipFile = "datalogs_" },
                 },
                 HubUrls = new HubUrls { Notification = UIHost.Url + "/api/notify" },
             };
+            Pushed.Inner = notification;
             notification.SetupProxy(config.HubUrls.Notification);
             notification.StartConnection().Wait();
-            new SystemsDriver(config, NullLogger<SystemsDriver>.Instance, queue, notification, null, new Monitor(), new Monitor(config.Configuration.Paths.DataLog));
+            // A firmware file for the primary card keeps the firmware manager asking its version
+            // (the card service is not running) for about 30 s.
+            Directory.CreateDirectory("/tmp/firmware/OEM7700");
+            File.WriteAllText("/tmp/firmware/OEM7700/OM7MR9999RN0000.shex", "S0");
+            new SystemsDriver(config, NullLogger<SystemsDriver>.Instance, queue, Pushed, null, new Monitor(), new Monitor(config.Configuration.Paths.DataLog));
         }
 
         public T Ask<T>(MessageType type, MessageDirection direction = MessageDirection.Request, object data = null) =>
@@ -225,15 +232,13 @@ namespace Tests
         }
 
         [Fact]
-        public void FirmwareProgressUpdatesTheFirmwareReadiness()
+        public void FirmwareManagerProgressBecomesTheFirmwareReadiness()
         {
-            Assert.True(SpinWait.SpinUntil(() => systems.Ask<FirmwareStatus>(MessageType.GetFirmwareReadiness).Complete, 20000));
-            Assert.False(systems.Ask<FirmwareStatus>(MessageType.GetFirmwareReadiness).Success);
+            FirmwareStatus[] Pushed() => systems.Pushed.Sent.Select(s => s.Item2).OfType<Dictionary<string, FirmwareStatus>>().Select(d => d["FirmwareUpdateStatus"]).ToArray();
 
-            systems.Client.SendMessage(new Message(MessageDirection.Output, MessageType.FirmwareUpgradeStatus, new FirmwareStatus { Progress = 30, Message = "Upgrade 1/4, attempt 1/3" }), QueueAddress.SystemsQ, QueueAddress.SystemsEx);
-
-            Assert.True(SpinWait.SpinUntil(() => systems.Ask<FirmwareStatus>(MessageType.GetFirmwareReadiness).Progress == 30, 5000));
-            Assert.False(systems.Ask<FirmwareStatus>(MessageType.GetFirmwareReadiness).Complete);
+            Assert.True(SpinWait.SpinUntil(() => Pushed().Any(f => f.Message == "Getting current firmware versions" && !f.Complete), 30000));
+            var readiness = systems.Ask<FirmwareStatus>(MessageType.GetFirmwareReadiness);
+            Assert.Equal(Pushed().Last().Message, readiness.Message);
         }
     }
 }

@@ -41,6 +41,7 @@ namespace SystemsService.API
         private readonly ConfigState<bool> displayReady;
         private readonly ConfigState<FirmwareStatus> firmwareStatus;
         private readonly ConfigState<FileUploadStatus> upgradeStatus;
+        private bool firmwareRunning;
         private readonly Monitor usb;
         private readonly Monitor dataLog;
 
@@ -137,7 +138,9 @@ namespace SystemsService.API
                 return;
             }
             await FirmwareHandler.FirmwareUpgradeHealthCount();
+            firmwareRunning = true;
             var errors = await ScriptRunner.DotNetExitCode(paths.FirmwareManagerService, _logger);
+            firmwareRunning = false;
             await FirmwareHandler.ResetFirmwareUpgradeHealthCounter();
             firmwareStatus.Force(new FirmwareStatus
             {
@@ -348,7 +351,8 @@ namespace SystemsService.API
                         return SetAuthcodeUpdate(!string.IsNullOrEmpty(Data<string>(request)));
                     case MessageType.GetAuthcodeUpdateStatus:
                         return authcodeStatus.State;
-                    case MessageType.FirmwareUpgradeStatus:
+                    // The firmware manager's progress, while it runs; a late one does not hide its result.
+                    case MessageType.FirmwareUpgradeStatus when firmwareRunning:
                         firmwareStatus.Force(Data<FirmwareStatus>(request));
                         return CommandResponse.Succeeded();
                     case MessageType.GetFirmwareReadiness:
