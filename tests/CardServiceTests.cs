@@ -295,5 +295,23 @@ namespace Tests
             do Assert.True(statuses.TryTake(out status, 5000)); while (status.Interferences.Count == 0);
             Assert.Equal((InterferenceStatus.RFPath.L2, 1227.6f, 2), (status.Interferences[0].RFPath, status.Interferences[0].CenterFrequency.Value, status.Interferences[0].Severity.Value));
         }
+
+        [Fact]
+        public void PortAndNmeaSettingsAreReadBackFromTheReceiver()
+        {
+            var serial = new SerialPort { Port = Port.COM2, Baudrate = 115200, Parity = Parity.EVEN, Databits = 7, Stopbits = 2 };
+            Assert.True(card.Ask<CommandResponse>(MessageType.GetNmeaPrecision, MessageDirection.Response, 7).Success);
+            Assert.True(card.Ask<CommandResponse>(MessageType.GetNmeaTalker, MessageDirection.Response, NmeaTalker.NmeaTalkerID.AUTO).Success);
+            Assert.True(card.Ask<CommandResponse>(MessageType.GetSerialPort, MessageDirection.Response, serial).WorkDone);
+            Assert.False(card.Ask<CommandResponse>(MessageType.GetSerialPort, MessageDirection.Response, serial).WorkDone);
+            Assert.True(card.Ask<CommandResponse>(MessageType.GetNetworkPort, MessageDirection.Response, new NetworkPort { Port = Port.ICOM3, Protocol = NetworkPort.NetworkProtocol.UDP, Endpoint = "10.0.0.9", Socket = "5017" }).Success);
+
+            Assert.Equal(7, card.Ask<int>(MessageType.GetNmeaPrecision));
+            Assert.Equal((int)NmeaTalker.NmeaTalkerID.AUTO, card.Ask<int>(MessageType.GetNmeaTalker));
+            var read = card.Ask<SerialPort>(MessageType.GetSerialPort, MessageDirection.Request, Port.COM2);
+            Assert.Equal((115200u, Parity.EVEN, 7u, 2u), (read.Baudrate, read.Parity, read.Databits, read.Stopbits));
+            var network = card.Ask<List<NetworkPort>>(MessageType.GetNetworkPort).Single(n => n.Port == Port.ICOM3);
+            Assert.Equal((NetworkPort.NetworkProtocol.UDP, "10.0.0.9", "5017"), (network.Protocol, network.Endpoint, network.Socket));
+        }
     }
 }

@@ -188,6 +188,8 @@ namespace WelteRexOemService
 
         private CommandResponse Set(string command) => sender.SendMessage(command).Result;
 
+        private static T Data<T>(Message request) => request.Data.Convert<T>();
+
         private static readonly Dictionary<TRANSLATION_TYPE, Rx.INSConfig.OffsetType> Translations = new Dictionary<TRANSLATION_TYPE, Rx.INSConfig.OffsetType>
         {
             [TRANSLATION_TYPE.ANT1] = Rx.INSConfig.OffsetType.Ant1, [TRANSLATION_TYPE.USER] = Rx.INSConfig.OffsetType.User,
@@ -254,6 +256,53 @@ namespace WelteRexOemService
             if (response.Success)
                 filtersSet[filter.FilterId] = DateTime.UtcNow;
             return response;
+        }
+
+        private List<NBFMessage> ReadSettings(MessageID id) => new Rx.RxConfig(ReadLog(MessageID.RxConfig, "RXCONFIGB")).GetMessages(id);
+
+        /// <summary>
+        /// The receiver's serial ports (one, or all it reports) with their line settings.
+        /// </summary>
+        private object ReadSerialPorts(Port? port)
+        {
+            var ports = ReadSettings(MessageID.SerialConfig).Select(m => new Rx.SerialConfig(m)).Select(c => new SerialPort
+            {
+                Port = Enum.Parse<Port>(c.port.ToString()), Baudrate = c.baudRate, Parity = Enum.Parse<Parity>(c.parity.ToString(), true),
+                Databits = c.dataBits, Stopbits = c.stopBits,
+            }).ToList();
+            return port == null ? ports : ports.First(p => p.Port == port);
+        }
+
+        /// <summary>
+        /// WorkDone only when the port's settings changed.
+        /// </summary>
+        private CommandResponse SetSerialPort(SerialPort port)
+        {
+            var current = (SerialPort)ReadSerialPorts(port.Port);
+            if (current.Baudrate == port.Baudrate && current.Parity == port.Parity && current.Databits == port.Databits && current.Stopbits == port.Stopbits)
+                return CommandResponse.UpToDate();
+            return Set($"SERIALCONFIG {port.Port} {port.Baudrate} {port.Parity.ToString()[0]} {port.Databits} {port.Stopbits} N ON");
+        }
+
+        /// <summary>
+        /// The receiver's network ports (ICOM1-7): its protocol and "endpoint:socket".
+        /// </summary>
+        private object ReadNetworkPorts(Port? port)
+        {
+            var ports = ReadSettings(MessageID.ICOMConfig).Select(m => new Rx.ICOMConfig(m)).Select(c => new NetworkPort
+            {
+                Port = Enum.Parse<Port>(c.Port.ToString()),
+                Protocol = c.Protocol == Rx.ICOMConfig.NetProtocol.DISABLED ? NetworkPort.NetworkProtocol.NONE : Enum.Parse<NetworkPort.NetworkProtocol>(c.Protocol.ToString()),
+                Endpoint = c.Endpoint.Contains(':') ? c.Endpoint.Substring(0, c.Endpoint.LastIndexOf(':')) : c.Endpoint,
+                Socket = c.Endpoint.Contains(':') ? c.Endpoint.Substring(c.Endpoint.LastIndexOf(':') + 1) : string.Empty,
+            }).ToList();
+            return port == null ? ports : ports.First(p => p.Port == port);
+        }
+
+        private object ReadLan()
+        {
+            var ip = new Rx.IPConfig(ReadSettings(MessageID.IPConfig).Last());
+            return new Lan { Dhcp = ip.mode == Rx.IPConfig.Mode.DHCP, IpAddress = ip.ip, Subnet = ip.netmask, Gateway = ip.gateway };
         }
 
         private CommandResponse SetRtkSource(bool enabled)
@@ -720,6 +769,40 @@ namespace WelteRexOemService
                         return ReadInterferenceFilters();
                     case MessageType.InterferenceFilter:
                         return SetInterferenceFilter(request.Data.Convert<InterferenceFilterDataModel>());
+                    case MessageType.GetNmeaTalker when read:
+                        return ReadSetting(MessageID.NMEATalker, m => (int)new Rx.NMEATalker(m).Id);
+                    case MessageType.GetNmeaTalker:
+                        return Set($"NMEATALKER {Data<NmeaTalker.NmeaTalkerID>(request)}");
+                    // The precision is the number of decimals of the GGA latitude and longitude.
+                    case MessageType.GetNmeaPrecision when read:
+                        return ReadSetting(MessageID.NMEAFormat, m => int.Parse(new Rx.NMEAFormat(m).format.Split('.').Last()));
+                    case MessageType.GetNmeaPrecision:
+                        var decimals = Data<int>(request);
+                        return sender.SendMessage(new[] { $"NMEAFORMAT GGALATITUDE %lm.{decimals}", $"NMEAFORMAT GGALONGITUDE %lm.{decimals}" }).Result;
+                    case MessageType.GetSerialPort when read:
+                        return ReadSerialPorts(request.Data == null ? null : Data<Port>(request));
+                    case MessageType.GetSerialPort:
+                        return SetSerialPort(Data<SerialPort>(request));
+                    case MessageType.GetNetworkPort when read:
+                        return ReadNetworkPorts(request.Data == null ? null : Data<Port>(request));
+                    case MessageType.GetNetworkPort:
+                        var network = Data<NetworkPort>(request);
+                        var protocol = network.Protocol == NetworkPort.NetworkProtocol.NONE ? "DISABLED" : network.Protocol.ToString();
+                        return Set($"ICOMCONFIG {network.Port} {protocol} {network.Endpoint}:{network.Socket}");
+                    case MessageType.GetTrinavConfiguration when read:
+                        return ReadSetting(MessageID.LorlerixTriNavVersion, m =>
+                        {
+                            var trinav = new Rx.LorlerixTriNavVersion(m);
+                            return new Trinav { Version = (Trinav.VersionType)(int)trinav.version, NavPoint = trinav.navPoint };
+                        });
+                    case MessageType.GetTrinavConfiguration:
+                        var trinavSet = Data<Trinav>(request);
+                        return Set($"LORLERIXTRINAVVERSION {trinavSet.Version} {trinavSet.NavPoint}");
+                    case MessageType.GetLan1 when read:
+                        return ReadLan();
+                    case MessageType.GetLan1:
+                        var lan = Data<Lan>(request);
+                        return Set(lan.Dhcp ? "IPCONFIG ETHA DHCP" : $"IPCONFIG ETHA STATIC {lan.IpAddress} {lan.Subnet} {lan.Gateway}");
                     case MessageType.InterferenceFilterStatus:
                         return new InterferenceStatus(new Rx.ItDetectStatus(ReadLog(MessageID.ITDetectStatus, "ITDETECTSTATUSB")).Interferences);
                     case MessageType.WelteRexInfoRequest:

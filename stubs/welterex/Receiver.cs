@@ -84,6 +84,12 @@ namespace WelteRexReceiver
             ["ITFRONTENDMODE"] = (MessageID.ITFrontEndMode, new object[] { typeof(ITFrontEndMode.FrequencyBand), typeof(ITFrontEndMode.FrontEndMode) }),
             ["SETHEAVEWINDOW"] = (MessageID.SetHeaveWindow, new object[] { 'n' }),
             ["ITDETECTCONFIG"] = (MessageID.ITDetectConfig, new object[] { typeof(ITDetectConfig.RFPathEnum) }),
+            ["NMEATALKER"] = (MessageID.NMEATalker, new object[] { typeof(Models.NmeaTalker.NmeaTalkerID) }),
+            ["NMEAFORMAT"] = (MessageID.NMEAFormat, new object[] { typeof(NMEAFormat.Field), "s8" }),
+            ["SERIALCONFIG"] = (MessageID.SerialConfig, new object[] { typeof(PhysicalPort), 'n', typeof(SerialConfig.Parity), 'n', 'n', typeof(SerialConfig.Handshake), 'b' }),
+            ["ICOMCONFIG"] = (MessageID.ICOMConfig, new object[] { typeof(PhysicalPort), typeof(ICOMConfig.NetProtocol), 'z' }),
+            ["LORLERIXTRINAVVERSION"] = (MessageID.LorlerixTriNavVersion, new object[] { typeof(LorlerixTriNavVersion.Version), 'n' }),
+            ["IPCONFIG"] = (MessageID.IPConfig, new object[] { typeof(IPConfig.Interface), typeof(IPConfig.Mode), 'z', 'z', 'z' }),
             ["ITPROGFILTCONFIG"] = (MessageID.ITProgFiltConfig, new object[] { typeof(Models.InterferenceConfig.FrequencyTypes), typeof(Models.FILTERID), typeof(SWITCHFILTER), typeof(Models.FILTERMODE), 'f', 'f' }),
         };
 
@@ -111,7 +117,10 @@ namespace WelteRexReceiver
                 "PPPSOURCE AUTO", "FIX NONE", "RTKSOURCE AUTO ANY", "SBASCONTROL DISABLE AUTO 0 NONE", "NTRIPCONFIG NCOM1 DISABLED", "ASSIGNLBANDBEAM AUTO",
                 "ITFRONTENDMODE L1 CIC3", "ITFRONTENDMODE L2 CIC3", "ITFRONTENDMODE LBAND CIC3", "ITFRONTENDMODE L5 CIC3",
                 "SETINSTRANSLATION ANT1 0 0 0", "SETINSTRANSLATION USER 0 0 0", "SETINSROTATION RBV 0 0 0", "SETHEAVEWINDOW 20", "SKDETECTCONFIG DISABLE",
-                "ITDETECTCONFIG NONE", "ITPSDDETECT OFF GPSL1", "ITPROGFILTCONFIG GPSL1 PF0 DISABLE NONE 0 0", "ITPROGFILTCONFIG GPSL1 PF1 DISABLE NONE 0 0" };
+                "ITDETECTCONFIG NONE", "ITPSDDETECT OFF GPSL1", "ITPROGFILTCONFIG GPSL1 PF0 DISABLE NONE 0 0", "ITPROGFILTCONFIG GPSL1 PF1 DISABLE NONE 0 0",
+                "NMEATALKER GP", "NMEAFORMAT GGALATITUDE %lm.4", "NMEAFORMAT GGALONGITUDE %lm.4", "LORLERIXTRINAVVERSION V3 0", "IPCONFIG ETHA DHCP" };
+            defaults = defaults.Concat(new[] { "COM1", "COM2", "COM3", "COM4", "COM5", "COM6" }.Select(port => $"SERIALCONFIG {port} 9600 N 8 1 N OFF"))
+                .Concat(Enumerable.Range(1, 7).Select(n => $"ICOMCONFIG ICOM{n} TCP_SERVER :{3000 + n}")).ToArray();
             foreach (var command in defaults.Concat(Enum.GetNames<TrackSignal.SINGLESIGNAL>().Select(n => $"TRACKSIGNAL {n} ENABLE")))
                 settings[Key(command.Split(' '))] = command;
         }
@@ -125,7 +134,7 @@ namespace WelteRexReceiver
             var keyword = words[0].ToUpperInvariant();
             if (keyword == "ITPROGFILTCONFIG" && words.Length > 2)
                 return keyword + " " + words[2].ToUpperInvariant();
-            return new[] { "TRACKSIGNAL", "ITFRONTENDMODE", "INTERFACEMODE", "SETINSTRANSLATION", "SETINSROTATION" }.Contains(keyword) && words.Length > 1 ? keyword + " " + words[1].ToUpperInvariant() : keyword;
+            return new[] { "TRACKSIGNAL", "ITFRONTENDMODE", "INTERFACEMODE", "SETINSTRANSLATION", "SETINSROTATION", "NMEAFORMAT", "SERIALCONFIG", "ICOMCONFIG" }.Contains(keyword) && words.Length > 1 ? keyword + " " + words[1].ToUpperInvariant() : keyword;
         }
 
         /// <summary>
@@ -259,6 +268,7 @@ namespace WelteRexReceiver
                     return null;
                 case "SEND":
                 case "SAVECONFIG":
+                case "SAVEETHERNETDATA":
                     return null;
                 case "INSCOMMAND":
                     lock (mutex) insReset = DateTime.UtcNow;
