@@ -143,15 +143,17 @@ namespace WelteRexOemService
         /// <summary>
         /// A setting as the receiver reports it in RXCONFIG, or a failed reply when it reports none.
         /// </summary>
+        private List<NBFMessage> ReadSettings(MessageID id) => new Rx.RxConfig(ReadLog(MessageID.RxConfig, "RXCONFIGB")).GetMessages(id);
+
         private object ReadSetting(MessageID id, Func<NBFMessage, object> read)
         {
-            var entries = new Rx.RxConfig(ReadLog(MessageID.RxConfig, "RXCONFIGB")).GetMessages(id);
+            var entries = ReadSettings(id);
             return entries.Count == 0 ? CommandResponse.Failed($"The receiver reports no {id}") : read(entries.Last());
         }
 
         private object ReadTrackSignals()
         {
-            var entries = new Rx.RxConfig(ReadLog(MessageID.RxConfig, "RXCONFIGB")).GetMessages(MessageID.TrackSignal);
+            var entries = ReadSettings(MessageID.TrackSignal);
             var enabled = entries.SelectMany(m => new Rx.TrackSignal(m).Signals).GroupBy(s => s.Signal)
                 .ToDictionary(g => g.Key, g => g.Last().Status == Rx.TrackSignal.TRACK.ENABLE);
             bool Any(string names) => names.Split(' ').Any(n => enabled.GetValueOrDefault(Enum.Parse<Rx.TrackSignal.SINGLESIGNAL>(n)));
@@ -245,7 +247,7 @@ namespace WelteRexOemService
         /// </summary>
         private object ReadInterferenceFilters()
         {
-            var entries = new Rx.RxConfig(ReadLog(MessageID.RxConfig, "RXCONFIGB")).GetMessages(MessageID.ITProgFiltConfig).Select(m => new Rx.ITProgFiltConfig(m));
+            var entries = ReadSettings(MessageID.ITProgFiltConfig).Select(m => new Rx.ITProgFiltConfig(m));
             return entries.Select(f => new InterferenceFilter(f.FilterId, f.Frequency, (int)f.Status, f.FilterMode, f.CutOffFreq,
                 filtersSet.GetValueOrDefault(f.FilterId), Helpers.FilterMhz(f.NotchWidth))).ToList();
         }
@@ -257,8 +259,6 @@ namespace WelteRexOemService
                 filtersSet[filter.FilterId] = DateTime.UtcNow;
             return response;
         }
-
-        private List<NBFMessage> ReadSettings(MessageID id) => new Rx.RxConfig(ReadLog(MessageID.RxConfig, "RXCONFIGB")).GetMessages(id);
 
         /// <summary>
         /// The receiver's serial ports (one, or all it reports) with their line settings.
@@ -327,7 +327,7 @@ namespace WelteRexOemService
 
         private object ReadHdrModes()
         {
-            var entries = new Rx.RxConfig(ReadLog(MessageID.RxConfig, "RXCONFIGB")).GetMessages(MessageID.ITFrontEndMode).Select(m => new Rx.ITFrontEndMode(m));
+            var entries = ReadSettings(MessageID.ITFrontEndMode).Select(m => new Rx.ITFrontEndMode(m));
             return entries.Select(e => new HdrMode { Frequency = (HDRFrequencyBand)(int)e.frequency, Mode = e.mode == Rx.ITFrontEndMode.FrontEndMode.HDR, CardType = _cardType }).ToList();
         }
 
