@@ -422,8 +422,7 @@ namespace WelteRexReceiver
 
         private byte[] LorlerixInfo()
         {
-            bool authorised;
-            lock (mutex) authorised = authCode != null;
+            var authorised = Authorised;
             // Subscriptions follow the authorisation: Standard always, Ultra and Apex once authorised.
             var body = new BinaryCommand((ushort)MessageID.LorlerixInfo).ULong(Serial).Long(authorised ? 7 : 0).ULong(authorised ? 0x0111u : 0x0001u).FixedString("SC01", 4);
             return Frame(body);
@@ -498,7 +497,7 @@ namespace WelteRexReceiver
             var ppp = Setting("PPPSOURCE")?.Split(' ')[1].ToUpperInvariant();
             var solution = Locked() && ppp == "ULTRA" ? LorlerixBestSolution.SolutionType.Ultra
                 : Locked() && (ppp == "APEX" || ppp == "AUTO") ? LorlerixBestSolution.SolutionType.Apex
-                : SbasEnabled() ? LorlerixBestSolution.SolutionType.SBAS : LorlerixBestSolution.SolutionType.Standard;
+                : On("SBASCONTROL") ? LorlerixBestSolution.SolutionType.SBAS : LorlerixBestSolution.SolutionType.Standard;
             var body = new BinaryCommand((ushort)MessageID.LorlerixBestSolution).Long((int)solution).Long(0)
                 .Double(Position.Latitude).Double(Position.Longitude).Double(Position.Height).Float(-17f).Float(0.03f).Float(0.04f).Float(0.08f);
             for (int i = 0; i < 9; i++) body.Float(0);
@@ -620,14 +619,14 @@ namespace WelteRexReceiver
             return Frame(body);
         }
 
-        private bool SbasEnabled() => Setting("SBASCONTROL")?.Split(' ')[1].ToUpperInvariant() == "ENABLE";
+        private bool Authorised { get { lock (mutex) return authCode != null; } }
 
         /// <summary>
         /// The correction service is locked once authorised and a beam is assigned.
         /// </summary>
         private bool Locked()
         {
-            lock (mutex) return authCode != null && Setting("ASSIGNLBANDBEAM")?.Split(' ')[1].ToUpperInvariant() != "IDLE";
+            return Authorised && Setting("ASSIGNLBANDBEAM")?.Split(' ')[1].ToUpperInvariant() != "IDLE";
         }
 
         /// <summary>
@@ -647,8 +646,7 @@ namespace WelteRexReceiver
 
         private byte[] LorlerixStatus()
         {
-            bool authorised;
-            lock (mutex) authorised = authCode != null;
+            var authorised = Authorised;
             var sync = !authorised ? WelteRex.Messages.LorlerixStatus.Sync.NoSignal : Locked() && Beams().Count > 0 ? WelteRex.Messages.LorlerixStatus.Sync.Locked : WelteRex.Messages.LorlerixStatus.Sync.Searching;
             return Frame(new BinaryCommand((ushort)MessageID.LorlerixStatus).Long(authorised ? 1 : 0).Long((int)sync));
         }
@@ -667,8 +665,7 @@ namespace WelteRexReceiver
 
         private byte[] DecoderStatus()
         {
-            bool authorised;
-            lock (mutex) authorised = authCode != null;
+            var authorised = Authorised;
             var tracked = Beams();
             var body = new BinaryCommand((ushort)MessageID.LorlerixDecoderStatus).ULong((uint)tracked.Count);
             foreach (var beam in tracked)
@@ -683,7 +680,7 @@ namespace WelteRexReceiver
         {
             var satellites = Satellites.ToList();
             // With SBAS on, the SBAS satellite set (or the first of the system) is tracked too.
-            if (SbasEnabled())
+            if (On("SBASCONTROL"))
             {
                 var prn = Setting("SBASCONTROL").Split(' ').Skip(3).FirstOrDefault() ?? "0";
                 satellites.Add((LorlerixTrackStat.Constellation.SBAS, prn == "0" ? 131 : int.Parse(prn)));
