@@ -14,6 +14,7 @@ using Microsoft.Extensions.Options;
 using Models;
 using WelteRexReceiver;
 using Xunit;
+using Stream = Models.Stream;
 
 namespace Tests
 {
@@ -302,16 +303,37 @@ namespace Tests
             var serial = new SerialPort { Port = Port.COM2, Baudrate = 115200, Parity = Parity.EVEN, Databits = 7, Stopbits = 2 };
             Assert.True(card.Ask<CommandResponse>(MessageType.GetNmeaPrecision, MessageDirection.Response, 7).Success);
             Assert.True(card.Ask<CommandResponse>(MessageType.GetNmeaTalker, MessageDirection.Response, NmeaTalker.NmeaTalkerID.AUTO).Success);
+            Assert.True(card.Ask<CommandResponse>(MessageType.GetNmeaDqi, MessageDirection.Response, 2).Success);
             Assert.True(card.Ask<CommandResponse>(MessageType.GetSerialPort, MessageDirection.Response, serial).WorkDone);
             Assert.False(card.Ask<CommandResponse>(MessageType.GetSerialPort, MessageDirection.Response, serial).WorkDone);
             Assert.True(card.Ask<CommandResponse>(MessageType.GetNetworkPort, MessageDirection.Response, new NetworkPort { Port = Port.ICOM3, Protocol = NetworkPort.NetworkProtocol.UDP, Endpoint = "10.0.0.9", Socket = "5017" }).Success);
 
             Assert.Equal(7, card.Ask<int>(MessageType.GetNmeaPrecision));
             Assert.Equal((int)NmeaTalker.NmeaTalkerID.AUTO, card.Ask<int>(MessageType.GetNmeaTalker));
+            Assert.Equal(2, card.Ask<int>(MessageType.GetNmeaDqi));
             var read = card.Ask<SerialPort>(MessageType.GetSerialPort, MessageDirection.Request, Port.COM2);
             Assert.Equal((115200u, Parity.EVEN, 7u, 2u), (read.Baudrate, read.Parity, read.Databits, read.Stopbits));
             var network = card.Ask<List<NetworkPort>>(MessageType.GetNetworkPort).Single(n => n.Port == Port.ICOM3);
             Assert.Equal((NetworkPort.NetworkProtocol.UDP, "10.0.0.9", "5017"), (network.Protocol, network.Endpoint, network.Socket));
+        }
+
+        [Fact]
+        public void StreamsAreReadBackFromTheReceiversLogsAndInterfaceModes()
+        {
+            Stream Set(MessageType type, Stream stream)
+            {
+                Assert.True(card.Ask<CommandResponse>(type, MessageDirection.Response, stream).Success);
+                return card.Ask<Stream>(MessageType.GetStreamSetup, MessageDirection.Request, stream.Port);
+            }
+            var nmea = Set(MessageType.GetStreamSetupNMEA, new Stream { Port = Port.COM1, Type = Stream.Data.NMEA_OUT, Options = new StreamNMEA { Sentences = new List<string> { "GGA", "HDT" }, Rate = 4 } });
+            var options = ((JsonElement)nmea.Options).Deserialize<StreamNMEA>();
+            Assert.Equal((Stream.Data.NMEA_OUT, "GGA HDT", 4), (nmea.Type, string.Join(" ", options.Sentences), options.Rate));
+            Assert.Equal(Stream.Data.INS_OUT, Set(MessageType.GetStreamSetupINS, new Stream { Port = Port.COM2, Type = Stream.Data.INS_OUT, Options = new StreamNMEA { Sentences = new List<string> { "INSPVA" }, Rate = 1 } }).Type);
+            var imu = Set(MessageType.GetStreamSetupIMU, new Stream { Port = Port.COM3, Type = Stream.Data.IMU, Options = new StreamIMU { Model = StreamIMU.ModelType.MicroIMU } });
+            Assert.Equal(StreamIMU.ModelType.MicroIMU, ((JsonElement)imu.Options).Deserialize<StreamIMU>().Model);
+            Assert.Equal(Stream.Data.RTCMV3_IN, Set(MessageType.GetStreamSetup, new Stream { Port = Port.ICOM4, Type = Stream.Data.RTCMV3_IN }).Type);
+            Assert.Equal(Stream.Data.NONE, Set(MessageType.GetStreamSetup, new Stream { Port = Port.COM1, Type = Stream.Data.NONE }).Type);
+            Assert.False(card.Ask<CommandResponse>(MessageType.GetStreamSetup, MessageDirection.Response, new Stream { Port = Port.ICOM5, Type = Stream.Data.RTCMV3_OUT }).Success);
         }
     }
 }

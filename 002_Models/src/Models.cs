@@ -350,6 +350,7 @@ namespace Models
         ICOM7,
         MoxaEmulator,
         MointoringPort,
+        USB2,
     }
 
     public enum PositionType

@@ -15,6 +15,7 @@ using WelteRexOemService.Utils;
 using Version = WelteRex.Messages.Version;
 using MessageType = MessageQueue.MessageType;
 using Rx = WelteRex.Messages;
+using Stream = Models.Stream;
 
 namespace WelteRexOemService
 {
@@ -297,6 +298,63 @@ namespace WelteRexOemService
                 Socket = c.Endpoint.Contains(':') ? c.Endpoint.Substring(c.Endpoint.LastIndexOf(':') + 1) : string.Empty,
             }).ToList();
             return port == null ? ports : ports.First(p => p.Port == port);
+        }
+
+        /// <summary>
+        /// The stream of each of the receiver's ports (or of one): an IMU where its interface mode
+        /// takes one in, the ASCII logs it sends as sentences at their rate, else the first stream
+        /// whose interface mode (StreamMessageHelper) the port has.
+        /// </summary>
+        private object ReadStreams(Port? port)
+        {
+            var config = new Rx.RxConfig(ReadLog(MessageID.RxConfig, "RXCONFIGB"));
+            var modes = config.GetMessages(MessageID.InterfaceMode).Select(m => new Rx.InterfaceMode(m)).ToDictionary(m => m.port.ToString());
+            var imu = config.GetMessages(MessageID.ConnectIMU).Select(m => new Rx.ConnectIMU(m).imu).LastOrDefault();
+            var logs = new Rx.LogList(ReadLog(MessageID.LogList, "LOGLISTB")).entries.Where(e => e.format == WelteRex.MessageType.ASCII).ToList();
+            bool Same(Rx.InterfaceMode.Type type, string name) => type.ToString().Replace("_", "").Equals(name.Replace("_", ""), StringComparison.OrdinalIgnoreCase);
+            bool Matches(string command)
+            {
+                var words = command.Split(' ');
+                return words.Length == 5 && (modes.TryGetValue(words[1], out var mode) ? Same(mode.receive, words[2]) && Same(mode.transmit, words[3]) : words[2] == "NONE" && words[3] == "NONE");
+            }
+            Stream StreamOf(Port p)
+            {
+                var sent = logs.Where(e => e.port.ToString() == p.ToString()).ToList();
+                if (modes.TryGetValue(p.ToString(), out var mode) && mode.receive == Rx.InterfaceMode.Type.IMU)
+                    return new Stream { Port = p, Type = Stream.Data.IMU, Options = new StreamIMU { Model = (StreamIMU.ModelType)(int)imu } };
+                if (sent.Count == 0)
+                    return new Stream { Port = p, Type = Enum.GetValues<Stream.Data>().OrderBy(t => t).Where(t => Matches(new Stream { Port = p, Type = t }.GetInterfaceMode(_cardType))).Append(Stream.Data.NONE).First() };
+                var sentences = sent.Select(e => e.message.ToString()).Select(n => n.StartsWith("GP") ? n.Substring(2) : n).ToList();
+                var period = sent.Where(e => e.trigger == LogTrigger.ONTIME).Select(e => e.period).FirstOrDefault();
+                var nmea = _cardType == CardType.OEM7600_1 ? Stream.Data.SECONDARY_NMEA_OUT : _cardType == CardType.OEM7600_2 ? Stream.Data.LBandNMEA : Stream.Data.NMEA_OUT;
+                var type = new[] { Stream.Data.INS_OUT, Stream.Data.GnssASCII, nmea }.First(t => t == nmea || sentences.All(s => s.IsMessageValidOf(t)));
+                return new Stream { Port = p, Type = type, Options = new StreamNMEA { Sentences = sentences, Rate = period > 0 ? (int)Math.Round(1 / period) : 0 } };
+            }
+            var ports = config.GetMessages(MessageID.SerialConfig).Select(m => new Rx.SerialConfig(m).port.ToString())
+                .Concat(config.GetMessages(MessageID.ICOMConfig).Select(m => new Rx.ICOMConfig(m).Port.ToString())).Select(Enum.Parse<Port>);
+            return port == null ? ports.Select(StreamOf).ToList() : StreamOf(port.Value);
+        }
+
+        /// <summary>
+        /// A port's stream replaces its logs and interface mode: an IMU is connected to it, a
+        /// stream with sentences logs each at its rate.
+        /// </summary>
+        private CommandResponse SetStream(Stream stream)
+        {
+            var commands = new List<string> { $"UNLOGALL {stream.Port}" };
+            var mode = stream.GetInterfaceMode(_cardType);
+            if (stream.Type == Stream.Data.IMU)
+                commands.AddRange(new[] { $"CONNECTIMU {stream.Port} {(IMU)(int)stream.Options.Convert<StreamIMU>().Model}", $"INTERFACEMODE {stream.Port} IMU IMU OFF" });
+            else if (mode.StartsWith("~~"))
+                return CommandResponse.Failed($"No interface mode for {stream.Type}: {mode}");
+            else
+                commands.Add(mode);
+            if (stream.Type != Stream.Data.IMU && stream.Options != null)
+            {
+                var nmea = stream.Options.Convert<StreamNMEA>();
+                commands.AddRange(nmea.Sentences.Select(s => $"LOG {stream.Port} {s.GetFullMessage()} {s.GetTriggerOf(nmea.Rate)}"));
+            }
+            return sender.SendMessage(commands).Result;
         }
 
         private object ReadLan()
@@ -779,6 +837,13 @@ namespace WelteRexOemService
                     case MessageType.GetNmeaPrecision:
                         var decimals = Data<int>(request);
                         return sender.SendMessage(new[] { $"NMEAFORMAT GGALATITUDE %lm.{decimals}", $"NMEAFORMAT GGALONGITUDE %lm.{decimals}" }).Result;
+                    // The DQI is the GGA quality indicator reported for a PPP solution; 0 keeps the receiver's own.
+                    case MessageType.GetNmeaDqi when read:
+                        return ReadSettings(MessageID.GGAQuality).SelectMany(m => new Rx.GGAQuality(m).limits)
+                            .Where(q => q.positionType == Rx.GGAQuality.PositionType.PPP).Select(q => (int)q.qualityIndicator).LastOrDefault();
+                    case MessageType.GetNmeaDqi:
+                        var dqi = Data<int>(request);
+                        return Set(dqi == 0 ? "GGAQUALITY 0" : $"GGAQUALITY 1 PPP {dqi}");
                     case MessageType.GetSerialPort when read:
                         return ReadSerialPorts(request.Data == null ? null : Data<Port>(request));
                     case MessageType.GetSerialPort:
@@ -789,6 +854,14 @@ namespace WelteRexOemService
                         var network = Data<NetworkPort>(request);
                         var protocol = network.Protocol == NetworkPort.NetworkProtocol.NONE ? "DISABLED" : network.Protocol.ToString();
                         return Set($"ICOMCONFIG {network.Port} {protocol} {network.Endpoint}:{network.Socket}");
+                    case MessageType.GetStreamSetup when read:
+                        return ReadStreams(request.Data == null ? null : Data<Port>(request));
+                    case MessageType.GetStreamSetup:
+                    case MessageType.GetStreamSetupNMEA:
+                    case MessageType.GetStreamSetupINS:
+                    case MessageType.GetStreamSetupLBand:
+                    case MessageType.GetStreamSetupIMU:
+                        return SetStream(Data<Stream>(request));
                     case MessageType.GetTrinavConfiguration when read:
                         return ReadSetting(MessageID.LorlerixTriNavVersion, m =>
                         {

@@ -20,6 +20,8 @@ namespace WelteRexReceiver
         private readonly Dictionary<string, string> settings = new Dictionary<string, string>();
         private readonly Dictionary<string, NetworkStream> connections = new Dictionary<string, NetworkStream>();
         private readonly Dictionary<string, Timer> timers = new Dictionary<string, Timer>();
+        // The logs asked for ONTIME, ONNEW or ONCHANGED, by port and name: what LOGLIST reports.
+        private readonly Dictionary<string, (PortType Port, string Name, LogTrigger Trigger, double Period)> logs = new Dictionary<string, (PortType, string, LogTrigger, double)>();
         private readonly List<TcpListener> listeners = new List<TcpListener>();
         private readonly string defaultModel;
         private string authCode;
@@ -60,7 +62,7 @@ namespace WelteRexReceiver
         /// <summary>
         /// The binary form of each setting RXCONFIG reports: its id and, for each argument, the
         /// enum of 012's decoder or d/f (double/float), n (uint), u (microseconds, sent as ns),
-        /// b (ENABLE = 1), s4/s8 (fixed string), z (null-ended string padded to 4 bytes) or 0 (four
+        /// b (ENABLE or ON = 1), s4/s8 (fixed string), z (null-ended string padded to 4 bytes) or 0 (four
         /// zero bytes, no argument). Missing trailing arguments are 0 or empty.
         /// </summary>
         private static readonly Dictionary<string, (MessageID Id, object[] Args)> encodings = new Dictionary<string, (MessageID, object[])>
@@ -85,10 +87,13 @@ namespace WelteRexReceiver
             ["SETHEAVEWINDOW"] = (MessageID.SetHeaveWindow, new object[] { 'n' }),
             ["ITDETECTCONFIG"] = (MessageID.ITDetectConfig, new object[] { typeof(ITDetectConfig.RFPathEnum) }),
             ["NMEATALKER"] = (MessageID.NMEATalker, new object[] { typeof(Models.NmeaTalker.NmeaTalkerID) }),
+            ["GGAQUALITY"] = (MessageID.GGAQuality, new object[] { 'n', typeof(GGAQuality.PositionType), 'n' }),
             ["NMEAFORMAT"] = (MessageID.NMEAFormat, new object[] { typeof(NMEAFormat.Field), "s8" }),
             ["SERIALCONFIG"] = (MessageID.SerialConfig, new object[] { typeof(PhysicalPort), 'n', typeof(SerialConfig.Parity), 'n', 'n', typeof(SerialConfig.Handshake), 'b' }),
             ["ICOMCONFIG"] = (MessageID.ICOMConfig, new object[] { typeof(PhysicalPort), typeof(ICOMConfig.NetProtocol), 'z' }),
             ["LORLERIXTRINAVVERSION"] = (MessageID.LorlerixTriNavVersion, new object[] { typeof(LorlerixTriNavVersion.Version), 'n' }),
+            ["INTERFACEMODE"] = (MessageID.InterfaceMode, new object[] { typeof(PhysicalPort), typeof(InterfaceMode.Type), typeof(InterfaceMode.Type), 'b' }),
+            ["CONNECTIMU"] = (MessageID.ConnectIMU, new object[] { typeof(ConnectIMU.Port), typeof(IMU) }),
             ["IPCONFIG"] = (MessageID.IPConfig, new object[] { typeof(IPConfig.Interface), typeof(IPConfig.Mode), 'z', 'z', 'z' }),
             ["ITPROGFILTCONFIG"] = (MessageID.ITProgFiltConfig, new object[] { typeof(Models.InterferenceConfig.FrequencyTypes), typeof(Models.FILTERID), typeof(SWITCHFILTER), typeof(Models.FILTERMODE), 'f', 'f' }),
         };
@@ -264,7 +269,13 @@ namespace WelteRexReceiver
                 case "LOG":
                     return Log(words.Skip(1).ToArray(), portName, from);
                 case "UNLOGALL":
-                    lock (mutex) { foreach (var t in timers.Values) t.Dispose(); timers.Clear(); }
+                    // UNLOGALL <port> stops that port's logs, UNLOGALL every log.
+                    lock (mutex)
+                        foreach (var key in logs.Keys.Concat(timers.Keys).Distinct().Where(k => words.Length == 1 || k.StartsWith(words[1].ToUpperInvariant() + " ")).ToList())
+                        {
+                            logs.Remove(key);
+                            if (timers.Remove(key, out var timer)) timer.Dispose();
+                        }
                     return null;
                 case "SEND":
                 case "SAVECONFIG":
@@ -337,12 +348,12 @@ namespace WelteRexReceiver
         private string Log(string[] words, string portName, NetworkStream from)
         {
             var target = portName;
-            if (words.Length > 1 && lookupFrame(words[0]) == null)
+            if (words.Length > 1 && lookupFrame(words[0]) == null && LogId(words[0]) == null)
             {
                 target = words[0].ToUpperInvariant();
                 words = words.Skip(1).ToArray();
             }
-            if (words.Length == 0 || lookupFrame(words[0]) == null)
+            if (words.Length == 0 || (lookupFrame(words[0]) == null && LogId(words[0]) == null))
                 return "Invalid Message ID";
             var name = words[0];
             var trigger = words.Length > 1 ? words[1].ToUpperInvariant() : "ONCE";
@@ -350,18 +361,29 @@ namespace WelteRexReceiver
             // Without a port the logs go to the connection that asked for them.
             if (target == portName && from != null) stream = from;
             else lock (mutex) connections.TryGetValue(target, out stream);
+            Enum.TryParse<LogTrigger>(trigger, out var listedTrigger);
+            var listed = Enum.TryParse<PortType>(target, out var listedPort) && listedTrigger != LogTrigger.ONCE;
+            // An ASCII log (an NMEA sentence) is kept on its port; this stand-in sends none.
+            if (lookupFrame(name) == null)
+            {
+                if (!listed) return "Invalid port";
+                lock (mutex) logs[target + " " + name.ToUpperInvariant()] = (listedPort, name.ToUpperInvariant(), listedTrigger, Period(words));
+                return null;
+            }
             if (stream == null)
                 return "Invalid port";
+            if (listed)
+                lock (mutex) logs[target + " " + name.ToUpperInvariant()] = (listedPort, name.ToUpperInvariant(), listedTrigger, Period(words));
             if (name.ToUpperInvariant() == "SOFTLOADSTATUSB")
                 lock (mutex) softloadListener = stream;
-            if (trigger == "ONTIME" && words.Length > 2 && double.TryParse(words[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var period))
+            if (trigger == "ONTIME" && Period(words) > 0)
             {
-                var ms = (int)(period * 1000);
+                var ms = (int)(Period(words) * 1000);
                 // A log asked for again on the same port replaces the earlier one.
                 lock (mutex)
                 {
-                    if (timers.Remove(target + name.ToUpperInvariant(), out var earlier)) earlier.Dispose();
-                    timers.Add(target + name.ToUpperInvariant(), new Timer(_ => Write(stream, lookupFrame(name)()), null, 0, ms));
+                    if (timers.Remove(target + " " + name.ToUpperInvariant(), out var earlier)) earlier.Dispose();
+                    timers.Add(target + " " + name.ToUpperInvariant(), new Timer(_ => Write(stream, lookupFrame(name)()), null, 0, ms));
                 }
             }
             else
@@ -369,6 +391,37 @@ namespace WelteRexReceiver
                 ThreadPool.QueueUserWorkItem(_ => { Thread.Sleep(20); Write(stream, lookupFrame(name)()); });
             }
             return null;
+        }
+
+        private static double Period(string[] words) =>
+            words.Length > 2 && double.TryParse(words[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var period) ? period : 0;
+
+        /// <summary>
+        /// The id of an ASCII log: its name (GPGGA) or the name of the log it is the ASCII form of
+        /// (INSPVAA).
+        /// </summary>
+        private static MessageID? LogId(string name)
+        {
+            name = name.ToUpperInvariant();
+            var id = Enum.GetNames<MessageID>().FirstOrDefault(n => n.ToUpperInvariant() == name || (name.EndsWith("A") && n.ToUpperInvariant() == name.Substring(0, name.Length - 1)));
+            return id == null ? null : Enum.Parse<MessageID>(id);
+        }
+
+        /// <summary>
+        /// The logs in effect: port, id, format (ASCII 0x20, else binary), trigger and period.
+        /// </summary>
+        private byte[] LogList()
+        {
+            List<(PortType Port, string Name, LogTrigger Trigger, double Period)> entries;
+            lock (mutex) entries = logs.Values.ToList();
+            var body = new BinaryCommand((ushort)MessageID.LogList).ULong((uint)entries.Count);
+            foreach (var log in entries)
+            {
+                var id = LogId(log.Name) ?? LogId(log.Name.Substring(0, log.Name.Length - 1)) ?? 0;
+                body.Long((int)log.Port).UShort((ushort)id).UChar((byte)(lookupFrame(log.Name) == null ? 0x20 : 0)).UChar(0)
+                    .Long((int)log.Trigger).Double(log.Period).Double(0).Long(0);
+            }
+            return Frame(body);
         }
 
         /// <summary>
@@ -382,6 +435,7 @@ namespace WelteRexReceiver
                 case "LORLERIXINFOB": return LorlerixInfo;
                 case "RXSTATUSB": return RxStatus;
                 case "RXCONFIGB": return RxConfig;
+                case "LOGLISTB": return LogList;
                 case "SOFTLOADSTATUSB": return SoftloadStatus;
                 case "LORLERIXBESTSOLUTIONB": return BestSolution;
                 case "LORLERIXTRACKSTATB": return TrackStat;
@@ -467,7 +521,7 @@ namespace WelteRexReceiver
                 var number = System.Globalization.CultureInfo.InvariantCulture;
                 // An enum argument is its member's name, or the start of it (ENABLE for Enabled).
                 if (arg is Type type)
-                    body.Long(!present ? 0 : (int)(Enum.GetNames(type).FirstOrDefault(n => n.Equals(word, StringComparison.OrdinalIgnoreCase))
+                    body.Long(!present ? 0 : (int)(Enum.GetNames(type).FirstOrDefault(n => n.Replace("_", "").Equals(word.Replace("_", ""), StringComparison.OrdinalIgnoreCase))
                         is string name ? Enum.Parse(type, name) : Enum.Parse(type, Enum.GetNames(type).First(n => n.StartsWith(word, StringComparison.OrdinalIgnoreCase)))));
                 else if (arg is 'd') body.Double(double.Parse(word, number));
                 else if (arg is 'f') body.Float(float.Parse(word, number));
@@ -475,7 +529,7 @@ namespace WelteRexReceiver
                 else if (arg is 'u') body.ULong(uint.Parse(word, number) * 1000);
                 else if (arg is "s4" || arg is "s8") body.FixedString(present ? word : "", arg is "s4" ? 4 : 8);
                 else if (arg is 'z') body.FixedString(present ? word : "", ((present ? word.Length : 0) / 4 + 1) * 4);
-                else body.Long(word.Equals("ENABLE", StringComparison.OrdinalIgnoreCase) ? 1 : 0);
+                else body.Long(word.Equals("ENABLE", StringComparison.OrdinalIgnoreCase) || word.Equals("ON", StringComparison.OrdinalIgnoreCase) ? 1 : 0);
             }
             return body;
         }

@@ -10,7 +10,7 @@ namespace WelteRexOemService.Utils
         {
             switch (type)
             {
-                case Stream.Data.NmeaN2_GNSS:
+                case Stream.Data.SECONDARY_NMEA_OUT:
                 {
                     return msg == "GGA" 
                            || msg == "GLL" 
@@ -26,7 +26,7 @@ namespace WelteRexOemService.Utils
                            || msg == "INHDT";
                 }
 
-                case Stream.Data.NmeaN1_GNSS:
+                case Stream.Data.NMEA_OUT:
                 {
                     return msg == "GGA"
                            || msg == "GLL"
@@ -40,7 +40,7 @@ namespace WelteRexOemService.Utils
                            || msg == "HDT";
                 }
 
-                case Stream.Data.NmeaN1_INS:
+                case Stream.Data.INS_OUT:
                 {
                     return msg == "INSPVA"
                            || msg == "TSS1"
@@ -50,7 +50,7 @@ namespace WelteRexOemService.Utils
                            || msg == "INSSTDEV";
                 }
 
-                case Stream.Data.NmeaN1_ALIGN:
+                case Stream.Data.GnssASCII:
                     {
                         return msg == "BESTPOS" || msg == "BESTGPSPOS";
                     }
@@ -118,62 +118,62 @@ namespace WelteRexOemService.Utils
 
             switch (stream.Type)
             {
-                case Stream.Data.LorlerixtCorrection:
+                case Stream.Data.VRTCM_IN:
                 {
                     hcomm = "LORLERIX_RTCM";
                     break;
                 }
-                case Stream.Data.RTCM2_Obs:
+                case Stream.Data.VRTCM_OUT:
                 {
                     scomm = "RTCM";
                     break;
                 }
-                case Stream.Data.RTCM2_Refs:
+                case Stream.Data.RTCMV2_IN:
                 {
                     hcomm = "RTCM";
                     break;
                 }
-                case Stream.Data.RTCM3_Obs:
+                case Stream.Data.RTCMV3_IN:
                 {
                     hcomm = "RTCMv3";
                     break;
                 }
-                case Stream.Data.CMR:
+                case Stream.Data.CMR_IN:
                 {
                     hcomm = "CMR";
                     break;
                 }
-                case Stream.Data.WelteRexX:
+                case Stream.Data.WELTEREXX_IN:
                 {
                     hcomm = "WELTEREXX";
                     break;
                 }
-                case Stream.Data.LorlerixtMessage:
+                case Stream.Data.LORLERIXSECURE_IN:
                 {
                     hcomm = "LORLERIX";
                     break;
                 }
-                case Stream.Data.RTCM3_Refs:
+                case Stream.Data.RTCMV3_OUT:
                 {
                     // These types return marker text rather than a command, so callers can spot
                     // that no mode is known.
                     return "~~UNKNOWN INTERFACEMODE~~RTCMv3_OUT~~";
                 }
-                case Stream.Data.PlatformMessage:
+                case Stream.Data.IMU:
                 {
                     return "~~UNKNOWN INTERFACEMODE~~IMU~~";
                 }
-                case Stream.Data.NmeaN2_GNSS:
-                case Stream.Data.NmeaN2_INS:
-                case Stream.Data.NmeaN1_GNSS:
-                case Stream.Data.NmeaN1_INS:
-                case Stream.Data.NmeaN1_ALIGN:
-                case Stream.Data.WelteRexX_Headings:
+                case Stream.Data.SECONDARY_NMEA_OUT:
+                case Stream.Data.LBandNMEA:
+                case Stream.Data.NMEA_OUT:
+                case Stream.Data.INS_OUT:
+                case Stream.Data.GnssASCII:
+                case Stream.Data.HeadingNMEA:
                 {
                     scomm = "WELTEREX";
                     break;
                 }
-                case Stream.Data.iCom:
+                case Stream.Data.EXT_LOG_OUT:
                 {
                     // An iCom stream on a non-iCom port falls through to the port rules below with
                     // both modes still NONE.
@@ -188,13 +188,13 @@ namespace WelteRexOemService.Utils
 
             // The port overrides below replace the chosen modes or port name, so their order
             // matters: the Secondary COM1 check runs before COM3 and USB2.
-            if (cardType == CardType.Secondary && stream.Port == Port.COM1)
+            if (cardType == CardType.OEM7600_1 && stream.Port == Port.COM1)
             {
                 return $"INTERFACEMODE COM2 {hcomm} {scomm} OFF";
             }
             else if (stream.Port == Port.COM3)
             {
-                if (cardType == CardType.Principal)
+                if (cardType == CardType.OEM7700)
                 {
                     return $"INTERFACEMODE COM5 WELTEREX {scomm} OFF";
                 }
@@ -214,13 +214,13 @@ namespace WelteRexOemService.Utils
 
         public static bool IsICom(this Port port)
         {
-            return port == Port.iCom1 || 
-                   port == Port.iCom2 || 
-                   port == Port.iCom3 || 
-                   port == Port.iCom4 || 
-                   port == Port.iCom5 || 
-                   port == Port.iCom6 ||
-                   port == Port.iCom_5;
+            return port == Port.ICOM1 || 
+                   port == Port.ICOM2 || 
+                   port == Port.ICOM3 || 
+                   port == Port.ICOM4 || 
+                   port == Port.ICOM5 || 
+                   port == Port.ICOM6 ||
+                   port == Port.ICOM7;
         }
 
         /// <summary>
@@ -240,11 +240,11 @@ namespace WelteRexOemService.Utils
         /// <summary>
         /// Only the Tracked condition counts as tracking; every other condition gives false.
         /// </summary>
-        public static bool TrackSignalStatus(this TrackSV.Condition condition)
+        public static bool TrackSignalStatus(this TrackSV.CONDITION condition)
         {
             bool result;
 
-            if (condition == TrackSV.Condition.Tracked)
+            if (condition == TrackSV.CONDITION.ALWAYS)
             {
                 result = true;
             }
