@@ -361,29 +361,28 @@ namespace WelteRexReceiver
             // Without a port the logs go to the connection that asked for them.
             if (target == portName && from != null) stream = from;
             else lock (mutex) connections.TryGetValue(target, out stream);
+            var key = target + " " + name.ToUpperInvariant();
+            var period = words.Length > 2 && double.TryParse(words[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var given) ? given : 0;
             Enum.TryParse<LogTrigger>(trigger, out var listedTrigger);
             var listed = Enum.TryParse<PortType>(target, out var listedPort) && listedTrigger != LogTrigger.ONCE;
             // An ASCII log (an NMEA sentence) is kept on its port; this stand-in sends none.
-            if (lookupFrame(name) == null)
-            {
-                if (!listed) return "Invalid port";
-                lock (mutex) logs[target + " " + name.ToUpperInvariant()] = (listedPort, name.ToUpperInvariant(), listedTrigger, Period(words));
-                return null;
-            }
-            if (stream == null)
+            var ascii = lookupFrame(name) == null;
+            if (ascii ? !listed : stream == null)
                 return "Invalid port";
             if (listed)
-                lock (mutex) logs[target + " " + name.ToUpperInvariant()] = (listedPort, name.ToUpperInvariant(), listedTrigger, Period(words));
+                lock (mutex) logs[key] = (listedPort, name.ToUpperInvariant(), listedTrigger, period);
+            if (ascii)
+                return null;
             if (name.ToUpperInvariant() == "SOFTLOADSTATUSB")
                 lock (mutex) softloadListener = stream;
-            if (trigger == "ONTIME" && Period(words) > 0)
+            if (trigger == "ONTIME" && period > 0)
             {
-                var ms = (int)(Period(words) * 1000);
+                var ms = (int)(period * 1000);
                 // A log asked for again on the same port replaces the earlier one.
                 lock (mutex)
                 {
-                    if (timers.Remove(target + " " + name.ToUpperInvariant(), out var earlier)) earlier.Dispose();
-                    timers.Add(target + " " + name.ToUpperInvariant(), new Timer(_ => Write(stream, lookupFrame(name)()), null, 0, ms));
+                    if (timers.Remove(key, out var earlier)) earlier.Dispose();
+                    timers.Add(key, new Timer(_ => Write(stream, lookupFrame(name)()), null, 0, ms));
                 }
             }
             else
@@ -392,9 +391,6 @@ namespace WelteRexReceiver
             }
             return null;
         }
-
-        private static double Period(string[] words) =>
-            words.Length > 2 && double.TryParse(words[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var period) ? period : 0;
 
         /// <summary>
         /// The id of an ASCII log: its name (GPGGA) or the name of the log it is the ASCII form of
