@@ -2,6 +2,9 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
@@ -334,6 +337,21 @@ namespace Tests
             Assert.Equal(Stream.Data.RTCMV3_IN, Set(MessageType.GetStreamSetup, new Stream { Port = Port.ICOM4, Type = Stream.Data.RTCMV3_IN }).Type);
             Assert.Equal(Stream.Data.NONE, Set(MessageType.GetStreamSetup, new Stream { Port = Port.COM1, Type = Stream.Data.NONE }).Type);
             Assert.False(card.Ask<CommandResponse>(MessageType.GetStreamSetup, MessageDirection.Response, new Stream { Port = Port.ICOM5, Type = Stream.Data.RTCMV3_OUT }).Success);
+        }
+
+        [Fact]
+        public void TheUhfMonitoringPortTakesNoStreamWhileUhfIsInstalled()
+        {
+            using var ui = new HttpClient { BaseAddress = new Uri(UIHost.Url) };
+            using var secondary = new Responder("OEM7600_1", m => false);
+            using var uhf = new Responder("PCADL", m => 2);
+            Assert.True(card.Ask<CommandResponse>(MessageType.HW_INSTALLSTATE_SET, MessageDirection.Set, true).Success);
+
+            var body = "{\"Port\": 6, \"Type\": 9, \"Options\": {\"Sentences\": [\"GGA\"], \"Rate\": 1}}";
+            var response = ui.PostAsync("/api/com/stream", new StringContent(body, Encoding.UTF8, "application/json")).Result;
+
+            Assert.Equal(((HttpStatusCode)502, true), (response.StatusCode, response.Content.ReadAsStringAsync().Result.Contains("UHF is active on COM6!")));
+            Assert.Equal("INTERFACEMODE COM6 RTCMV3 NONE OFF", card.Receiver.Settings["INTERFACEMODE COM6"]);
         }
     }
 }

@@ -349,7 +349,6 @@ namespace Models
         ICOM6,
         ICOM7,
         MoxaEmulator,
-        MointoringPort,
         USB2,
     }
 

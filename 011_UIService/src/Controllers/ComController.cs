@@ -544,7 +544,7 @@ namespace UIService.Controllers
             }
 
             // The monitoring port cannot take a stream while UHF is configured on it.
-            if (value.Port == Port.MointoringPort && await IsUhfInstalled())
+            if (value.Port == Port.COM6 && await IsUhfInstalled())
             {
                 return _sendManager.ResponseFailed("UHF is active on COM6!");
             }
