@@ -133,6 +133,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ManufactureModeTurnsOnTheEngineeringAppForTheNextStart()
+        {
+            File.Delete(SystemsService.Handlers.OSHandler.EngineeringAppFlag);
+
+            Assert.True(systems.Ask<CommandResponse>(MessageType.EnterManufactureMode, MessageDirection.Command).Success);
+
+            Assert.Equal("1", File.ReadAllText(SystemsService.Handlers.OSHandler.EngineeringAppFlag));
+        }
+
+        [Fact]
         public void EmergencyCheckIgnoresAFileWhoseTextDoesNotMatch()
         {
             Directory.CreateDirectory(SystemsServiceHost.Usb);
@@ -214,7 +224,7 @@ namespace Tests
 
             var zip = Directory.GetFiles(SystemsServiceHost.Usb, "datalogs_*.zip").Single();
             using var archive = ZipFile.OpenRead(zip);
-            Assert.Contains(archive.Entries, e => e.FullName.EndsWith("GNSS1/261213_100000.gps"));
+            Assert.Contains(archive.Entries, e => e.FullName == "GNSS1/261213_100000.gps");
         }
 
         [Fact]

@@ -313,6 +313,10 @@ namespace SystemsService.API
                         return CommandResponse.Succeeded();
                     case MessageType.LinuxFReset:
                         return FactoryReset();
+                    // The self-test's next start is in the engineering app.
+                    case MessageType.EnterManufactureMode:
+                        OSHandler.SetEngineeringApp(true).Wait();
+                        return CommandResponse.Succeeded();
                     case MessageType.GetLan when read:
                         return lan.State;
                     case MessageType.GetLan:

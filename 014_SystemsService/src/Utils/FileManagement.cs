@@ -34,10 +34,8 @@ namespace SystemsService.Utils
                         {
                             try
                             {
-                                // The cut length is the count of '/'-separated parts minus two,
-                                // not a character count; for "/a/b/" that gives 4 - 2 = 2
-                                // characters removed.
-                                string fileName = allFiles[i].Substring(zipObject.SourceDir.Split("/").Length - 2);
+                                // The entry is the file's path below SourceDir.
+                                string fileName = allFiles[i].Substring(zipObject.SourceDir.Length);
                                 // A file that cannot be read is recorded and skipped so one locked
                                 // log does not abort the whole archive.
                                 ZipFileExtensions.CreateEntryFromFile(arch, allFiles[i], fileName, CompressionLevel.Fastest);
