@@ -31,6 +31,8 @@ namespace Tests
         private readonly MessageQueue.MessageQueue queue;
         private readonly HubClient<IHubClient> notification = new HubClient<IHubClient>(null);
         public readonly SharedLibrariesTests.RecordingHub Pushed = new SharedLibrariesTests.RecordingHub();
+        private const string FirmwareFolder = "/tmp/firmware/OEM7700";
+        private readonly string created;
 
         public SystemsServiceHost()
         {
@@ -52,8 +54,9 @@ namespace Tests
             notification.StartConnection().Wait();
             // A firmware file for the primary card keeps the firmware manager asking its version
             // (the card service is not running) for about 30 s.
-            Directory.CreateDirectory("/tmp/firmware/OEM7700");
-            File.WriteAllText("/tmp/firmware/OEM7700/OM7MR9999RN0000.shex", "S0");
+            created = new[] { "/tmp/firmware", FirmwareFolder }.FirstOrDefault(folder => !Directory.Exists(folder));
+            Directory.CreateDirectory(FirmwareFolder);
+            File.WriteAllText(FirmwareFolder + "/OM7MR9999RN0000.shex", "S0");
             new SystemsDriver(config, NullLogger<SystemsDriver>.Instance, queue, Pushed, null, new Monitor(), new Monitor(config.Configuration.Paths.DataLog));
         }
 
@@ -77,6 +80,9 @@ namespace Tests
             queue.Dispose();
             Client.Dispose();
             notification.Dispose();
+            File.Delete(FirmwareFolder + "/OM7MR9999RN0000.shex");
+            if (created != null)
+                Directory.Delete(created, true);
         }
     }
 

@@ -1,7 +1,8 @@
 #!/bin/bash
 # Stand-in for the unit's Linux (shared/DESIGN.md "Stand-ins"): runs a command in a private mount
 # namespace where /sys/class holds the unit's GPIO value files, /apps and /run/media are folders
-# under $DEVICE_LINUX (default /tmp/devicelinux), /opt/dotnet is this machine's dotnet, and sudo,
+# under $DEVICE_LINUX (default /tmp/devicelinux), /apps/webui and /apps/FirmwareManagerService are
+# this checkout's front end and 003 build, /opt/dotnet is this machine's dotnet, and sudo,
 # ifconfig, route, ethtool, reboot and update-software are the stand-in scripts of tools/, which keep
 # their state in $DEVICE_LINUX/state. Nothing reaches this machine's network or reboots it.
 # Usage: stubs/devicelinux/run.sh <command> [args...]
@@ -22,6 +23,11 @@ done
 touch "$root/apps/.device-linux"
 mount --bind "$root/sys/class" /sys/class
 mount --bind "$root/apps" /apps
+# The unit's front end and firmware manager are this checkout's.
+checkout=$(cd "$here/../.." && pwd)
+mkdir -p /apps/webui /apps/FirmwareManagerService "$checkout/003_FirmwareManagerService/bin/Debug/net10.0"
+mount --bind "$checkout/stubs/webui" /apps/webui
+mount --bind "$checkout/003_FirmwareManagerService/bin/Debug/net10.0" /apps/FirmwareManagerService
 mount --bind "$root/media" /run/media
 # The unit's dotnet is /opt/dotnet/dotnet.
 mount --bind "$(dirname "$(readlink -f "$(command -v dotnet)")")" /opt/dotnet
