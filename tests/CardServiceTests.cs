@@ -188,8 +188,9 @@ namespace Tests
     public class PrimaryCardServiceTests : IClassFixture<PrimaryCardService>
     {
         private readonly CardService card;
+        private readonly UIHost ui;
 
-        public PrimaryCardServiceTests(PrimaryCardService service) => card = service;
+        public PrimaryCardServiceTests(PrimaryCardService service, UIHost host) => (card, ui) = (service, host);
 
         private bool Set(MessageType type, object value) => card.Ask<CommandResponse>(type, MessageDirection.WRITE, value).Success;
 
@@ -342,13 +343,12 @@ namespace Tests
         [Fact]
         public void TheUhfMonitoringPortTakesNoStreamWhileUhfIsInstalled()
         {
-            using var ui = new HttpClient { BaseAddress = new Uri(UIHost.Url) };
             using var secondary = new Responder("OEM7600_1", m => false);
             using var uhf = new Responder("PCADL", m => 2);
             Assert.True(card.Ask<CommandResponse>(MessageType.HW_INSTALLSTATE_SET, MessageDirection.Set, true).Success);
 
             var body = "{\"Port\": 6, \"Type\": 9, \"Options\": {\"Sentences\": [\"GGA\"], \"Rate\": 1}}";
-            var response = ui.PostAsync("/api/com/stream", new StringContent(body, Encoding.UTF8, "application/json")).Result;
+            var response = ui.Http.PostAsync("/api/com/stream", new StringContent(body, Encoding.UTF8, "application/json")).Result;
 
             Assert.Equal(((HttpStatusCode)502, true), (response.StatusCode, response.Content.ReadAsStringAsync().Result.Contains("UHF is active on COM6!")));
             Assert.Equal("INTERFACEMODE COM6 RTCMV3 NONE OFF", card.Receiver.Settings["INTERFACEMODE COM6"]);

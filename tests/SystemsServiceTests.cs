@@ -32,6 +32,7 @@ namespace Tests
         private readonly HubClient<IHubClient> notification = new HubClient<IHubClient>(null);
         public readonly SharedLibrariesTests.RecordingHub Pushed = new SharedLibrariesTests.RecordingHub();
         private const string FirmwareFolder = "/tmp/firmware/OEM7700";
+        private const string FirmwareFile = FirmwareFolder + "/OM7MR9999RN0000.shex";
         private readonly string created;
 
         public SystemsServiceHost()
@@ -56,7 +57,7 @@ namespace Tests
             // (the card service is not running) for about 30 s.
             created = new[] { "/tmp/firmware", FirmwareFolder }.FirstOrDefault(folder => !Directory.Exists(folder));
             Directory.CreateDirectory(FirmwareFolder);
-            File.WriteAllText(FirmwareFolder + "/OM7MR9999RN0000.shex", "S0");
+            File.WriteAllText(FirmwareFile, "S0");
             new SystemsDriver(config, NullLogger<SystemsDriver>.Instance, queue, Pushed, null, new Monitor(), new Monitor(config.Configuration.Paths.DataLog));
         }
 
@@ -80,7 +81,7 @@ namespace Tests
             queue.Dispose();
             Client.Dispose();
             notification.Dispose();
-            File.Delete(FirmwareFolder + "/OM7MR9999RN0000.shex");
+            File.Delete(FirmwareFile);
             if (created != null)
                 Directory.Delete(created, true);
         }
