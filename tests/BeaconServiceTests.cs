@@ -81,10 +81,20 @@ namespace Tests
             hub.SetupProxy(UIHost.Url + "/api/notify");
             new OemDriver(Config(0), manager, messageQueue, hub, hub, null);
 
-            var reply = Ask<CommandResponse>(client, "SilentBeacon", MessageDirection.WRITE, MessageType.MF_TUNE_GET, new MfTuning(300.5));
+            // A host whose culture writes a decimal comma still sends the frequency with a point.
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var reply = Ask<CommandResponse>(client, "SilentBeacon", MessageDirection.WRITE, MessageType.MF_TUNE_GET, new MfTuning(300.5));
 
-            Assert.False(reply.Success);
-            Assert.Equal("No response received", reply.Message);
+                Assert.False(reply.Success);
+                Assert.Equal("No response received", reply.Message);
+                Assert.Contains("$GPMSK,300.5,M,,A", link.Read());
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null;
+            }
         }
     }
 }

@@ -82,6 +82,36 @@ namespace Tests
             Assert.Equal(29, status.AutomaticGainControlGain);
         }
 
+        /// <summary>
+        /// A link whose first send fails, as when the connection is lost.
+        /// </summary>
+        private class FirstSendFails : IO.IClient
+        {
+            public IO.IClient Link;
+            private bool failed;
+            public event IO.OnDataDelegate OnData { add => Link.OnData += value; remove => Link.OnData -= value; }
+            public void Send(ReadOnlySpan<byte> data)
+            {
+                if (!failed) { failed = true; throw new System.IO.IOException("connection lost"); }
+                Link.Send(data);
+            }
+        }
+
+        [Fact]
+        public void AFailedSendFailsItsCommandAndTheNextIsSent()
+        {
+            using var link = new Loopback();
+            using var manager = new HemisphereMessageManager(new FirstSendFails { Link = link.Client });
+
+            var lost = manager.Send("$GPMSK,300.0,M,,A", TimeSpan.FromSeconds(2), 1);
+            var ack = manager.Send("$GPMSK,313.5,M,,A", TimeSpan.FromSeconds(2), 1);
+            Assert.Contains("$GPMSK,313.5,M,,A", link.Read());
+            link.Write("$PCSI,ACK,GPMSK,313.5,M,,A\r\n");
+
+            Assert.True(ack.Result.success);
+            Assert.ThrowsAny<Exception>(() => lost.Result);
+        }
+
         [Fact]
         public void MoxaPortViewIsParsed()
         {

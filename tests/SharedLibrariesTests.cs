@@ -48,6 +48,26 @@ namespace Tests
             var reply = await client.SendAsync<int, IMessage>(message, "TestServiceQueue", "TestServiceExchange", TimeSpan.FromSeconds(10));
 
             Assert.Equal(42, reply);
+
+            // A publish to a service that is not running fails the channel: the queue connects
+            // again and closes the connection it leaves.
+            var connections = BrokerConnections();
+            client.SendMessage(new Message(MessageDirection.Set, MessageType.GetLan), "NoSuchQueue", "NoSuchExchange");
+            await Task.Delay(2000);
+            Assert.Equal(42, await client.SendAsync<int, IMessage>(message, "TestServiceQueue", "TestServiceExchange", TimeSpan.FromSeconds(10)));
+            Assert.Equal(connections, BrokerConnections());
+        }
+
+        private static int BrokerConnections()
+        {
+            // Called past the wrapper in /usr/sbin, which the device-Linux stand-in covers, with the
+            // broker's own Erlang cookie.
+            var start = new System.Diagnostics.ProcessStartInfo("/usr/lib/rabbitmq/bin/rabbitmqctl", "-q list_connections pid") { RedirectStandardOutput = true };
+            start.Environment["HOME"] = "/var/lib/rabbitmq";
+            using var rabbitmqctl = System.Diagnostics.Process.Start(start);
+            var lines = rabbitmqctl.StandardOutput.ReadToEnd().Split('\n', StringSplitOptions.RemoveEmptyEntries);
+            rabbitmqctl.WaitForExit();
+            return lines.Length;
         }
 
         /// <summary>

@@ -15,6 +15,11 @@ namespace Models
 
         public bool Equals(AntennaVoltage other)
         {
+            if (other == null)
+            {
+                return false;
+            }
+
             return GnssPrimary == other.GnssPrimary
                 && GnssSecondary == other.GnssSecondary
                 && LbandVoltage == other.LbandVoltage

@@ -27,6 +27,6 @@ namespace Models
 			return other is StreamIMU && this.Equals(other as StreamIMU);
 		}
 
-		public override int GetHashCode() { return base.GetHashCode(); }
+		public override int GetHashCode() { return Model.GetHashCode(); }
 	}
 }

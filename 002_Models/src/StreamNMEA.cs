@@ -23,6 +23,6 @@ namespace Models
 			return other is StreamNMEA && this.Equals(other as StreamNMEA);
 		}
 
-		public override int GetHashCode() { return base.GetHashCode(); }
+		public override int GetHashCode() { return Rate.GetHashCode(); }
 	}
 }

@@ -62,7 +62,9 @@ namespace IO
         {
             this.client = client;
             // The queue task starts before OnData is subscribed; an acknowledgement arriving
-            // before that is simply missed.
+            // before that is simply missed. running is set before the task starts, so a Dispose
+            // that comes first is not undone by the task.
+            running = true;
             this.cmdQueue = Task.Run(() => ProcessQueue());
             client.OnData += ParseData;
         }
@@ -132,7 +134,9 @@ namespace IO
 
             lock(mutex)
             {
-                toSend.Add(cmd);
+                // A token cancelled already has failed the command in Register: it is not sent.
+                if(!cmd.completionSource.Task.IsCompleted)
+                    toSend.Add(cmd);
                 cmdReady.Set();
             }
 
@@ -203,7 +207,6 @@ namespace IO
         {
             // Runs strictly one at a time: the next command is not sent until the current one
             // completes, fails, or is cancelled.
-            running = true;
             while(cmdReady.WaitOne())
             {
                 Command cmd;
@@ -224,7 +227,20 @@ namespace IO
                     lastSent = cmd;
                 }
 
-                client.Send(cmd.data);
+                try
+                {
+                    client.Send(cmd.data);
+                }
+                catch(Exception error)
+                {
+                    // A failed send fails its command; the queue goes on with the next one.
+                    lock(mutex)
+                    {
+                        if(lastSent == cmd)
+                            lastSent = null;
+                        cmd.completionSource.TrySetException(error);
+                    }
+                }
 
                 try
                 {

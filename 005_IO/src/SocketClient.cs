@@ -24,16 +24,15 @@ namespace IO
 
         public void connect()
         {
+            this.running = true;
             this.thread = Task.Run(() => RunSocket());
         }
 
         /// <summary>
-        /// async void: exceptions that escape here cannot be observed, and the stored task finishes
-        /// at the first await, so waiting on it in Dispose does not wait for this loop.
+        /// The stored task runs until this loop ends, so Dispose waits for it.
         /// </summary>
-        private async void RunSocket()
+        private async Task RunSocket()
         {
-            this.running = true;
             // The buffer is reused for every read, so OnData handlers must copy any bytes they
             // keep before returning.
             var checkBuffer = new byte[1024];
@@ -86,7 +85,7 @@ namespace IO
             this.running = false;
             // Disposing the client ends a pending read so the loop can notice running is false;
             // this throws if connect was never called.
-            this.client.Dispose();
+            this.client?.Dispose();
             this.thread.Wait();
             this.thread.Dispose();
         }

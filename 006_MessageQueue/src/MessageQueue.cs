@@ -98,11 +98,12 @@ namespace MessageQueue {
                 }
                 _logger?.LogInformation("[RMQ] Register cancellationToken.");
                 // Removal by TryRemove ensures only one of cancellation and reply completes the
-                // task.
-                cancellationToken.Register(() => {
+                // task; the registration is released once the task completes.
+                var registration = cancellationToken.Register(() => {
                     if (callbackMapper.TryRemove(correlationID, out var pending))
-                        pending.SetException(new OperationCanceledException(cancellationToken));
+                        pending.TrySetException(new OperationCanceledException(cancellationToken));
                 });
+                tcs.Task.ContinueWith(_ => registration.Dispose());
                 return tcs.Task;
             }
         }
@@ -123,23 +124,29 @@ namespace MessageQueue {
         public void SendMessage<T>(T message, string queueName, string exchangeName) {
             string serializedMessage = JsonSerializer.Serialize<object>(message);
             byte[] body = TextEncoding.GetBytes(serializedMessage);
-            var properties = _channel.CreateBasicProperties();
-            properties.ContentType = "application/json";
-            // DeliveryMode 2 marks the message as persistent.
-            properties.DeliveryMode = 2;
+            lock (mutex) {
+                if (_channel == null) {
+                    _logger?.LogError("RabbitMQ Disconnected");
+                    return;
+                }
+                var properties = _channel.CreateBasicProperties();
+                properties.ContentType = "application/json";
+                // DeliveryMode 2 marks the message as persistent.
+                properties.DeliveryMode = 2;
 
-            try {
-                _channel.BasicPublish(exchangeName, queueName, properties, body);
-            }
-            catch (AlreadyClosedException ex) {
-                _logger?.LogError(ex.Message);
+                try {
+                    _channel.BasicPublish(exchangeName, queueName, properties, body);
+                }
+                catch (AlreadyClosedException ex) {
+                    _logger?.LogError(ex.Message);
+                }
             }
         }
 
         public void Dispose() {
             // Try to fail gracefully all pending callbacks
             foreach (var kv in callbackMapper) {
-                kv.Value.SetException(new TaskCanceledException("MessageQueue disposed while waiting for response"));
+                kv.Value.TrySetException(new TaskCanceledException("MessageQueue disposed while waiting for response"));
             }
             callbackMapper.Clear();
             lock (mutex) {
@@ -251,12 +258,18 @@ namespace MessageQueue {
             foreach (var kv in callbackMapper) {
                 // Pending requests fail at once rather than waiting for replies that the closed
                 // channel can no longer deliver.
-                kv.Value.SetException(new Exception(e.ToString()));
+                kv.Value.TrySetException(new Exception(e.ToString()));
             }
             callbackMapper.Clear();
-            _channel.Dispose();
-            _channel = null;
-            _conn = null;
+            lock (mutex) {
+                _channel.Dispose();
+                _channel = null;
+                // The connection left by a failed channel is closed without waiting for the
+                // broker's answer, which this handler's own thread would have to read.
+                _conn.Abort(TimeSpan.Zero);
+                _conn.Dispose();
+                _conn = null;
+            }
             // Connect or crash
             Connect();
         }

@@ -78,9 +78,10 @@ namespace HemisphereOemService
         private void SetupModels()
         {
             // "Auto" maps to the auto-tune sentence. Any other mode sends the frequency with one
-            // decimal, so 313.5 becomes "$GPMSK,313.5,M,,A".
+            // decimal and a decimal point whatever the host's culture, so 313.5 becomes
+            // "$GPMSK,313.5,M,,A".
             tuning = new ConfigState<MfTuning>(new MfTuning(), ModelId.MF_TUNING, (next,_) =>
-                BasicUpdate(next.OperatingMode == "Auto" ? autoTune : $"$GPMSK,{next.Frequency:F1},M,,A"),_notificationHubClient);
+                BasicUpdate(next.OperatingMode == "Auto" ? autoTune : FormattableString.Invariant($"$GPMSK,{next.Frequency:F1},M,,A")),_notificationHubClient);
 
 
             // The install marker can only be set through Force. Any Update call throws.

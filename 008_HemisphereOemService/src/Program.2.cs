@@ -59,9 +59,13 @@ namespace HemisphereOemService
             // missed.
             client.connect();
 
-            // Waits for both hub connections. Ctrl+C cancels this wait with an
-            // OperationCanceledException.
-            Task.WaitAll(new[] { mfInfoHubClient.StartConnection() , notificationService.StartConnection()}, cts.Token);
+            // Waits for both hub connections. Ctrl+C cancels this wait, and the service shuts
+            // down as below.
+            try
+            {
+                Task.WaitAll(new[] { mfInfoHubClient.StartConnection() , notificationService.StartConnection()}, cts.Token);
+            }
+            catch (OperationCanceledException) { }
 
             // Blocks until Ctrl+C sets the event. After that, the using declarations dispose in
             // reverse order.

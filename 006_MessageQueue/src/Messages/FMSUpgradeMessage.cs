@@ -50,14 +50,16 @@ namespace MessageQueue.Messages
             // Bytes are decoded as ASCII, so any non-ASCII byte becomes '?' before parsing.
             var fmsUpgradeMessage = (FMSUpgradeMessage)JsonSerializer.Deserialize(Encoding.ASCII.GetString(message),typeof(FMSUpgradeMessage));
             
-            // The type argument, not the JSON's Type, picks what is kept: UpgradeList or
-            // RxVrsnModel only. Other kinds leave every payload field unset.
+            // The type argument, not the JSON's Type, picks what is kept: UpgradeList, RxVrsnModel
+            // or RxSlProgress. Other kinds leave every payload field unset.
             switch (type)
             {
                 case MessageType.FMSUpgradeRequest:
                     UpgradeList = fmsUpgradeMessage.UpgradeList; break;
                 case MessageType.FMSVersionResponse:
                     RxVrsnModel = fmsUpgradeMessage.RxVrsnModel; break;
+                case MessageType.FMSUpgradeProgress:
+                    RxSlProgress = fmsUpgradeMessage.RxSlProgress; break;
             }
         }
 

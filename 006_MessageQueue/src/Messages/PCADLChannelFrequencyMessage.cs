@@ -19,11 +19,12 @@ namespace MessageQueue.Messages
         }
 
         /// <summary>
-        /// Only Frequency is copied here, so Channel stays 0.
+        /// Copies both Channel and Frequency from the payload.
         /// </summary>
         public PCADLChannelFrequencyMessage(byte[] message)
         {
             var channelFrequencyMessage = JsonSerializer.Deserialize<PCADLChannelFrequencyMessage>(MessageQueue.TextEncoding.GetString(message));
+            Channel = channelFrequencyMessage.Channel;
             Frequency = channelFrequencyMessage.Frequency;
         }
 

@@ -35,12 +35,18 @@ namespace MessageQueue.Messages
         }
 
         /// <summary>
-        /// The decoded result is discarded, so no property of this object changes.
+        /// Copies the decoded fields; Type stays as SetType decided it.
         /// </summary>
         public void SetMessage(byte[] message)
         {
-            JsonSerializer.Deserialize<PositionMessage>
+            var positionMessage = JsonSerializer.Deserialize<PositionMessage>
                (Encoding.ASCII.GetString(message));
+            BaseMode = positionMessage.BaseMode;
+            BaseLatitude = positionMessage.BaseLatitude;
+            BaseLongitude = positionMessage.BaseLongitude;
+            BaseHeight = positionMessage.BaseHeight;
+            Command = positionMessage.Command;
+            Commands = positionMessage.Commands;
 
         }
     }

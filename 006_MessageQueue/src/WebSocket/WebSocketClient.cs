@@ -77,10 +77,11 @@ namespace MessageQueue.WebSocket
 
                 _logger?.LogInformation($"WebSocket communication status: {_wsClient.State}");
             }
-            finally
+            catch
             {
                 _logger?.LogWarning("Communication stopped, reconnection in progress!");
                 Thread.Sleep(TimeSpan.FromSeconds(3));
+                throw;
             }
         }
 
@@ -88,6 +89,7 @@ namespace MessageQueue.WebSocket
         {
             _logger?.LogInformation("WebSocket reconnection due to exception! \n" + ex?.Message);
             // A ClientWebSocket cannot connect again once used, so a fresh instance is needed.
+            _wsClient.Dispose();
             _wsClient = new ClientWebSocket();
             _wsClient.Options.KeepAliveInterval = TimeSpan.FromSeconds(50);
 

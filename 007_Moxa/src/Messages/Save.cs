@@ -28,7 +28,7 @@ namespace Moxa.Messages
         protected override ManagerCommandResponse ParseResponse(ReadOnlySpan<byte> response)
         {
             // Verified comes from the reply to "s" only.
-            if (!Verified)
+            if (!Verified || response.IsEmpty)
                 return new ManagerCommandResponse(false, "Not correctly saved.");
             return new ManagerCommandResponse(true, "");
         }

@@ -31,7 +31,7 @@ namespace Moxa.Messages
         protected override ManagerCommandResponse ParseResponse(ReadOnlySpan<byte> response)
         {
             // Verified reflects the last step before the final one.
-            if (!Verified)
+            if (!Verified || response.IsEmpty)
                 return new ManagerCommandResponse(false, "The MOXA not operate correctly.");
             return new ManagerCommandResponse(true, "");
         }

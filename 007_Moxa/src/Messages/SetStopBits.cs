@@ -29,7 +29,7 @@ namespace Moxa.Messages
 
         protected override ManagerCommandResponse ParseResponse(ReadOnlySpan<byte> response)
         {
-            if (!Verified)
+            if (!Verified || response.IsEmpty)
                 return new ManagerCommandResponse(false, "The MOXA not operate correctly.");
             return new ManagerCommandResponse(true, "");
         }
