@@ -291,14 +291,15 @@ namespace Tests
             interferenceHub.StartConnection().Wait();
             Assert.True(card.Ask<CommandResponse>(MessageType.InterferenceState, MessageDirection.Set, true).Success && card.Ask<CommandResponse>(MessageType.ResetIns, MessageDirection.Set).Success);
             card.Receiver.Motion = (3.0, 4.0, 0.75);
-            card.Receiver.Interferences = new List<(InterferenceStatus.RFPath, float, int)> { (InterferenceStatus.RFPath.L2, 1227.6f, 2) };
+            // An entry on a path other than L1, L2 or L5 comes first: the entry after it is still read whole.
+            card.Receiver.Interferences = new List<(InterferenceStatus.RFPath, float, int)> { ((InterferenceStatus.RFPath)4, 1278.75f, 1), (InterferenceStatus.RFPath.L2, 1227.6f, 2) };
 
             INS update;
             do Assert.True(ins.TryTake(out update, 5000)); while (update.Roll != 3.0 || update.Heave != 0.75);
             Assert.Equal((IMUState.Warning, INSStatus.ALIGNING), (update.Status, update.INS_DetStatus));
             InterferenceStatus status;
             do Assert.True(statuses.TryTake(out status, 5000)); while (status.Interferences.Count == 0);
-            Assert.Equal((InterferenceStatus.RFPath.L2, 1227.6f, 2), (status.Interferences[0].RFPath, status.Interferences[0].CenterFrequency.Value, status.Interferences[0].Severity.Value));
+            Assert.Equal((InterferenceStatus.RFPath.L2, 1227.6f, 2), (status.Interferences[1].RFPath, status.Interferences[1].CenterFrequency.Value, status.Interferences[1].Severity.Value));
         }
 
         [Fact]

@@ -19,8 +19,13 @@ namespace Tests
         {
             listener.Start();
             Client = new SocketClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            // SocketClient drops what it is sent until its connect has completed.
+            using var connected = new System.Threading.ManualResetEventSlim();
+            Client.onConnect += connected.Set;
             Client.connect();
             device = listener.AcceptTcpClient();
+            connected.Wait(5000);
+            Client.onConnect -= connected.Set;
             device.ReceiveTimeout = 5000;
         }
 

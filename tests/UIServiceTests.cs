@@ -114,6 +114,11 @@ namespace Tests
             Assert.Equal(MessageDirection.Request, request.Direction);
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             Assert.Equal("2", await response.Content.ReadAsStringAsync());
+
+            // An expansion card port is that port's entry of the Moxa list.
+            using var moxa = new Responder("Moxa", m => new List<SerialPort> { new SerialPort { Port = Port.ICOM1, Baudrate = 9600 }, new SerialPort { Port = Port.ICOM2, Baudrate = 19200 } });
+            var port = Newtonsoft.Json.JsonConvert.DeserializeObject<SerialPort>(await ui.Http.GetStringAsync("/api/com/serial/" + (int)Port.ICOM2));
+            Assert.Equal((Port.ICOM2, 19200u), (port.Port, port.Baudrate));
         }
 
         [Fact]
@@ -131,6 +136,23 @@ namespace Tests
             var installed = await ui.Http.GetStringAsync("/api/corrections/mf/installed");
             Assert.Equal(ModelId.MARINE7000_LICENSE, Payload<ModelId>(router.Next(MessageType.HW_INSTALLSTATE_GET)));
             Assert.Equal("1", installed);
+        }
+
+        [Fact]
+        public async Task UhfChannelIsOneEntryAndARefusedInstallStateIsReported()
+        {
+            using var card = new Responder("OEM7700", m => CommandResponse.Succeeded());
+            using var radio = new Responder("PCADL", m => m.Type == MessageType.UHF_CHANNEL_GET
+                ? new List<UHFChannel> { new UHFChannel { Channel = 1, Frequency = 450000 }, new UHFChannel { Channel = 3, Frequency = 460000 } }
+                : CommandResponse.Failed("radio write failed"));
+
+            var channel = Newtonsoft.Json.JsonConvert.DeserializeObject<UHFChannel>(await ui.Http.GetStringAsync("/api/corrections/uhf/channel/3"));
+            Assert.Equal((3, 460000), (channel.Channel, channel.Frequency));
+
+            var response = await ui.Http.PostAsync("/api/corrections/uhf/status", Json(true));
+            Assert.Equal(2, Payload<int>(radio.Next(MessageType.HW_INSTALLSTATE_SET)));
+            Assert.Equal((HttpStatusCode)502, response.StatusCode);
+            Assert.Contains("radio write failed", await response.Content.ReadAsStringAsync());
         }
 
         [Fact]
@@ -175,7 +197,7 @@ namespace Tests
         [Fact]
         public async Task SystemBrightnessIsCommandedToSystems()
         {
-            using var systems = new Responder("Systems", m => CommandResponse.Succeeded());
+            using var systems = new Responder("Systems", m => m.Type == MessageType.UpdateSystemSw ? CommandResponse.Failed("no such file") : CommandResponse.Succeeded());
 
             Assert.Equal(HttpStatusCode.BadRequest, (await ui.Http.PostAsync("/api/system/brightness", Json(10))).StatusCode);
             var response = await ui.Http.PostAsync("/api/system/brightness", Json(4));
@@ -183,6 +205,29 @@ namespace Tests
             var request = systems.Next(MessageType.GetBrightness);
             Assert.Equal((MessageDirection.Command, 4), (request.Direction, Payload<int>(request)));
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+
+            // An update Systems refuses is reported as refused.
+            var update = await ui.Http.PostAsync("/api/system/update/systemsw", Json("/apps/software/LD900_1.2.3.zip"));
+            Assert.Equal("/apps/software/LD900_1.2.3.zip", Payload<string>(systems.Next(MessageType.UpdateSystemSw)));
+            Assert.Equal((HttpStatusCode)502, update.StatusCode);
+        }
+
+        [Fact]
+        public async Task UploadedUpdateIsSavedInTheNamedSubDirectoryAndHandedToSystems()
+        {
+            using var systems = new Responder("Systems", m => CommandResponse.Succeeded());
+            using var form = new MultipartFormDataContent
+            {
+                { new StringContent("upload"), "subDirectory" },
+                { new ByteArrayContent(new byte[] { 1, 2, 3 }), "file", "LD900_1.2.3.zip" },
+            };
+
+            var response = await ui.Http.PostAsync("/api/system/update/systemsw", form);
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes("/apps/software/upload/LD900_1.2.3.zip"));
+            Assert.Equal("/apps/software", Payload<string>(systems.Next(MessageType.UpdateSystemSw)));
+            Directory.Delete("/apps/software/upload", true);
         }
 
         [Fact]

@@ -53,7 +53,9 @@ namespace WelteRexCommunications
         {
             _client = client;
             // The queue worker starts before OnData is hooked up, so sends made right after
-            // construction are already queued.
+            // construction are already queued. The flag is set before the worker starts, so a
+            // Dispose that comes first is not undone by it.
+            _isRunning = true;
             _cmdQueue = Task.Run(() => { ProcessQueue(); });
             client.OnData += ParseData;
         }
@@ -125,8 +127,8 @@ namespace WelteRexCommunications
                 _lastSent = null;
 
                 // Calling SetResult inside the lock releases the worker, which may then need the
-                // same lock. A later cancellation of this command's token would call SetException
-                // on an already-completed source and throw.
+                // same lock. A later cancellation of this command's token finds the source
+                // completed and leaves it.
                 waiting.completionSource.SetResult(response);
             }
         }
@@ -152,7 +154,7 @@ namespace WelteRexCommunications
                     if (ReferenceEquals(_lastSent, cmd))
                         _lastSent = null;
 
-                    cmd.completionSource.SetException(new TimeoutException());
+                    cmd.completionSource.TrySetException(new TimeoutException());
                 }
             });
 
@@ -168,8 +170,9 @@ namespace WelteRexCommunications
         protected async Task<CmdResponse> Send(Func<CancellationToken, Task<CmdResponse>> command, TimeSpan timeout, int attempts)
         {
             int count = 0;
+            Exception lastError = null;
             // Zero or negative attempts means retry until success. Every exception, including a
-            // failed dispose, counts as one failed try.
+            // failed dispose, counts as one failed try; the last one is kept as the cause.
             while (attempts <= 0 || count < attempts)
             {
                 // Each attempt gets a fresh timeout; the same bytes are queued again.
@@ -179,19 +182,18 @@ namespace WelteRexCommunications
                     {
                         return await command(tokenSource.Token);
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
+                        lastError = e;
                     }
                 }
                 count++;
             }
-            throw new Exception("Failed to send after multiple attempts");
+            throw new Exception("Failed to send after multiple attempts", lastError);
         }
 
         private void ProcessQueue()
         {
-            // Set on the worker thread; a Dispose that runs before this line can be undone by it.
-            _isRunning = true;
             while (true)
             {
                 if (!_cmdReady.WaitOne())
@@ -217,7 +219,20 @@ namespace WelteRexCommunications
                     _lastSent = cmd;
                 }
 
-                _client.Send(cmd.data);
+                try
+                {
+                    _client.Send(cmd.data);
+                }
+                catch (Exception e)
+                {
+                    // A failed send fails its command; the worker goes on with the next one.
+                    lock (_mutex)
+                    {
+                        if (ReferenceEquals(_lastSent, cmd))
+                            _lastSent = null;
+                        cmd.completionSource.TrySetException(e);
+                    }
+                }
                 try
                 {
                     // Blocks until acknowledged, cancelled or disposed. The next command is not

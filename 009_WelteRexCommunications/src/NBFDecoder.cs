@@ -42,7 +42,12 @@ namespace WelteRexCommunications
             }
 
             if (_currentStatus == Status.Searching)
+            {
                 Reset();
+                // A byte that broke a sync sequence may start the next one.
+                if (data == _syncSequence[0])
+                    _currentStatus = AddHeaderByte(data);
+            }
 
             // Only the buffer is cleared here, so LastestMessage stays readable after a complete
             // frame.

@@ -29,10 +29,8 @@ namespace WelteRexCommunications
 
         public void Connect()
         {
-            _thread = Task.Run(() =>
-            {
-                RunSocket();
-            });
+            _running = true;
+            _thread = Task.Run(RunSocket);
         }
 
         /// <summary>
@@ -69,9 +67,8 @@ namespace WelteRexCommunications
         /// Each pass builds a fresh TcpClient and reuses one 1024-byte buffer; a read of zero means
         /// the peer closed, which starts a new connection.
         /// </summary>
-        private async void RunSocket()
+        private async Task RunSocket()
         {
-            _running = true;
             var buffer = new byte[1024];
             while(_running)
             {

@@ -60,7 +60,7 @@ namespace WelteRex
 
                     if (msg.StartsWith("<OK"))
                     {
-                        AcknowledgeReceived(new ManagerCommandResponse(true, "OK\nMessage: " + Encoding.ASCII.GetString(bytes)), new CommandOptions() { type = CommandType.ASCII });
+                        AcknowledgeReceived(new ManagerCommandResponse(true, "OK\nMessage: " + msg), new CommandOptions() { type = CommandType.ASCII });
                     }
                     else if (msg.StartsWith("<ERROR:"))
                     {

@@ -217,17 +217,18 @@ namespace FirmwareManagerService
                     // missing file alone is logged but does not drop the card.
                     if (!foundConflict)
                     {
-                        if (rx.Firmware != null || rx.Lua != null)
+                        if ((rx.Firmware != null || rx.Lua != null) && !availableCardList.TryAdd(rx.RxName, rx))
                         {
-                            availableCardList.Add(rx.RxName, rx);
+                            error = "Found multiple cards named " + rx.RxName;
+                            foundErrors.Add(error);
+                            fmsLogger?.LogError(error);
                         }
                     }
                 }
 
                 Utils.SendFeedbackProgress(5, "Getting current firmware versions", mQ);
 
-                // Keyed by RxName, so a second card with the same name is ignored by TryAdd here
-                // and would make Add throw in the upgrade loop.
+                // Keyed by RxName, as availableCardList is, so each card has one entry.
                 var tasks = new Dictionary<string, Task<bool>>();
 
                 // Ask all cards to report versions

@@ -69,7 +69,7 @@ namespace WelteRexOemService.Utils
             var address = subnet.Split('.').Select(x => int.Parse(x)).ToArray();
             // The first octet must be exactly 255 and the last at most 254; the first and last
             // octets are never checked against 0.
-            if (address[0] < 255 || address[1] < 0 || address[1] > 255 || address[2] < 0 ||
+            if (address[0] != 255 || address[1] < 0 || address[1] > 255 || address[2] < 0 ||
                 address[2] > 255 || address[3] > 254)
             {
                 return false;

@@ -118,7 +118,7 @@ namespace WelteRexOemService.Utils
             var resp = await SendCommand(cmd, 5, 3000);
             if (!resp.success)
             {
-                _logger.LogWarning($"Could not save configuration by '{cmd}'");
+                _logger?.LogWarning($"Could not save configuration by '{cmd}'");
             }
         }
 

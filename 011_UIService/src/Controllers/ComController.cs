@@ -89,7 +89,7 @@ namespace UIService.Controllers
                     return Ok(gnss2);
                 }
                 // Every port in the range from Moxa1 up to but not including MoxaEmulator matches
-                // here, and the reply is the whole card list rather than the one requested port.
+                // here; the reply is the requested port's entry of the card list.
                 case Port moxaPort when moxaPort >= Port.ICOM1 && moxaPort < Port.MoxaEmulator:
                 {
                     var moxaListResult =
@@ -97,7 +97,7 @@ namespace UIService.Controllers
                             QueueAddress.MoxaQ, QueueAddress.MoxaEx, TimeSpan.FromSeconds(10));
                     var moxaList = JsonSerializer.Deserialize<List<SerialPort>>(moxaListResult);
 
-                    return Ok(moxaList);
+                    return Ok(moxaList.Find(p => p.Port == moxaPort));
                 }
                 default:
                 {

@@ -213,7 +213,7 @@ namespace UIService.Controllers
 
             var channelList = JsonSerializer.Deserialize<List<UHFChannel>>(message);
             
-            return Ok(channelList.Where<UHFChannel>(x => x.Channel == num));
+            return Ok(channelList.Find(x => x.Channel == num));
         }
 
         [HttpGet("uhf/installed")]
@@ -457,12 +457,15 @@ namespace UIService.Controllers
         [HttpPost("uhf/status")]
         public async Task<IActionResult> UhfStatus([FromBody] bool status)
         {
-            _sendManager.SetViaRMQ(new Message(
+            // A radio card that was not updated answers the request.
+            var radio = await _sendManager.SetViaRMQ(new Message(
                 MessageDirection.WRITE,
                 MessageType.HW_INSTALLSTATE_SET,
                 (status == true ? 2 : 1)),
             QueueAddress.Pcadl,
             30);
+            if (radio is BadRequestObjectResult)
+                return radio;
 
             return await _sendManager.SetViaRMQ(new Message(
                 MessageDirection.WRITE,

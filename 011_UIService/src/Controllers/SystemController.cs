@@ -171,6 +171,7 @@ namespace UIService.Controllers
             catch (Exception ex)
             {
                 _logger?.LogError("SW Update Exception: " + ex.Message);
+                response = _sendManager.ResponseFailed(ex.Message);
             }
             return response;
         }
@@ -188,6 +189,7 @@ namespace UIService.Controllers
             catch (Exception ex)
             {
                 _logger?.LogError("Export Data Logs Exception: " + ex.Message);
+                response = _sendManager.ResponseFailed(ex.Message);
             }
             return response;
         }
@@ -544,7 +546,8 @@ namespace UIService.Controllers
             var completeResponse = new Dictionary<string, bool>();
             foreach (var item in taskList)
             {
-                completeResponse.Add(item.Key, JsonConvert.DeserializeObject<CommandResponse>(item.Value.Result).Success);
+                // A send that failed or timed out counts as that card's failed reset.
+                completeResponse.Add(item.Key, item.Value.IsCompletedSuccessfully && JsonConvert.DeserializeObject<CommandResponse>(item.Value.Result).Success);
             }
 
             _logger?.LogInformation("Parse response from the service");
@@ -699,7 +702,8 @@ namespace UIService.Controllers
             {
                 ContentDispositionHeaderValue.TryParse(section.ContentDisposition, out var contentDisposition);
 
-                if (!UploadFileManager.HasProperFileType(contentDisposition))
+                // Only a file section is checked for its name; a form field has none.
+                if (UploadFileManager.HasFileContentDisposition(contentDisposition) && !UploadFileManager.HasProperFileType(contentDisposition))
                 {
                     return _sendManager.ResponseFailed("Incorrect file!");
                 }
@@ -719,7 +723,7 @@ namespace UIService.Controllers
                         if (contentDisposition.Name == "subDirectory")
                         {
                             using var streamReader = new StreamReader(section.Body, System.Text.Encoding.UTF8);
-                            subDirectory = streamReader.ReadToEnd();
+                            subDirectory = await streamReader.ReadToEndAsync();
                         }
                     }
                     var nextSection = await reader.ReadNextSectionAsync();
@@ -744,7 +748,7 @@ namespace UIService.Controllers
 
             var response = await _sendManager.SetViaRMQ(new Message(MessageDirection.Command, MessageType.UpdateSystemSw, filePath), QueueAddress.Systems, 300);
 
-            return Ok();
+            return response;
         }
 
         [HttpPost("display/status")]

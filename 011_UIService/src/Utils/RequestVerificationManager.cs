@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Http;
 using System;
+using System.Linq;
 
 namespace UIService.Utils
 {
@@ -16,7 +17,8 @@ namespace UIService.Utils
             {
                 return false; 
             }
-            else if (request.Headers.TryGetValue("Accept", out var values) && values != "application/json")
+            // JSON may be listed among other media types, and with parameters.
+            else if (!request.GetTypedHeaders().Accept.Any(type => type.MediaType.Equals("application/json", StringComparison.OrdinalIgnoreCase)))
             {
                 return false;
             }          

@@ -55,7 +55,7 @@ namespace WelteRex.Messages
 
                     // Each RF path has its own 2-bit field in the severity word. For example, a
                     // word of 0b1100 gives L2 a severity of 3 and L1 a severity of 0. For other
-                    // paths the word is not read, and severity stays 0.
+                    // paths the word is skipped, and severity stays 0.
                     switch (it.RFPath)
                     {
                         case InterferenceStatus.RFPath.L1:
@@ -112,11 +112,13 @@ namespace WelteRex.Messages
                                     break;
                             }
                             break;
-                       
+                        default:
+                            message.skip(4);
+                            break;
                     }
 
-                    // This skip must run even when the severity word was not read, so that the
-                    // position lines up with the next entry.
+                    // The 4 bytes after the severity word are skipped, so that the position lines
+                    // up with the next entry.
                     message.skip(4);
                     this.Interferences.Add(it);
                 }

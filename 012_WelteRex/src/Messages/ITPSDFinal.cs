@@ -21,8 +21,7 @@ namespace WelteRex.Messages
 
         public ItPSDFinal(NBFMessage message)
         {
-            // If any read fails, the exception is caught. Properties that were not yet set keep
-            // their defaults, and the sample list may be null.
+            // A wrong message ID or a read past the end of the payload is thrown to the caller.
             try
             {
                 message.restartRead();
@@ -50,12 +49,12 @@ namespace WelteRex.Messages
                 for (uint i = 0; i < numPSDSamples; i++)
                 {
                     var sample = message.getUShort();
-                    PowerSpectralDensitySamples.Add((float)((sample / 256) - 200)); // Samples are sent raw, divide by 256 to get dB, subtract 200 to convert to the desired range
+                    PowerSpectralDensitySamples.Add((float)((sample / 256f) - 200)); // Samples are sent raw, divide by 256 to get dB, subtract 200 to convert to the desired range
                 }
             }
             catch
             {
-
+                throw;
             }
 
             }

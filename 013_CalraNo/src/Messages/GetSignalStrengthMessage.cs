@@ -11,13 +11,13 @@ namespace CalraNo.Messages
         /// </summary>
         public GetSignalStrengthMessage() : base(Command.GetCurrentRSSI, 2, null) { }
 
-        protected override WelteRexCommunications.ResponseType ParseResponse(ReadOnlySpan<byte> response)
+        protected override IO.ManagerCommandResponse ParseResponse(ReadOnlySpan<byte> response)
         {
             // High byte first; the short cast sign-extends, so bytes 0xFF 0xB0 give -80 rather
             // than 65456.
             Strength = (short)(response[0] << 8 | response[1]);
 
-            return new WelteRexCommunications.ResponseType(true, "");
+            return new IO.ManagerCommandResponse(true, "");
         }
     }
 }

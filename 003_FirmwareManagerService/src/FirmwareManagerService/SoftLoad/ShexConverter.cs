@@ -52,8 +52,8 @@ namespace FirmwareManagerService.SoftLoad
                     slCmd = numberDataBytes > 0 ? WriteSLOADDATA() : null;
                     return 7;
             }
-            // Converting the char gives its character code, not the digit, e.g. '1' gives 49.
-            return Convert.ToInt32(line[1]);
+            // Any other record gives its digit, e.g. S1 gives 1.
+            return line[1] - '0';
         }
 
         private void ProcessS3(string line, out SloadCommand slCmd)

@@ -16,6 +16,7 @@ namespace FirmwareManagerService.SoftLoad
     {
         TimeSpan connectTimeout = TimeSpan.FromSeconds(1);
         TimeSpan commandTimeout = TimeSpan.FromSeconds(5);
+        TimeSpan statusTimeout = TimeSpan.FromMinutes(5);
         const int commandAttempts = 3;
 
         private ILogger fmsLogger;
@@ -86,7 +87,10 @@ namespace FirmwareManagerService.SoftLoad
                         // After a reset the receiver is given a fixed 120 s before alive polling
                         // begins.
                         Thread.Sleep(TimeSpan.FromSeconds(120));
-                        mm.WaitForAlive(_cardAliveDelay).Wait();
+                        if (!mm.WaitForAlive(_cardAliveDelay).Result)
+                        {
+                            return new SoftLoadProgress(false, "Timed out waiting for card to restart");
+                        }
 
                         // Activate SoftLoadStatus Hook
                         if (!ActivateSoftloadStatus(mm))
@@ -120,7 +124,11 @@ namespace FirmwareManagerService.SoftLoad
             // The handler is attached before SOFTLOADRESET is sent, so the LOADREADY status
             // reported in reply reaches lastStatus or a waiter.
             mm.OnMessage += OnNBF;
-            await mm.Send("SOFTLOADRESET", TimeSpan.FromSeconds(5), 5);
+            ManagerCommandResponse softloadReset = await mm.Send("SOFTLOADRESET", TimeSpan.FromSeconds(5), 5);
+            if (!softloadReset.success)
+            {
+                return new SoftLoadProgress(false, "SOFTLOADRESET (Failure - " + softloadReset.response + ")");
+            }
             Thread.Sleep(100);
 
             if (!await WaitForStatus(SoftloadStatus.Status.LOADREADY))
@@ -310,7 +318,8 @@ namespace FirmwareManagerService.SoftLoad
         /// <summary>
         /// The check of lastStatus and the registration happen under the same lock that OnNBF uses.
         /// A status that arrives before the wait begins is therefore still seen, and one that
-        /// arrives after it is delivered to the new waiter.
+        /// arrives after it is delivered to the new waiter. One that does not arrive within
+        /// statusTimeout counts as a failure.
         /// </summary>
         Task<bool> WaitForStatus(SoftloadStatus.Status st)
         {
@@ -326,7 +335,7 @@ namespace FirmwareManagerService.SoftLoad
                     awaitingStatus.Add(new Tuple<SoftloadStatus.Status, TaskCompletionSource<bool>>(st, status));
                 }
             }
-            return status.Task;
+            return Task.WhenAny(status.Task, Task.Delay(statusTimeout)).ContinueWith(done => done.Result == status.Task && status.Task.Result);
         }
 
         async Task<SoftLoadProgress> StartSLoadUpgrade(SocketClient sock, WelteRexMessageManager mm, FileHandler fHandler)
