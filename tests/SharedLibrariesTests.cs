@@ -52,10 +52,12 @@ namespace Tests
             // A publish to a service that is not running fails the channel: the queue connects
             // again and closes the connection it leaves.
             var connections = BrokerConnections();
+            Assert.True(connections >= 2, "the broker lists this test's two connections");
             client.SendMessage(new Message(MessageDirection.Set, MessageType.GetLan), "NoSuchQueue", "NoSuchExchange");
             await Task.Delay(2000);
             Assert.Equal(42, await client.SendAsync<int, IMessage>(message, "TestServiceQueue", "TestServiceExchange", TimeSpan.FromSeconds(10)));
-            Assert.Equal(connections, BrokerConnections());
+            // Connections that earlier tests closed may still be leaving, never new ones coming.
+            Assert.InRange(BrokerConnections(), 0, connections);
         }
 
         private static int BrokerConnections()
