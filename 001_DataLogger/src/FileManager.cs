@@ -12,7 +12,7 @@ namespace DataLogger
 	public class FileManager : IDisposable
 	{
 		private readonly GlobalConfiguration globalConfiguration;
-		private readonly Microsoft.Extensions.Logging.ILogger _logger;
+		private readonly ILogger _logger;
 		private readonly string folder;
 		/// <summary>
 		/// File names are this pattern, so RemoveOldFiles can parse a name back into its start
@@ -25,10 +25,10 @@ namespace DataLogger
 		private DateTime nextFile;
 		private DateTime nextDelete;
 
-		public FileManager(GlobalConfiguration gloabl, StreamConfiguration stream, Microsoft.Extensions.Logging.ILogger logger)
+		public FileManager(GlobalConfiguration global, StreamConfiguration stream, ILogger logger)
 		{
-			globalConfiguration = gloabl;
-			folder = Path.Join(gloabl.Directory, stream.Name);
+			globalConfiguration = global;
+			folder = Path.Join(global.Directory, stream.Name);
             _logger = logger;
             _logger?.LogInformation($"Folder path: {folder}");
 		}

@@ -19,14 +19,14 @@ namespace DataLogger
 		private readonly WelteRexMessageManager _manager;
 		private readonly FileManager _output;
 		private readonly FileStream _configFile;
-		private readonly Microsoft.Extensions.Logging.ILogger _logger;
+		private readonly ILogger _logger;
 
         public WelteRexStream(
 			SocketClient client,
 			FileManager output,
 			Configuration.StreamConfiguration streamConfig,
 			string configPath,
-            Microsoft.Extensions.Logging.ILogger logger
+            ILogger logger
 		)
         {
 			_configHost = streamConfig.IP;
@@ -83,20 +83,20 @@ namespace DataLogger
 
 			// handling GPS epoch
 			// time status from 100 to 199
-			if ((int)message.timeStatus >= 100
-			    && (int)message.timeStatus < 200)
+			if (message.timeStatus >= TimeStatus.Coarse
+			    && message.timeStatus < TimeStatus.SatTime)
 			{
 				_output.AddData(GetDateTime(message, 0), message.FullMessage);
 			}
 
 			// handling GLONASS epoch
 			// GLONASS time is always parsed with 200 timestatus
-			else if ((int)message.timeStatus == 200)
+			else if (message.timeStatus == TimeStatus.SatTime)
 			{
 				_output.AddData(message.FullMessage);
 			}
 
-			else if (message.messageID == (MessageID)2361 || message.messageID == (MessageID)2368 || message.messageID == (MessageID)2362)
+			else if (message.messageID == MessageID.SKPRNStatus || message.messageID == MessageID.SKCompleteCalibrateStatus || message.messageID == MessageID.SKPowerStatus)
 			{
 				_output.AddData(message.FullMessage);
 			}
@@ -115,12 +115,12 @@ namespace DataLogger
 		/// </summary>
 		private static DateTime GetDateTime(NBFMessage nbf, int utcOffset)
 		{
-			var epocha = new DateTime(1980, 1, 6, 0, 0, 0);
+			var gpsEpoch = new DateTime(1980, 1, 6, 0, 0, 0);
 			var week = TimeSpan.FromDays(nbf.week * 7);
 			var gnssTime = TimeSpan.FromMilliseconds(nbf.milliseconds);
 			// This calculation uses mutable offset from GNSS to UTC time
 			var utcTime = gnssTime - TimeSpan.FromSeconds(utcOffset);
-			return epocha + week + utcTime;
+			return gpsEpoch + week + utcTime;
 		}
 
 		private static bool IsConfigMessage(NBFMessage nbf)
