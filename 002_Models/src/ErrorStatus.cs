@@ -63,8 +63,7 @@ namespace Models
             }
             // SequenceEqual depends on order, so the same errors in a different order count as a
             // change.
-            bool error = ErrorCode == other.ErrorCode && Errors.SequenceEqual(other.Errors);
-            return error;
+            return ErrorCode == other.ErrorCode && Errors.SequenceEqual(other.Errors);
         }
 
         /// <summary>

@@ -43,14 +43,14 @@ namespace Models
         /// NotchWidth defaults to NONE here, whereas the parameterless constructor uses MHZ_0_15.
         /// </summary>
         public InterferenceFilter(FILTERID id, InterferenceConfig.FrequencyTypes type, int status,
-            FILTERMODE mode, float frequency, DateTime lastUpdate, NOTCHWIDTH notchwidth = Models.NOTCHWIDTH.NONE)
+            FILTERMODE mode, float frequency, DateTime lastUpdate, NOTCHWIDTH notchWidth = NOTCHWIDTH.NONE)
         {
             FilterId = id;
             Frequency = type;
             Status = status;
             FilterMode = mode;
             FilterFrequency = frequency;
-            NotchWidth = notchwidth;
+            NotchWidth = notchWidth;
             LastUpdate = lastUpdate;
         }
 

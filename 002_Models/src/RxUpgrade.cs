@@ -14,14 +14,14 @@ namespace Models
         public bool ValidationOverride { get; set; }
 
         public RxUpgrade() { }
-        public RxUpgrade(string id, RXMODEL model, UPTYPE type, string vrsn, string path, bool flag)
+        public RxUpgrade(string id, RXMODEL model, UPTYPE type, string version, string path, bool validationOverride)
         {
             this.RxIdentifier = id;
             this.UpgradeModel = model;
             this.UpgradeType = type;
-            this.UpgradeVersion = vrsn;
+            this.UpgradeVersion = version;
             this.UpgradePathname = path;
-            this.ValidationOverride = flag;
+            this.ValidationOverride = validationOverride;
         }
     }
 }

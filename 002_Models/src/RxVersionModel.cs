@@ -15,12 +15,12 @@ namespace Models
         {
             this.RxIdentifier = id;
         }
-        public RxVersionModel(string id, string model, string vrsn, string luaVrsn)
+        public RxVersionModel(string id, string model, string version, string luaVersion)
         {
             this.RxIdentifier = id;
             this.RxModel = model;
-            this.RxVersion = vrsn;
-            this.RxLuaVersion = luaVrsn;
+            this.RxVersion = version;
+            this.RxLuaVersion = luaVersion;
         }
     }
 }

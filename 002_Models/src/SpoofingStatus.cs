@@ -55,12 +55,12 @@ namespace Models
         /// This overload always sets a timestamp, so it cannot represent the never-calibrated
         /// state.
         /// </summary>
-        public SpoofingStatus(DetectStatusEnum detectStatus, CalibrationStatusEnum calibrationStatus, CalibrationRequiredEnum calibrationRequired, DateTime lastsuccess)
+        public SpoofingStatus(DetectStatusEnum detectStatus, CalibrationStatusEnum calibrationStatus, CalibrationRequiredEnum calibrationRequired, DateTime lastSuccess)
         {
             DetectStatus = detectStatus;
             CalibrationStatus = calibrationStatus;
             CalibrationRequired = calibrationRequired;
-            LastSuccessCalibration = lastsuccess;
+            LastSuccessCalibration = lastSuccess;
         }
 
         public bool Equals(SpoofingStatus other)

@@ -9,9 +9,9 @@ namespace Models
         /// <summary>
         /// Explicit struct constructor; the default constructor gives GPS, which is 0.
         /// </summary>
-        public TimeSource(CONSTELLATION cons)
+        public TimeSource(CONSTELLATION constellation)
         {
-            Constellation = cons;
+            Constellation = constellation;
         }
 
         public TimeSource(TimeSource timeSource)
