@@ -90,7 +90,7 @@ namespace FirmwareManagerService
             var genericConfiguration = new GenericConfiguration();
             configuration.Bind(genericConfiguration);
 
-            var loggerFactory = LoggerFactory.Create(config => NLog.Extensions.Logging.ConfigureExtensions.AddNLog(config));
+            var loggerFactory = LoggerFactory.Create(config => config.AddNLog());
 
             try
             {
@@ -99,9 +99,9 @@ namespace FirmwareManagerService
 
                 // The queue is disposed when Main returns, which happens only after both task
                 // batches have been waited on.
-                using var mQ = new MessageQueue.MessageQueue("FMS", configuration, null);
+                using var messageQueue = new MessageQueue.MessageQueue("FMS", configuration, null);
 
-                Utils.SendFeedbackProgress(5, "Reading configuration", mQ);
+                Utils.SendFeedbackProgress(5, "Reading configuration", messageQueue);
 
                 var availableCardList = new Dictionary<string, RxSection>();
 
@@ -147,12 +147,12 @@ namespace FirmwareManagerService
                     // Read the directory for update files
                     foreach (var file in dir.GetFiles())
                     {
-                        // The name is inverted: .shex and .hex files get the HEX type, and only
-                        // .sload files get the SLOAD type.
-                        bool isSLOAD = file.Extension == ".shex" || file.Extension == ".hex";
+                        // .shex and .hex files get the HEX type, and only .sload files get the SLOAD
+                        // type.
+                        bool isHex = file.Extension == ".shex" || file.Extension == ".hex";
                         bool isSoftLoad = file.Extension == ".sload";
 
-                        if (!(isSLOAD || isSoftLoad))
+                        if (!(isHex || isSoftLoad))
                             continue;
 
                         // Is this a firmware file?
@@ -171,7 +171,7 @@ namespace FirmwareManagerService
                             rx.Firmware = new RxSection.Upgrade
                             {
                                 File = file.FullName,
-                                Type = isSLOAD ? RxSection.UpgradeType.HEX : RxSection.UpgradeType.SLOAD,
+                                Type = isHex ? RxSection.UpgradeType.HEX : RxSection.UpgradeType.SLOAD,
                                 UpgradeVersion = file.Name.Substring(0, file.Name.Length - file.Extension.Length)
                             };
                         }
@@ -192,7 +192,7 @@ namespace FirmwareManagerService
                             rx.Lua = new RxSection.Upgrade
                             {
                                 File = file.FullName,
-                                Type = isSLOAD ? RxSection.UpgradeType.HEX : RxSection.UpgradeType.SLOAD,
+                                Type = isHex ? RxSection.UpgradeType.HEX : RxSection.UpgradeType.SLOAD,
                                 UpgradeVersion = file.Name.Substring(4,
                                     file.Name.Length - 4 - file.Extension.Length)
                             };
@@ -226,31 +226,29 @@ namespace FirmwareManagerService
                     }
                 }
 
-                Utils.SendFeedbackProgress(5, "Getting current firmware versions", mQ);
+                Utils.SendFeedbackProgress(5, "Getting current firmware versions", messageQueue);
 
                 // Keyed by RxName, as availableCardList is, so each card has one entry.
                 var tasks = new Dictionary<string, Task<bool>>();
 
                 // Ask all cards to report versions
-                foreach (var k in availableCardList)
+                foreach (var card in availableCardList)
                 {
                     // The version queries must all finish first, because totalUpgrade has to be
                     // final before any progress is computed.
-                    tasks.TryAdd(k.Value.RxName, Task.Run(() => Utils.CollectCardInformation(mQ, k, foundErrors, fmsLogger, ref totalUpgrade)));
+                    tasks.TryAdd(card.Value.RxName, Task.Run(() => Utils.CollectCardInformation(messageQueue, card, foundErrors, fmsLogger, ref totalUpgrade)));
                 }
                 // Wait rethrows any task exception as an AggregateException, and it leaves Main
                 // without a return value.
-                var res1 = Task.WhenAll(tasks.Select(t => t.Value));
-                res1.Wait();
+                Task.WhenAll(tasks.Select(t => t.Value)).Wait();
 
                 // Upgrade all cards in parallel
                 tasks.Clear();
-                foreach (var x in availableCardList)
+                foreach (var card in availableCardList)
                 {
-                    tasks.Add(x.Value.RxName, Task.Run(() => Utils.UpgradeCard(mQ, x, foundErrors, fmsLogger, loggerFactory, ref totalUpgrade, ref totalDone)));
+                    tasks.Add(card.Value.RxName, Task.Run(() => Utils.UpgradeCard(messageQueue, card, foundErrors, fmsLogger, loggerFactory, ref totalUpgrade, ref totalDone)));
                 }
-                var res2 = Task.WhenAll(tasks.Select(t => t.Value));
-                res2.Wait();
+                Task.WhenAll(tasks.Select(t => t.Value)).Wait();
 
                 return foundErrors.Count;
             }

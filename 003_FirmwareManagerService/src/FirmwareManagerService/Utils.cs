@@ -31,7 +31,7 @@ namespace FirmwareManagerService
                 // Maps the work done into the 10–90 range, e.g. 1 of 4 done gives 10 + 1*80/4 =
                 // 30; totalUpgrades must not be 0.
                 SendFeedbackProgress(10 + doneUpgrades * 80 / totalUpgrades,
-                                     $"Upgrade {doneUpgrades + 1}/{totalUpgrades}, attempt {i}/{Utils.MaxUpgradeAttempts}",
+                                     $"Upgrade {doneUpgrades + 1}/{totalUpgrades}, attempt {i}/{MaxUpgradeAttempts}",
                     queue);
 
                 try
@@ -81,10 +81,10 @@ namespace FirmwareManagerService
             // Try 3 times to get a reply
             for (int i = 0; i < 3; i++)
             {
-                var t = new Message(MessageDirection.Input, MessageType.UrlGetVersion, null);
+                var request = new Message(MessageDirection.Input, MessageType.UrlGetVersion, null);
                 // Each try waits up to 5 seconds for a reply and then 5 more before the next try,
                 // so a silent card costs about 30 seconds.
-                resText = queue.SendAsync<Message>(t, card.Value.RxName + "Queue", card.Value.RxName + "Exchange", TimeSpan.FromSeconds(5)).Result;
+                resText = queue.SendAsync<Message>(request, card.Value.RxName + "Queue", card.Value.RxName + "Exchange", TimeSpan.FromSeconds(5)).Result;
                 // An empty string or a literal "null" reply is treated as no reply.
                 if (resText != string.Empty && resText != null && resText != "null")
                     break;
@@ -100,13 +100,13 @@ namespace FirmwareManagerService
                 return Task.FromResult(false);
             }
 
-            var fees = JsonSerializer.Deserialize<RxVersionModel>(resText);
+            var versions = JsonSerializer.Deserialize<RxVersionModel>(resText);
             if (card.Value.Firmware != null)
             {
-                card.Value.Firmware.CurrentVersion = fees.RxVersion;
+                card.Value.Firmware.CurrentVersion = versions.RxVersion;
                 // A null reported version is stored but not counted, so the card is not upgraded
                 // on that item.
-                if (fees.RxVersion != null)
+                if (versions.RxVersion != null)
                 {
                     if (card.Value.Firmware.NeedsUpgrade)
                     {
@@ -116,8 +116,8 @@ namespace FirmwareManagerService
             }
             if (card.Value.Lua != null)
             {
-                card.Value.Lua.CurrentVersion = fees.RxLuaVersion;
-                if (fees.RxLuaVersion != null)
+                card.Value.Lua.CurrentVersion = versions.RxLuaVersion;
+                if (versions.RxLuaVersion != null)
                 {
                     if (card.Value.Lua.NeedsUpgrade)
                     {
@@ -136,13 +136,13 @@ namespace FirmwareManagerService
             if ((card.Value.Firmware ?? card.Value.Lua).CurrentVersion == null)
                 return Task.FromResult(true);
 
-            var l = logFactory.CreateLogger(card.Value.RxName + " Upgrade");
+            var cardLogger = logFactory.CreateLogger(card.Value.RxName + " Upgrade");
 
             string err;
 
             if (card.Value.Firmware != null && card.Value.Firmware.NeedsUpgrade)
             {
-                if (!PerformUpgrade(queue, l, card.Value, card.Value.Firmware, totalDone, totalUpgrade))
+                if (!PerformUpgrade(queue, cardLogger, card.Value, card.Value.Firmware, totalDone, totalUpgrade))
                 {
                     err = "Could not update " + card.Value.RxName + " firmware.";
                     errors.Add(err);
@@ -155,12 +155,12 @@ namespace FirmwareManagerService
             }
             else if (card.Value.Firmware != null)
             {
-                l?.LogInformation(card.Value.RxName + " does not require Firwamre upgrade, already at version " + card.Value.Firmware.CurrentVersion);
+                cardLogger?.LogInformation(card.Value.RxName + " does not require Firwamre upgrade, already at version " + card.Value.Firmware.CurrentVersion);
             }
 
             if (card.Value.Lua != null && card.Value.Lua.NeedsUpgrade)
             {
-                if (!PerformUpgrade(queue, l, card.Value, card.Value.Lua, totalDone, totalUpgrade))
+                if (!PerformUpgrade(queue, cardLogger, card.Value, card.Value.Lua, totalDone, totalUpgrade))
                 {
                     err = "Could not update " + card.Value.RxName + " lua.";
                     errors.Add(err);
@@ -171,7 +171,7 @@ namespace FirmwareManagerService
             }
             else if (card.Value.Lua != null)
             {
-                l?.LogInformation(card.Value.RxName + " does not require Lua upgrade, already at version " + card.Value.Lua.CurrentVersion);
+                cardLogger?.LogInformation(card.Value.RxName + " does not require Lua upgrade, already at version " + card.Value.Lua.CurrentVersion);
             }
 
             return Task.FromResult(true);

@@ -154,20 +154,20 @@ namespace FirmwareManagerService.SoftLoad
 
             Array.Copy(Hdr.Header, Command, Hdr.HeaderLength);
 
-            ulong o_temp = Offset;
+            ulong offset = Offset;
 
             for (int i = 0; i < 4; i++)
             {
-                Command[Hdr.HeaderLength + i] = (byte)(o_temp & 0xFF);
-                o_temp >>= 8;
+                Command[Hdr.HeaderLength + i] = (byte)(offset & 0xFF);
+                offset >>= 8;
             }
 
-            ulong l_temp = Length;
+            ulong length = Length;
 
             for (int i = 0; i < 4; i++)
             {
-                Command[Hdr.HeaderLength + 4 + i] = (byte)(l_temp & 0xFF);
-                l_temp >>= 8;
+                Command[Hdr.HeaderLength + 4 + i] = (byte)(length & 0xFF);
+                length >>= 8;
             }
 
             Array.Copy(Data, 0, Command, Hdr.HeaderLength + 8, Data.Length);

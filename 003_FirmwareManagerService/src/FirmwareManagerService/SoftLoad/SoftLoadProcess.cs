@@ -66,9 +66,9 @@ namespace FirmwareManagerService.SoftLoad
                         sock.connect();
                         // The receiver has only connectTimeout (1 s) to connect before the upgrade
                         // fails.
-                        bool con = connected.WaitOne(connectTimeout);
+                        bool isConnected = connected.WaitOne(connectTimeout);
                         sock.onConnect -= onConnected;
-                        if (con == false)
+                        if (isConnected == false)
                         {
                             return new SoftLoadProgress(false, "Could not connect to receiver");
                         }
