@@ -11,7 +11,7 @@ namespace Hemisphere
     public class HemisphereDecoder
     {
         private Status currentStatus;
-        public HemisphereMessage LastestMessage { get; private set; }
+        public HemisphereMessage LatestMessage { get; private set; }
 
         public enum Status
         {
@@ -22,7 +22,7 @@ namespace Hemisphere
         }
 
         /// <summary>
-        /// Returns CompleteMessage exactly once per frame; LastestMessage then holds it until the
+        /// Returns CompleteMessage exactly once per frame; LatestMessage then holds it until the
         /// next frame completes.
         /// </summary>
         public Status Process(byte data)
@@ -57,7 +57,7 @@ namespace Hemisphere
             {
                 // The message is built before the buffer is cleared, because the buffer is reused
                 // for the next frame.
-                LastestMessage = new HemisphereMessage(buffer.ToArray());
+                LatestMessage = new HemisphereMessage(buffer.ToArray());
                 currentStatus = Status.Searching;
                 buffer.Clear();
                 return Status.CompleteMessage;
@@ -76,7 +76,7 @@ namespace Hemisphere
         {
             // Indexing is in range here because the state moves to InBody as soon as the buffer
             // holds the whole sync sequence.
-            if (syncSequence[buffer.Count] == (byte)data)
+            if (syncSequence[buffer.Count] == data)
             {
                 buffer.Add(data);
 

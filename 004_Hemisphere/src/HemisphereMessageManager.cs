@@ -6,7 +6,7 @@ using IO;
 
 namespace Hemisphere
 {
-    public class HemisphereMessageManager : MessageManagerBase<Hemisphere.HemisphereMessage, ManagerCommandResponse, string>
+    public class HemisphereMessageManager : MessageManagerBase<HemisphereMessage, ManagerCommandResponse, string>
     {
         public HemisphereMessageManager(IClient client) : base(client) { }
 
@@ -34,7 +34,7 @@ namespace Hemisphere
             return base.Send((CancellationToken token) => Send(command, token), timeout, attempts);
         }
 
-        private Hemisphere.HemisphereDecoder decoder = new Hemisphere.HemisphereDecoder();
+        private HemisphereDecoder decoder = new HemisphereDecoder();
 
         /// <summary>
         /// One decoder carries its state across calls, so a frame may arrive split over several
@@ -42,19 +42,19 @@ namespace Hemisphere
         /// </summary>
         protected override void ParseData(ReadOnlySpan<byte> data)
         {
-            foreach (var i in data)
+            foreach (var dataByte in data)
             {
-                if (decoder.Process(i) == Hemisphere.HemisphereDecoder.Status.CompleteMessage)
+                if (decoder.Process(dataByte) == HemisphereDecoder.Status.CompleteMessage)
                 {
-                    if (decoder.LastestMessage.Type == Hemisphere.HemisphereMessage.MessageType.ACK)
+                    if (decoder.LatestMessage.Type == HemisphereMessage.MessageType.ACK)
                     {
                         // The acknowledgement body, rejoined, is the key compared with the one
                         // given to base.Send.
-                        AcknowledgeReceived(new ManagerCommandResponse(true, "ACK"), new Hemisphere.Messages.Acknowledge(decoder.LastestMessage).Original);
+                        AcknowledgeReceived(new ManagerCommandResponse(true, "ACK"), new Messages.Acknowledge(decoder.LatestMessage).Original);
                     }
                     else
                     {
-                        MessageReceived(decoder.LastestMessage);
+                        MessageReceived(decoder.LatestMessage);
                     }
                 }
             }
