@@ -29,7 +29,7 @@ namespace IO
         /// Signalled while commands are waiting or when disposal starts; the queue task resets it
         /// only after finding the list empty.
         /// </summary>
-        private System.Threading.ManualResetEvent cmdReady = new System.Threading.ManualResetEvent(false);
+        private ManualResetEvent cmdReady = new ManualResetEvent(false);
         private Task cmdQueue;
         private IClient client;
         
@@ -46,8 +46,8 @@ namespace IO
         /// <summary>Represents a command to be sent</summary>
         private class Command
         {
-            /// <summary>options</summary>
-            public CmdIdent options;
+            /// <summary>ident</summary>
+            public CmdIdent ident;
 
             /// <summary>data</summary>
             public byte[] data;
@@ -110,7 +110,7 @@ namespace IO
         {
             var cmd = new Command
             {
-                options = ident,
+                ident = ident,
                 data = data,
                 completionSource = new TaskCompletionSource<CmdResponse>(),
             };
@@ -156,7 +156,7 @@ namespace IO
             // Zero or fewer attempts means retry without limit. Each attempt gets a fresh token
             // with the full timeout. Every failure, including timeouts, is swallowed until the
             // attempts run out.
-            for(int x = 0;attempts <= 0 || x < attempts;++x)
+            for(int attempt = 0;attempts <= 0 || attempt < attempts;++attempt)
             {
                 using(var tokenSource = new CancellationTokenSource(timeout))
                 {
@@ -193,7 +193,7 @@ namespace IO
                 if(lastSent == null)
                     return;
 
-                if(!ident.Equals(lastSent.options))
+                if(!ident.Equals(lastSent.ident))
                     return;
 
                 var cmd = lastSent;

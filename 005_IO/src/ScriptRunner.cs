@@ -18,9 +18,9 @@ namespace IO
         /// </summary>
         public static async Task Run(string path, string args, ILogger logger = null)
         {
-            using(var proccess = MakeProcess(path, args))
+            using(var process = MakeProcess(path, args))
             {
-                await Run(proccess, logger);
+                await Run(process, logger);
             }
         }
 
@@ -162,7 +162,7 @@ namespace IO
                 }
                 catch(Exception error)
                 {
-                    logger?.LogError(error, "Exception raised getting proccess exit code");
+                    logger?.LogError(error, "Exception raised getting process exit code");
                     throw;
                 }
             });

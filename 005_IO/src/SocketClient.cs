@@ -35,7 +35,7 @@ namespace IO
         {
             // The buffer is reused for every read, so OnData handlers must copy any bytes they
             // keep before returning.
-            var checkBuffer = new byte[1024];
+            var buffer = new byte[1024];
 
             while(this.running)
             {
@@ -49,7 +49,7 @@ namespace IO
 
                         while(this.running)
                         {
-                            var length = await this.client.GetStream().ReadAsync(checkBuffer);
+                            var length = await this.client.GetStream().ReadAsync(buffer);
                             // Zero bytes means the peer closed the connection; the client is
                             // disposed and a new connection is made.
                             if(length == 0)
@@ -59,7 +59,7 @@ namespace IO
                             {
                                 // Handler errors are logged and skipped so one bad message does
                                 // not drop the connection.
-                                OnData?.Invoke(new ReadOnlySpan<byte>(checkBuffer, 0, length));
+                                OnData?.Invoke(new ReadOnlySpan<byte>(buffer, 0, length));
                             }
                             catch(Exception error)
                             {
