@@ -34,15 +34,15 @@ namespace MessageQueue {
         }
         public async Task<CommandResponse> Update(T newValue) {
             // Values are matched to existing entries by key; Update never adds a new entry.
-            int st = GetIndex(GetKey(newValue));
-            if (st == -1) return CommandResponse.Failed("Can not match value with any current state");
+            int index = GetIndex(GetKey(newValue));
+            if (index == -1) return CommandResponse.Failed("Can not match value with any current state");
             //Nothing to do if the value is the same
-            if (State[st].Equals(newValue)) return CommandResponse.UpToDate();
+            if (State[index].Equals(newValue)) return CommandResponse.UpToDate();
 
             // The callback receives the new item first and the old item with the same key second.
-            var resp = await OnUpdate(newValue, State[st]);
+            var resp = await OnUpdate(newValue, State[index]);
             if(resp.Success) {
-                State[st] = newValue;
+                State[index] = newValue;
                 // The whole list is pushed to the hub, not just the changed entry.
                 SendUpdate();
             }
@@ -52,14 +52,14 @@ namespace MessageQueue {
         /// Same as Update but the hub is not notified.
         /// </summary>
         public async Task<CommandResponse> UpdateQuiet(T newValue) {
-            int st = GetIndex(GetKey(newValue));
-            if (st == -1) return CommandResponse.Failed("Can not match value with any current state");
+            int index = GetIndex(GetKey(newValue));
+            if (index == -1) return CommandResponse.Failed("Can not match value with any current state");
             //Nothing to do if the value is the same
-            if (State[st].Equals(newValue)) return CommandResponse.UpToDate();
+            if (State[index].Equals(newValue)) return CommandResponse.UpToDate();
 
-            var resp = await OnUpdate(newValue, State[st]);
+            var resp = await OnUpdate(newValue, State[index]);
             if(resp.Success) {
-                State[st] = newValue;
+                State[index] = newValue;
             }
             return resp;
         }
@@ -121,7 +121,7 @@ namespace MessageQueue {
 
         private int GetIndex(K key) {
             // Linear scan, so lookups cost O(n) per call.
-            return State.FindIndex(k => EqualityComparer<K>.Default.Equals(GetKey(k), key));
+            return State.FindIndex(item => EqualityComparer<K>.Default.Equals(GetKey(item), key));
         }
         /// <summary>
         /// Notify WebUI hub of the current state

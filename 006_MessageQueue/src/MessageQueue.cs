@@ -183,7 +183,7 @@ namespace MessageQueue {
                 } catch (Exception ex) {
                     _logger?.LogWarning(ex, "Exception thrown while trying to reconnect to broker");
                 }
-                System.Threading.Thread.Sleep(TimeSpan.FromSeconds(1));
+                Thread.Sleep(TimeSpan.FromSeconds(1));
             }
 
             lock (mutex) {
@@ -210,7 +210,7 @@ namespace MessageQueue {
             // mark a request that needs an answer.
             bool hasCorrelationID = ea.BasicProperties.IsCorrelationIdPresent();
             bool needsReply = ea.BasicProperties.IsReplyToPresent();
-            bool responseMsg = hasCorrelationID & needsReply;
+            bool expectsReply = hasCorrelationID & needsReply;
             lock (mutex) {
                 // Messages are acknowledged before handling, so a crash during handling loses the
                 // message rather than redelivering it.
@@ -224,16 +224,16 @@ namespace MessageQueue {
                 }
                 return Task.CompletedTask;
             }
-            object Response = null;
+            object response = null;
             try {
                 // A handler exception still sends a reply, with a null body, so the caller is not
                 // left waiting.
-                Response = onMessage?.Invoke(body, responseMsg);
+                response = onMessage?.Invoke(body, expectsReply);
             } catch (Exception ex) {
                 _logger?.LogError(ex, "Exception while handling RMQ request");
             }
 
-            if (!responseMsg)
+            if (!expectsReply)
                 return Task.CompletedTask;
 
             lock (mutex) {
@@ -244,7 +244,7 @@ namespace MessageQueue {
                 try {
                     // Reply routing relies on the naming rule from Connect: the service name plus
                     // "Exchange" and "Queue".
-                    _channel.BasicPublish(ea.BasicProperties.ReplyTo + "Exchange", ea.BasicProperties.ReplyTo + "Queue", props, TextEncoding.GetBytes(JsonSerializer.Serialize(Response)));
+                    _channel.BasicPublish(ea.BasicProperties.ReplyTo + "Exchange", ea.BasicProperties.ReplyTo + "Queue", props, TextEncoding.GetBytes(JsonSerializer.Serialize(response)));
 
                 } catch (AlreadyClosedException ex) {
                     _logger?.LogError(ex.ToString());

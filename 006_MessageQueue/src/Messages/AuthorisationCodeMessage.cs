@@ -12,7 +12,7 @@ namespace MessageQueue.Messages {
             // System.Text.Json needs a public parameterless constructor or setters, which the
             // struct provides by default.
             AuthorisationCodeMessage temp = JsonSerializer.Deserialize<AuthorisationCodeMessage>(MessageQueue.TextEncoding.GetString(message));
-            this.AuthorisationCode = (string)temp.AuthorisationCode;
+            this.AuthorisationCode = temp.AuthorisationCode;
         }
 
         public AuthorisationCodeMessage(string code) {

@@ -23,10 +23,10 @@ namespace MessageQueue.Messages
         public BaseStationMessage(byte[] message)
         {
             BaseStationMessage temp = JsonSerializer.Deserialize<BaseStationMessage>(MessageQueue.TextEncoding.GetString(message));
-            Mode = (bool)temp.Mode;
-            Latitude = (double)temp.Latitude;
-            Longitude = (double)temp.Longitude;
-            Height = (double)temp.Height;
+            Mode = temp.Mode;
+            Latitude = temp.Latitude;
+            Longitude = temp.Longitude;
+            Height = temp.Height;
         }
 
         /// <summary>

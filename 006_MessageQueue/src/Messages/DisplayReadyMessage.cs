@@ -17,7 +17,7 @@ namespace MessageQueue.Messages
         public DisplayReadyMessage(byte[] message)
         {
             DisplayReadyMessage temp = JsonSerializer.Deserialize<DisplayReadyMessage>(MessageQueue.TextEncoding.GetString(message));
-            DisplayState = (bool)temp.DisplayState;
+            DisplayState = temp.DisplayState;
         }
 
         public DisplayReadyMessage(bool displayState)

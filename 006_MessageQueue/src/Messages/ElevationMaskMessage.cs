@@ -14,7 +14,7 @@ namespace MessageQueue.Messages
         {
             // Deserialises the JSON bytes and copies ElevationMask into this instance.
             ElevationMaskMessage temp = JsonSerializer.Deserialize<ElevationMaskMessage>(MessageQueue.TextEncoding.GetString(message));
-            ElevationMask = (int)temp.ElevationMask;
+            ElevationMask = temp.ElevationMask;
         }
 
         public ElevationMaskMessage(int mask)

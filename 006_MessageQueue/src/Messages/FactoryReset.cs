@@ -37,7 +37,7 @@ namespace MessageQueue.Messages
         {
             // Deserialises the JSON bytes and copies BlockNotification into this instance.
             FactoryResetNotification temp = JsonSerializer.Deserialize<FactoryResetNotification>(MessageQueue.TextEncoding.GetString(message));
-            BlockNotification = (bool)temp.BlockNotification;
+            BlockNotification = temp.BlockNotification;
         }
         public FactoryResetNotification(bool blockNotification)
         {

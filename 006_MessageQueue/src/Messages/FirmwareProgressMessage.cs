@@ -21,10 +21,10 @@ namespace MessageQueue.Messages
         {
             // This type has only the byte constructor; others build it through property setters.
             FirmwareProgressMessage temp = JsonSerializer.Deserialize<FirmwareProgressMessage>(MessageQueue.TextEncoding.GetString(message));
-            this.Complete = (bool)temp.Complete;
-            this.Success = (bool)temp.Success;
-            this.Message = (string)temp.Message;
-            Progress = (int)temp.Progress;
+            this.Complete = temp.Complete;
+            this.Success = temp.Success;
+            this.Message = temp.Message;
+            Progress = temp.Progress;
         }
     }
 }

@@ -17,10 +17,10 @@ namespace MessageQueue.Messages
         /// </summary>
         public GetNetworkPortMessage(byte[] message) 
         {
-            var GetState = JsonSerializer.Deserialize<GetNetworkPortMessage>
+            var temp = JsonSerializer.Deserialize<GetNetworkPortMessage>
                 (MessageQueue.TextEncoding.GetString(message));
-            GetAll = GetState.GetAll;
-            Port = GetState.Port;
+            GetAll = temp.GetAll;
+            Port = temp.Port;
         }
 
         /// <summary>

@@ -17,10 +17,10 @@ namespace MessageQueue.Messages
         /// </summary>
         public GetSerialPortMessage(byte[] message) 
         {
-            var GetState = JsonSerializer.Deserialize<GetSerialPortMessage>
+            var temp = JsonSerializer.Deserialize<GetSerialPortMessage>
                 (MessageQueue.TextEncoding.GetString(message));
-            GetAll = GetState.GetAll;
-            Port = GetState.Port;
+            GetAll = temp.GetAll;
+            Port = temp.Port;
         }
 
         /// <summary>

@@ -13,15 +13,15 @@ namespace MessageQueue.Messages
         public Port Port { get; set; }
 
         /// <summary>
-        /// The local variable shares the type name; both fields are copied from the decoded value.
+        /// Both fields are copied from the decoded value.
         /// </summary>
         public IMUMessage(byte[] message)
         {
-            var IMUMessage = JsonSerializer.Deserialize<IMUMessage>
+            var temp = JsonSerializer.Deserialize<IMUMessage>
                 (MessageQueue.TextEncoding.GetString(message));
 
-            Model = IMUMessage.Model;
-            Port = IMUMessage.Port;
+            Model = temp.Model;
+            Port = temp.Port;
         }
 
         public IMUMessage(StreamIMU.ModelType model, Port port)

@@ -22,12 +22,12 @@ namespace MessageQueue.Messages
         /// </summary>
         public void SetMessage(byte[] message)
         {
-            var PCADLTuningMessage = JsonSerializer.Deserialize<PCADLTuningMessage>
+            var temp = JsonSerializer.Deserialize<PCADLTuningMessage>
                 (Encoding.ASCII.GetString(message));
 
-            Channel = PCADLTuningMessage.Channel;
-            FEC = PCADLTuningMessage.FEC;
-            Protocol = PCADLTuningMessage.Protocol;
+            Channel = temp.Channel;
+            FEC = temp.FEC;
+            Protocol = temp.Protocol;
         }
 
         /// <summary>

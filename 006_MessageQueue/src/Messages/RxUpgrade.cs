@@ -20,14 +20,14 @@ namespace MessageQueue.Messages
         /// Copies each argument into the matching property unchanged; no argument is checked, so
         /// null strings pass through.
         /// </summary>
-        public RxUpgrade(string id, Models.RXMODEL model, Models.UPTYPE type, string vrsn, string path, bool flag)
+        public RxUpgrade(string id, Models.RXMODEL model, Models.UPTYPE type, string version, string path, bool validationOverride)
         {
             RxIdentifier = id;
             UpgradeModel = model;
             UpgradeType = type;
-            UpgradeVersion = vrsn;
+            UpgradeVersion = version;
             UpgradePathname = path;
-            ValidationOverride = flag;
+            ValidationOverride = validationOverride;
         }
     }
 }

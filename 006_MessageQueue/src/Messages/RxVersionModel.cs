@@ -21,12 +21,12 @@ namespace MessageQueue.Messages
             RxIdentifier = id;
         }
 
-        public RxVersionModel(string id, string model, string vrsn, string luaVrsn)
+        public RxVersionModel(string id, string model, string version, string luaVersion)
         {
             RxIdentifier = id;
             RxModel = model;
-            RxVersion = vrsn;
-            RxLuaVersion = luaVrsn;
+            RxVersion = version;
+            RxLuaVersion = luaVersion;
         }
     }
 }

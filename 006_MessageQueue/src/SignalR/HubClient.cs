@@ -70,12 +70,12 @@ namespace MessageQueue.SignalR {
 			connection.DisposeAsync().AsTask().Wait();
 		}
 
-		private async Task Reconnect(Exception exp){
+		private async Task Reconnect(Exception error){
 			// A null exception means the connection was closed on purpose, so no reconnect is
 			// made.
-			if(exp == null)
+			if(error == null)
 				return;
-			_logger?.LogWarning("Reconnecting to hub: " + url + " - " + exp.Message);
+			_logger?.LogWarning("Reconnecting to hub: " + url + " - " + error.Message);
 			await StartConnection();
 		}
 	}
