@@ -44,7 +44,7 @@ namespace Moxa
     }
 
     /// <summary>
-    /// A multi-step console exchange: every step in Messages but the last goes to VerfResponse, and
+    /// A multi-step console exchange: every step in Messages but the last goes to SetVerified, and
     /// the last one goes to SetResponse.
     /// </summary>
     public interface IMoxaMessage
@@ -55,7 +55,7 @@ namespace Moxa
         bool Verified { get; }
         bool BackToMainMenu { get; }
         void SetResponse(ReadOnlySpan<byte> response);
-        void VerfResponse(ReadOnlySpan<byte> response);
+        void SetVerified(ReadOnlySpan<byte> response);
 
     }
 

@@ -36,7 +36,7 @@ namespace Moxa
         {
             Response = ParseResponse(response);
         }
-        public void VerfResponse(ReadOnlySpan<byte> response)
+        public void SetVerified(ReadOnlySpan<byte> response)
         {
             Verified = VerifyResponse(response);
         }

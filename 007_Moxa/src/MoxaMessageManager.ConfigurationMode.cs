@@ -34,7 +34,7 @@ namespace Moxa
                 {
                     try
                     {
-                        if (Send(new Login(_moxaMessageManager._mLogin, _moxaMessageManager._mPassword), DefaultTimeout).Response.success)
+                        if (Send(new Login(_moxaMessageManager._login, _moxaMessageManager._password), DefaultTimeout).Response.success)
                             return;
                     }
                     catch (Exception)
@@ -63,7 +63,7 @@ namespace Moxa
                         if (lastMessage.Equal(msgStruct)) //Set Response
                             message.SetResponse(response);
                         else //Verify Response
-                            message.VerfResponse(response);
+                            message.SetVerified(response);
                     }
                 }
                 catch (Exception)

@@ -12,14 +12,14 @@ namespace Moxa
     public partial class MoxaMessageManager : MessageManagerBase<byte[], byte[], byte>
     {
         private const int DefaultTimeout = 1000;
-        private readonly string _mLogin;
-        private readonly string _mPassword;
+        private readonly string _login;
+        private readonly string _password;
         private List<byte> _buffer;
 
-        public MoxaMessageManager(IClient client, string MoxaLogin, string MoxaPassword) : base(client)
+        public MoxaMessageManager(IClient client, string moxaLogin, string moxaPassword) : base(client)
         {
-            _mLogin = MoxaLogin;
-            _mPassword = MoxaPassword;
+            _login = moxaLogin;
+            _password = moxaPassword;
             _buffer = new List<byte>();
         }
 
@@ -35,15 +35,15 @@ namespace Moxa
         /// </summary>
         protected override void ParseData(ReadOnlySpan<byte> data)
         {
-            if (data.ToArray().Length > 5)
+            if (data.Length > 5)
             {
                 _buffer.AddRange(data.ToArray());
-                var ctrl1 = MoxaParser.IdentifyPattern(_buffer.ToArray());
+                var pattern = MoxaParser.IdentifyPattern(_buffer.ToArray());
 
-                if (MoxaParser.IsKeysPattern(_buffer.ToArray()) || ctrl1 == 0x1 || ctrl1 == 0x2)
-                    if (ctrl1 != 0x99)
+                if (MoxaParser.IsKeysPattern(_buffer.ToArray()) || pattern == (byte)ExpectedPatternTypes.UserNamePattern || pattern == (byte)ExpectedPatternTypes.PasswordPattern)
+                    if (pattern != (byte)ExpectedPatternTypes.UnexpectedPattern)
                     {
-                        AcknowledgeReceived(_buffer.ToArray(), ctrl1);
+                        AcknowledgeReceived(_buffer.ToArray(), pattern);
                         _buffer.Clear();
                     }
             }

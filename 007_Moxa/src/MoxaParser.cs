@@ -16,35 +16,35 @@ namespace Moxa
         {
             var text = Encoding.ASCII.GetString(data);
             if (Regex.IsMatch(text, "username:"))
-                return 0x01;
+                return (byte)ExpectedPatternTypes.UserNamePattern;
             if (Regex.IsMatch(text, "password:"))
-                return 0x02;
+                return (byte)ExpectedPatternTypes.PasswordPattern;
             if (Regex.IsMatch(text, $@"<<\sMain\smenu\s>>"))
-                return 0x03;
+                return (byte)ExpectedPatternTypes.MainMenuPattern;
             if (Regex.IsMatch(text, $@"<<\sMain\smenu->Serial\ssettings\s>>"))
-                return 0x04;
+                return (byte)ExpectedPatternTypes.SerialSettingsPattern;
             if (Regex.IsMatch(text, $@"<<\sMain menu->Serial\ssettings->Port\s\d\s>>"))
-                return 0x05;
+                return (byte)ExpectedPatternTypes.PortMenuPattern;
             if (Regex.IsMatch(text, $@"Port\s\d"))
-                return 0x06;
+                return (byte)ExpectedPatternTypes.PortPattern;
             if (Regex.IsMatch(text, $@"Baud\srate\s\("))
-                return 0x07;
+                return (byte)ExpectedPatternTypes.BaudrateSettingsPattern;
             if (Regex.IsMatch(text, $@"Data\sbits\s\("))
-                return 0x08;
+                return (byte)ExpectedPatternTypes.DataBitsSettingsPattern;
             if (Regex.IsMatch(text, $@"Stop\sbits\s\("))
-                return 0x09;
+                return (byte)ExpectedPatternTypes.StopBitsSettingsPattern;
             if (Regex.IsMatch(text, $@"Parity\s\("))
-                return 0x10;
+                return (byte)ExpectedPatternTypes.ParitySettingsPattern;
             if (Regex.IsMatch(text, $@"Interface\s\("))
-                return 0x11;
+                return (byte)ExpectedPatternTypes.ProtocolSettingsPattern;
             if (Regex.IsMatch(text, $@"disconnect"))
-                return 0x13;
+                return (byte)ExpectedPatternTypes.QuitPattern;
             if (Regex.IsMatch(text, $@"Save\schange"))
-                return 0x12;
+                return (byte)ExpectedPatternTypes.SavePattern;
             if (Regex.IsMatch(text, $@"Ready\sto\srestart"))
-                return 0x12;
+                return (byte)ExpectedPatternTypes.SavePattern;
 
-            return 0x99;
+            return (byte)ExpectedPatternTypes.UnexpectedPattern;
         }
 
         public static bool IsKeysPattern(byte[] data)
@@ -74,18 +74,18 @@ namespace Moxa
                     continue;
                 }
 
-                var sline = splitLine.Split(':');
-                if (Regex.IsMatch(sline[0], "Baud rate"))
-                    configuration.Baudrate = uint.Parse(sline[1]);
-                if (Regex.IsMatch(sline[0], "Data bits"))
-                    configuration.Databits = uint.Parse(sline[1]);
-                if (Regex.IsMatch(sline[0], "Stop bits"))
-                    configuration.Stopbits = uint.Parse(sline[1]);
-                if (Regex.IsMatch(sline[0], "Parity"))
-                    configuration.Parity = Enum.Parse<Parity>(sline[1], true);
-                if (Regex.IsMatch(sline[0], "Interface"))
+                var fields = splitLine.Split(':');
+                if (Regex.IsMatch(fields[0], "Baud rate"))
+                    configuration.Baudrate = uint.Parse(fields[1]);
+                if (Regex.IsMatch(fields[0], "Data bits"))
+                    configuration.Databits = uint.Parse(fields[1]);
+                if (Regex.IsMatch(fields[0], "Stop bits"))
+                    configuration.Stopbits = uint.Parse(fields[1]);
+                if (Regex.IsMatch(fields[0], "Parity"))
+                    configuration.Parity = Enum.Parse<Parity>(fields[1], true);
+                if (Regex.IsMatch(fields[0], "Interface"))
                 {
-                    var protoString = sline[1].Replace("-", string.Empty).Trim();
+                    var protoString = fields[1].Replace("-", string.Empty).Trim();
                     configuration.Protocol = Enum.Parse<Protocol>(protoString, true);
                 }
 
