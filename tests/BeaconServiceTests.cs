@@ -32,7 +32,7 @@ namespace Tests
             using var receiver = new BeaconReceiver.BeaconReceiver(3130);
             using var client = new MessageQueue.MessageQueue("BeaconTest", SharedLibrariesTests.Broker());
             var config = Config(3130);
-            // Wired as Program.2.cs wires it.
+            // Wired as Program.cs wires it.
             using var messageQueue = new MessageQueue.MessageQueue("SBX4", SharedLibrariesTests.Broker());
             using var mfInfoHubClient = new HubClient<IHubClient>(NullLogger<IHubClient>.Instance);
             using var notificationService = new HubClient<IHubClient>(NullLogger<IHubClient>.Instance);

@@ -136,7 +136,7 @@ namespace HemisphereOemService
             });
         }
 
-        private void SystemReady(object q = null)
+        private void SystemReady(object state = null)
         {
             ready = true;
 
@@ -183,11 +183,11 @@ namespace HemisphereOemService
                         return ready;
                     case MessageType.MF_SetTuning:
                         {
-                            var q = new MFTuningMessage(message);
+                            var tuningMessage = new MFTuningMessage(message);
 
                             // Blocks on .Result until the tuning update finishes, which can take
                             // the full send timeout and retries.
-                            return tuning.Update(q.Automatic ? new MfTuning() : new MfTuning(q.Frequency)).Result;
+                            return tuning.Update(tuningMessage.Automatic ? new MfTuning() : new MfTuning(tuningMessage.Frequency)).Result;
                         }
                     case MessageType.Install:
                     case MessageType.Uninstall:
@@ -211,18 +211,18 @@ namespace HemisphereOemService
                                 return CommandResponse.Succeeded();
                             }
 
-                            var updateR = update.Result;
+                            var updateResponse = update.Result;
                         
-                            if (!updateR.success)
-                                return CommandResponse.Failed(updateR.response);
+                            if (!updateResponse.success)
+                                return CommandResponse.Failed(updateResponse.response);
 
                             var auto = manager.Send(autoTune, TimeSpan.FromSeconds(5), 5);
                             // This wait has no timeout, so it lasts as long as Send takes.
                             auto.Wait();
-                            var autoR = auto.Result;
+                            var autoResponse = auto.Result;
 
-                            if (!autoR.success)
-                                return CommandResponse.Failed(autoR.response);
+                            if (!autoResponse.success)
+                                return CommandResponse.Failed(autoResponse.response);
 
                             // The cached tuning is set to automatic only after the receiver
                             // accepts the auto-tune sentence.

@@ -1,63 +1,80 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
-using HemisphereOemService;
+using Hemisphere;
 using IO;
-using Microsoft.Extensions.Configuration;
-using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Hosting;
-using Microsoft.Extensions.Logging;
 using MessageQueue;
 using MessageQueue.SignalR;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Logging;
 using NLog.Extensions.Logging;
-using NLog.Targets;
 
 namespace HemisphereOemService
 {
-    /// <summary>
-    /// Hosted service lifetime: StartAsync builds the driver, StopAsync disposes it. StartAsync
-    /// must run first, since StopAsync dereferences the driver without a null check.
-    /// </summary>
-    public class HemisphereOemService : IHostedService
+    public class Program
     {
-        private readonly GenericConfiguration _config;
-        private readonly ILogger<HemisphereOemService> _logger;
-        private readonly IRabbitMessageQueue _messageQueue;
-        private readonly MessageQueue.SignalR.IHubClient _notificationHubClient;
-        private readonly MessageQueue.SignalR.IHubClient _mfInfoHubClient;
-        private OemDriver oemDriver;
-
-        /// <summary>
-        /// Both hub clients share the IHubClient type, so which instance lands in which field
-        /// depends only on parameter order here and on how they are registered.
-        /// </summary>
-        public HemisphereOemService(Microsoft.Extensions.Options.IOptions<GenericConfiguration> config, ILogger<HemisphereOemService> logger, IRabbitMessageQueue messageQueue,  IHubClient mfInfoHubClient, IHubClient notificationHubClient)
+        public static int Main(string[] args)
         {
-            _config = config.Value;
-            _logger = logger;
-            _messageQueue = messageQueue;
-            _notificationHubClient = notificationHubClient;
-            _mfInfoHubClient = mfInfoHubClient;
-            // Routes queue log output into this service's logger before any driver use.
-            _messageQueue.SetLogger(_logger);
-        }
+            // The settings file is required, and it is reloaded when it changes on disk.
+            var configuration = new ConfigurationBuilder().SetBasePath(AppContext.BaseDirectory).AddJsonFile("appsettings.json", false, true).Build();
+            NLog.LogManager.Configuration = new NLogLoggingConfiguration(configuration.GetSection("NLog"));
 
-        public Task StartAsync(System.Threading.CancellationToken cancellationToken)
-        {
-            _logger?.LogInformation("Starting Hemisphere OEM Service v{0}", _config.Version);
+            var generic = new GenericConfiguration();
+            configuration.Bind(generic);
 
-            // Start returns at once; any long-running work lives inside the driver.
-            oemDriver = new OemDriver(_config, _messageQueue, _notificationHubClient, _mfInfoHubClient, _logger);
+            using ManualResetEvent cancelEvent = new ManualResetEvent(false);
+            using var cts = new CancellationTokenSource();
+
+            Console.CancelKeyPress += delegate (object sender, ConsoleCancelEventArgs cancelEventArgs)
+            {
+                // Cancelling the default handling keeps the process alive so Main can log shutdown
+                // and dispose its resources.
+                cancelEventArgs.Cancel = true;
+                cancelEvent.Set();
+                cts.Cancel();
+            };
+
+            using var loggingFactory = LoggerFactory.Create(config => config.AddNLog());
             
-            return Task.CompletedTask;
+            var logger = loggingFactory.CreateLogger("Application Main");
+
+            using var messageQueue = new MessageQueue.MessageQueue(generic.Configuration.DeviceType, configuration, loggingFactory.CreateLogger<IRabbitMessageQueue>());
+
+            using HubClient<IHubClient> mfInfoHubClient = new HubClient<IHubClient>(loggingFactory.CreateLogger<IHubClient>());
+            using HubClient<IHubClient> notificationHubClient = new HubClient<IHubClient>(loggingFactory.CreateLogger<IHubClient>());
+
+            using var client = new SocketClient(generic.Configuration.HostAddress, generic.Configuration.CtrlPort);
+ 
+            using var manager = new HemisphereMessageManager(client);
+
+            mfInfoHubClient.SetupProxy(generic.HubUrls.MfInfo);
+            notificationHubClient.SetupProxy(generic.HubUrls.Notification);
+            // The driver is kept alive only by the event subscriptions it registers on the manager
+            // and the queue.
+            new OemDriver(generic, manager, messageQueue, mfInfoHubClient, notificationHubClient, loggingFactory.CreateLogger("OemDriver"));
+
+            logger?.LogInformation($"HemisphereOemService v{generic.Version} started");
+
+            // The driver is subscribed before connecting, so early receiver messages are not
+            // missed.
+            client.connect();
+
+            // Waits for both hub connections. Ctrl+C cancels this wait, and the service shuts
+            // down as below.
+            try
+            {
+                Task.WaitAll(new[] { mfInfoHubClient.StartConnection() , notificationHubClient.StartConnection()}, cts.Token);
+            }
+            catch (OperationCanceledException) { }
+
+            // Blocks until Ctrl+C sets the event. After that, the using declarations dispose in
+            // reverse order.
+            cancelEvent.WaitOne();
+
+            logger?.LogInformation("Shutting down service");
+
+            return 0;
         }
 
-        public Task StopAsync(System.Threading.CancellationToken cancellationToken)
-        {
-            _logger?.LogInformation("Stopping Hemisphere OEM Service.");
-
-            oemDriver.Dispose();
-
-            return Task.CompletedTask;
-        }
     }
 }
