@@ -20,7 +20,7 @@ namespace WelteRexCommunications
         }
 
         private readonly bool _hasPort;
-        private AsciiDecoder.InternalState _state;
+        private InternalState _state;
         private readonly string _okSequence = "<OK\r\n";
         private readonly string _errorSequenceStart = "<ERROR:";
         private readonly string _errorSequenceEnd = "\r\n";
@@ -43,65 +43,65 @@ namespace WelteRexCommunications
         {
             // A completed match stays readable through LastMessage until the next byte arrives,
             // which starts a fresh search.
-            if (_state == AsciiDecoder.InternalState.Complete)
+            if (_state == InternalState.Complete)
             {
                 Reset();
             }
 
             switch (_state)
             {
-                case AsciiDecoder.InternalState.Searching:
+                case InternalState.Searching:
                     if (data == 60) // '<'
-                        Add(data, AsciiDecoder.InternalState.Sync);
+                        Add(data, InternalState.Sync);
                     break;
-                case AsciiDecoder.InternalState.Sync:
+                case InternalState.Sync:
                     switch (data)
                     {
                         case 79: // 'O'
-                            Add(data, AsciiDecoder.InternalState.InOK);
-                            return _state == AsciiDecoder.InternalState.Complete;
+                            Add(data, InternalState.InOK);
+                            return _state == InternalState.Complete;
                         case 69: // 'E'
-                            Add(data, AsciiDecoder.InternalState.InErrorStart);
-                            return _state == AsciiDecoder.InternalState.Complete;
+                            Add(data, InternalState.InErrorStart);
+                            return _state == InternalState.Complete;
                         default:
                             // Any byte other than 'O' or 'E' after '<' drops the partial match;
                             // that byte is not rechecked as a new '<'.
                             Reset();
-                            return _state == AsciiDecoder.InternalState.Complete;
+                            return _state == InternalState.Complete;
                     }
-                case AsciiDecoder.InternalState.InOK:
+                case InternalState.InOK:
                     Add(data);
                     // Prefix check per byte: the first byte that departs from the expected
                     // sequence restarts the search.
                     if (!_okSequence.StartsWith(_decoded))
                         Reset();
                     else if (_okSequence.Length == _decoded.Length)
-                        _state = AsciiDecoder.InternalState.Complete;
-                    return _state == AsciiDecoder.InternalState.Complete;
-                case AsciiDecoder.InternalState.InErrorStart:
+                        _state = InternalState.Complete;
+                    return _state == InternalState.Complete;
+                case InternalState.InErrorStart:
                     Add(data);
                     if (!_errorSequenceStart.StartsWith(_decoded))
                         Reset();
                     else if (_errorSequenceStart.Length == _decoded.Length)
-                        _state = AsciiDecoder.InternalState.InErrorBody;
-                    return _state == AsciiDecoder.InternalState.Complete;
-                case AsciiDecoder.InternalState.InErrorBody:
+                        _state = InternalState.InErrorBody;
+                    return _state == InternalState.Complete;
+                case InternalState.InErrorBody:
                     Add(data);
                     // The error text is free-form, so completion is detected only by the
                     // terminator (plus port tag) at the end.
                     if (_decoded.EndsWith(_errorSequenceEnd))
-                        _state = AsciiDecoder.InternalState.Complete;
+                        _state = InternalState.Complete;
                     else if (!_hasPort && data == 10 || _hasPort && data == 10 && _decoded.IndexOf('\n') != _decoded.Length - 1)
                         Reset();
-                    return _state == AsciiDecoder.InternalState.Complete;
+                    return _state == InternalState.Complete;
             }
 
-            return _state == AsciiDecoder.InternalState.Complete;
+            return _state == InternalState.Complete;
         }
 
         public void Reset()
         {
-            _state = AsciiDecoder.InternalState.Searching;
+            _state = InternalState.Searching;
             _decoded = "";
         }
 
@@ -110,7 +110,7 @@ namespace WelteRexCommunications
         /// </summary>
         private void Add(byte data) => _decoded += Encoding.ASCII.GetString(new byte[] { data });
 
-        private void Add(byte data, AsciiDecoder.InternalState newState)
+        private void Add(byte data, InternalState newState)
         {
             Add(data);
             _state = newState;

@@ -21,7 +21,7 @@ namespace WelteRexCommunications
         #region Command
         private sealed class Command
         {
-            public CmdIdent options;
+            public CmdIdent ident;
             public byte[] data;
             public TaskCompletionSource<CmdResponse> completionSource;
         }
@@ -120,7 +120,7 @@ namespace WelteRexCommunications
                 // Responses of a different kind, or arriving with nothing outstanding, are
                 // dropped. Matching is by type only, so an acknowledgement must arrive in send
                 // order.
-                if (_lastSent is null || !ident.Equals(_lastSent.options))
+                if (_lastSent is null || !ident.Equals(_lastSent.ident))
                     return;
 
                 var waiting = _lastSent;
@@ -137,7 +137,7 @@ namespace WelteRexCommunications
         {
             var cmd = new Command
             {
-                options = ident,
+                ident = ident,
                 data = data,
                 completionSource = new TaskCompletionSource<CmdResponse>()
             };

@@ -26,7 +26,7 @@ namespace WelteRexCommunications
         private int _messageLength = 0;
         private Status _currentStatus = Status.Searching;
 
-        public NBFMessage LastestMessage { get; private set; }
+        public NBFMessage LatestMessage { get; private set; }
 
         public Status Process(byte data)
         {
@@ -49,7 +49,7 @@ namespace WelteRexCommunications
                     _currentStatus = AddHeaderByte(data);
             }
 
-            // Only the buffer is cleared here, so LastestMessage stays readable after a complete
+            // Only the buffer is cleared here, so LatestMessage stays readable after a complete
             // frame.
             if (_currentStatus == Status.CompleteMessage) {
                 _currentStatus = Status.Searching;
@@ -110,7 +110,7 @@ namespace WelteRexCommunications
             if (crcExpected != 0)
                 return Status.Searching;
 
-            LastestMessage = new NBFMessage(_buffer.ToArray());
+            LatestMessage = new NBFMessage(_buffer.ToArray());
             return Status.CompleteMessage;
         }
 
@@ -118,7 +118,7 @@ namespace WelteRexCommunications
         {
             _currentStatus = Status.Searching;
             _buffer.Clear();
-            LastestMessage = null;
+            LatestMessage = null;
             _headerLength = 0;
             _messageLength = 0;
         }

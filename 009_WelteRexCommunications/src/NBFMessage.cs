@@ -10,7 +10,7 @@ namespace WelteRexCommunications
 	public class NBFMessage
     {
         public readonly MessageID MessageID;
-        public readonly bool FromSeconday;      // client or server generated the message
+        public readonly bool FromSecondary;      // client or server generated the message
         public readonly bool IsResponse;        // 0 for command, 1 for response
         public readonly int Sequence;
         public readonly int IdleTime;           // percentage of idle time since last log
@@ -34,7 +34,7 @@ namespace WelteRexCommunications
             _startPosition = GetUChar();
             MessageID = (MessageID)GetUShort();
             byte mTypeValue = GetUChar();
-            FromSeconday = (mTypeValue & 0b00000001) == 1; //Bit 0: Origin
+            FromSecondary = (mTypeValue & 0b00000001) == 1; //Bit 0: Origin
             // Only bit 7 is tested.
             IsResponse = (mTypeValue & 0b10000000) == 0b10000000; //Bit 7 - 6: Response
             Skip(1); // Padding

@@ -80,13 +80,13 @@ namespace WelteRexCommunications
                         }
                         break;
                     case NBFDecoder.Status.CompleteMessage:
-                        var message = _decoder.LastestMessage;
+                        var message = _decoder.LatestMessage;
                         if (message.IsResponse) {
                             // A binary response body starts with a 4-byte status; 1 means success.
                             // The rest is text with trailing nulls removed.
                             var status = message.GetLong();
-                            var ssce = message.GetString(message.RemainingBodyLength);
-                            AcknowledgeReceived(new ResponseType(status == 1, ssce), new CommandOptions() { Type = MessageType.Binary });
+                            var text = message.GetString(message.RemainingBodyLength);
+                            AcknowledgeReceived(new ResponseType(status == 1, text), new CommandOptions() { Type = MessageType.Binary });
                             // Responses are consumed here and never raised as OnMessage.
                             continue;
                         }
