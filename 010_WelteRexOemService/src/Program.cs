@@ -20,9 +20,9 @@ namespace WelteRexOemService
         {
             // Declared outside the builder so the finally block can dispose the queue after the
             // host stops; it stays null if ConfigureServices never ran.
-            MessageQueue mq = null;
+            MessageQueue messageQueue = null;
 
-            var b = new HostBuilder()
+            var hostBuilder = new HostBuilder()
                 .UseNLog()
                 .ConfigureAppConfiguration((hostingContext, config) =>
                 {
@@ -48,8 +48,8 @@ namespace WelteRexOemService
                     // A missing or unparsable DeviceType leaves deviceType at the enum's default
                     // value, so the queue is still created, under that default name.
                     Enum.TryParse(hostContext.Configuration.GetSection("Configuration:DeviceType").Value, true, out CardType deviceType);
-                    mq = new MessageQueue(deviceType.ToString(), hostContext.Configuration);
-                    var rabbitMessageQueue = mq as IRabbitMessageQueue;
+                    messageQueue = new MessageQueue(deviceType.ToString(), hostContext.Configuration);
+                    var rabbitMessageQueue = messageQueue as IRabbitMessageQueue;
                     services.AddSingleton(rabbitMessageQueue);
                     services.AddTransient<IHubClient, HubClient<WelteRexOemService>>();
                     services.AddLogging(config => config.AddNLog(hostContext.Configuration));
@@ -58,13 +58,13 @@ namespace WelteRexOemService
             try
             {
                 // Start service
-                await b.RunConsoleAsync();
+                await hostBuilder.RunConsoleAsync();
             }
             finally
             {
                 // The queue was built by hand rather than by the container, so it is disposed here
                 // even when the host throws.
-                mq?.Dispose();
+                messageQueue?.Dispose();
             }
         }
     }

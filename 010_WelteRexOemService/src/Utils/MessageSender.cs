@@ -51,7 +51,7 @@ namespace WelteRexOemService.Utils
             var maxLogCountError = "Maximum number of logs exceeded";
             var finalLogReq = "Final log request must use";
             string failure = null;
-            var maxlogReached = false;
+            var maxLogReached = false;
 
             // Sending keeps going after a failure. Only the last error is returned, and nothing is
             // saved if any command failed.
@@ -65,7 +65,7 @@ namespace WelteRexOemService.Utils
                     if (resp.response.Contains(maxLogCountError) || resp.response.Contains(finalLogReq))
                     {
                         _logger?.LogError("ERROR sending: " + maxLogCountError);
-                        maxlogReached = true;
+                        maxLogReached = true;
                     }
 
                     failure = $"Error sending {command}: {resp.response}";
@@ -79,7 +79,7 @@ namespace WelteRexOemService.Utils
                 return CommandResponse.Succeeded();
             }
 
-            if (maxlogReached)
+            if (maxLogReached)
             {
                 failure = "Maximum output messages exceeded";
             }

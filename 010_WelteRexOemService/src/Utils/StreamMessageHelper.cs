@@ -113,44 +113,44 @@ namespace WelteRexOemService.Utils
 
         public static string GetInterfaceMode(this Stream stream, CardType cardType)
         {
-            var hcomm = "NONE";
-            var scomm = "NONE";
+            var receiveMode = "NONE";
+            var transmitMode = "NONE";
 
             switch (stream.Type)
             {
                 case Stream.Data.VRTCM_IN:
                 {
-                    hcomm = "LORLERIX_RTCM";
+                    receiveMode = "LORLERIX_RTCM";
                     break;
                 }
                 case Stream.Data.VRTCM_OUT:
                 {
-                    scomm = "RTCM";
+                    transmitMode = "RTCM";
                     break;
                 }
                 case Stream.Data.RTCMV2_IN:
                 {
-                    hcomm = "RTCM";
+                    receiveMode = "RTCM";
                     break;
                 }
                 case Stream.Data.RTCMV3_IN:
                 {
-                    hcomm = "RTCMv3";
+                    receiveMode = "RTCMv3";
                     break;
                 }
                 case Stream.Data.CMR_IN:
                 {
-                    hcomm = "CMR";
+                    receiveMode = "CMR";
                     break;
                 }
                 case Stream.Data.WELTEREXX_IN:
                 {
-                    hcomm = "WELTEREXX";
+                    receiveMode = "WELTEREXX";
                     break;
                 }
                 case Stream.Data.LORLERIXSECURE_IN:
                 {
-                    hcomm = "LORLERIX";
+                    receiveMode = "LORLERIX";
                     break;
                 }
                 case Stream.Data.RTCMV3_OUT:
@@ -170,7 +170,7 @@ namespace WelteRexOemService.Utils
                 case Stream.Data.GnssASCII:
                 case Stream.Data.HeadingNMEA:
                 {
-                    scomm = "WELTEREX";
+                    transmitMode = "WELTEREX";
                     break;
                 }
                 case Stream.Data.EXT_LOG_OUT:
@@ -190,26 +190,26 @@ namespace WelteRexOemService.Utils
             // matters: the Secondary COM1 check runs before COM3 and USB2.
             if (cardType == CardType.OEM7600_1 && stream.Port == Port.COM1)
             {
-                return $"INTERFACEMODE COM2 {hcomm} {scomm} OFF";
+                return $"INTERFACEMODE COM2 {receiveMode} {transmitMode} OFF";
             }
             else if (stream.Port == Port.COM3)
             {
                 if (cardType == CardType.OEM7700)
                 {
-                    return $"INTERFACEMODE COM5 WELTEREX {scomm} OFF";
+                    return $"INTERFACEMODE COM5 WELTEREX {transmitMode} OFF";
                 }
 
                 // On COM3, only Principal cards get COM5; every other card type gets COM1 with
                 // TCOM2 as the receive mode.
-                return $"INTERFACEMODE COM1 TCOM2 {scomm} OFF";
+                return $"INTERFACEMODE COM1 TCOM2 {transmitMode} OFF";
             }
             else if (stream.Port == Port.USB2)
             {
                 // USB2 always transmits WELTEREX, whatever transmit mode the stream type picked.
-                return $"INTERFACEMODE USB2 {hcomm} WELTEREX OFF";
+                return $"INTERFACEMODE USB2 {receiveMode} WELTEREX OFF";
             }
 
-            return  $"INTERFACEMODE {stream.Port} {hcomm} {scomm} OFF";
+            return  $"INTERFACEMODE {stream.Port} {receiveMode} {transmitMode} OFF";
         }
 
         public static bool IsICom(this Port port)
