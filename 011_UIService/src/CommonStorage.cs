@@ -30,8 +30,8 @@ namespace UIService
             try
             {
                 StartupStatus = queue.SendAsync<StartupStatus, Message>(new Message(MessageDirection.Request, MessageType.GetStartupStatus),
-                        "SystemsQueue",
-                        "SystemsExchange",
+                        QueueAddress.SystemsQ,
+                        QueueAddress.SystemsEx,
                         TimeSpan.FromSeconds(5)).Result;
             }
             catch (Exception) { }

@@ -96,8 +96,8 @@ namespace UIService.Controllers
         [HttpGet("interference/filter")]
         public async Task<ActionResult<List<InterferenceFilterDataModel>>> GetInterferenceFilter()
         {
-            var moc = await GetFilterInfo();
-            return Ok(moc);
+            var filters = await GetFilterInfo();
+            return Ok(filters);
         }
         
         [HttpGet("trackingsignal")]
@@ -136,31 +136,30 @@ namespace UIService.Controllers
         [HttpPost("authcode")]
         public async Task<IActionResult> SetAuthCodes([FromBody] Models.AuthCode.AuthCodeStruct value)
         {
-            var queAddress = string.Empty;
-            var exAddress = string.Empty;
+            var queueName = string.Empty;
+            var exchangeName = string.Empty;
             switch (value.CardType)
             {
                 case CardType.OEM7700:
-                    queAddress = QueueAddress.PrimaryGnssQ;
-                    exAddress = QueueAddress.PrimaryGnssEx;
+                    queueName = QueueAddress.PrimaryGnssQ;
+                    exchangeName = QueueAddress.PrimaryGnssEx;
                     break;
                 case CardType.OEM7600_1:
-                    queAddress = QueueAddress.SecondaryGnssQ;
-                    exAddress = QueueAddress.SecondaryGnssEx;
+                    queueName = QueueAddress.SecondaryGnssQ;
+                    exchangeName = QueueAddress.SecondaryGnssEx;
                     break;
                 case CardType.OEM7600_2:
-                    queAddress = QueueAddress.LBandQ;
-                    exAddress = QueueAddress.LBandEx;
+                    queueName = QueueAddress.LBandQ;
+                    exchangeName = QueueAddress.LBandEx;
                     break;
             }
             //activate flag
             _messageQueue.SendAsync(new Message(MessageDirection.Set, MessageType.AuthCode, "true"), QueueAddress.SystemsQ, QueueAddress.SystemsEx);
             //send authcode
-            var response = await _messageQueue.SendAsync(new Message(MessageDirection.Set, MessageType.AuthCode, value.AuthCode), queAddress, exAddress, TimeSpan.FromSeconds(150));
-            var msg = response;
+            var response = await _messageQueue.SendAsync(new Message(MessageDirection.Set, MessageType.AuthCode, value.AuthCode), queueName, exchangeName, TimeSpan.FromSeconds(150));
             // The card answers with a JSON CommandResponse. A reply that cannot be parsed throws
             // here, before any reset is started.
-            var result = JsonConvert.DeserializeObject<CommandResponse>(msg);
+            var result = JsonConvert.DeserializeObject<CommandResponse>(response);
             _logger?.LogInformation("Check if AuthCode is correcly apply.");
             // If the card rejects the code, the systems flag set above is cleared with an empty
             // string. No reset or restart follows in that case.
@@ -287,27 +286,27 @@ namespace UIService.Controllers
         {
             // Looks up the stored filter with the same FilterId so its current band can be
             // compared with the requested one.
-            var curr = await GetFilterInfo();
-            var moc = curr.FirstOrDefault(x => x.FilterId == filter.FilterId);
-            if (moc.Frequency != filter.Frequency)
+            var currentFilters = await GetFilterInfo();
+            var currentFilter = currentFilters.FirstOrDefault(x => x.FilterId == filter.FilterId);
+            if (currentFilter.Frequency != filter.Frequency)
             {
                 // The filter moves between the L-band card and the primary card. The old entry is
                 // first written back with Status 0 to the card that holds it, so two cards do not
                 // both keep it active.
-                if (moc.Frequency == InterferenceConfig.FrequencyTypes.LBAND ||
+                if (currentFilter.Frequency == InterferenceConfig.FrequencyTypes.LBAND ||
                     filter.Frequency == InterferenceConfig.FrequencyTypes.LBAND)
                 {
                     await _sendManager.SetViaRMQ(new Message(MessageDirection.Set, MessageType.InterferenceFilter,
                             new InterferenceFilterDataModel
                             {
-                                FilterId = moc.FilterId,
-                                Frequency = moc.Frequency,
+                                FilterId = currentFilter.FilterId,
+                                Frequency = currentFilter.Frequency,
                                 Status = 0,
-                                FilterMode = moc.FilterMode,
-                                FilterFrequency = moc.FilterFrequency,
-                                NotchWidth = moc.NotchWidth
+                                FilterMode = currentFilter.FilterMode,
+                                FilterFrequency = currentFilter.FilterFrequency,
+                                NotchWidth = currentFilter.NotchWidth
                             }),
-                        (moc.Frequency == InterferenceConfig.FrequencyTypes.LBAND ? LBAND : GNSS1), 30);
+                        (currentFilter.Frequency == InterferenceConfig.FrequencyTypes.LBAND ? LBAND : GNSS1), 30);
                 }
             }
 
@@ -357,10 +356,10 @@ namespace UIService.Controllers
             filters.AddRange(result[GNSS1]);
             foreach (var filter in result[LBAND])
             {
-                var moc = filters.FirstOrDefault(x => x.FilterId == filter.FilterId);
-                if (filter.Status == 1 || moc.Frequency == InterferenceConfig.FrequencyTypes.NONE || moc.LastUpdate < filter.LastUpdate)
+                var primaryFilter = filters.FirstOrDefault(x => x.FilterId == filter.FilterId);
+                if (filter.Status == 1 || primaryFilter.Frequency == InterferenceConfig.FrequencyTypes.NONE || primaryFilter.LastUpdate < filter.LastUpdate)
                 {
-                    filters.Remove(moc);
+                    filters.Remove(primaryFilter);
                     filters.Add(filter);
                 }
             }
@@ -402,14 +401,14 @@ namespace UIService.Controllers
             var message = new Message(MessageDirection.Request, MessageType.InterferenceConfig);
             if (isActive)
             {
-                var mocklb = await _messageQueue.SendAsync(message,
+                var lbandConfig = await _messageQueue.SendAsync(message,
                     QueueAddress.LBandQ, QueueAddress.LBandEx, TimeSpan.FromSeconds(10));
-                return JsonSerializer.Deserialize<InterferenceConfig>(mocklb);
+                return JsonSerializer.Deserialize<InterferenceConfig>(lbandConfig);
             }
 
-            var mockgnss = await _messageQueue.SendAsync(message,
+            var gnssConfig = await _messageQueue.SendAsync(message,
                 QueueAddress.PrimaryGnssQ, QueueAddress.PrimaryGnssEx, TimeSpan.FromSeconds(10));
-            return JsonSerializer.Deserialize<InterferenceConfig>(mockgnss);
+            return JsonSerializer.Deserialize<InterferenceConfig>(gnssConfig);
         }
     }
 }
