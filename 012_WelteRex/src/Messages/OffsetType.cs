@@ -9,4 +9,14 @@ namespace WelteRex.Messages
         ALIGN = 8,
         RBV = 11
     }
+
+    /// <summary>
+    /// The values are not consecutive, so a raw code must match one of them exactly.
+    /// </summary>
+    public enum OffsetType
+    {
+        ANT1 = 1,
+        ALIGN = 8,
+        RBV = 11
+    }
 }

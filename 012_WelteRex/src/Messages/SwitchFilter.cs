@@ -8,4 +8,13 @@ namespace WelteRex.Messages
         DISABLE = 0,
         ENABLE = 1
     }
+
+    /// <summary>
+    /// Wire codes for an on/off setting: 0 turns it off, 1 turns it on.
+    /// </summary>
+    public enum SwitchFilter
+    {
+        DISABLE = 0,
+        ENABLE = 1
+    }
 }
