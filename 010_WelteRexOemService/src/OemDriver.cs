@@ -228,7 +228,7 @@ namespace WelteRexOemService
             var status = new SpoofingStatus
             {
                 DetectStatus = detected ? SpoofingStatus.DetectStatusEnum.DETECTED : SpoofingStatus.DetectStatusEnum.NOT_DETECTED,
-                CalibrationStatus = (SpoofingStatus.CalibrationStatusEnum)(int)calibration.CalibeationResult,
+                CalibrationStatus = (SpoofingStatus.CalibrationStatusEnum)(int)calibration.CalibrationResult,
                 CalibrationRequired = passed.Count > 0 ? SpoofingStatus.CalibrationRequiredEnum.NOT_REQUIRED : SpoofingStatus.CalibrationRequiredEnum.REQUIRED,
             };
             if (passed.Count > 0)

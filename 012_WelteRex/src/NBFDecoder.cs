@@ -16,7 +16,7 @@ namespace WelteRex
             CompleteMessage
         }
 
-        public NBFMessage lastestMessage { get; private set; } = null;
+        public NBFMessage latestMessage { get; private set; } = null;
 
         List<byte> buffer = new List<byte>();        
 
@@ -72,7 +72,7 @@ namespace WelteRex
 
             ushort msgLength = BitConverter.ToUInt16(buffer.ToArray(), 8);
 
-            //header is complete...check message lenght
+            //header is complete...check message length
             if (msgLength == 0)
                 return Status.Searching;
 
@@ -98,7 +98,7 @@ namespace WelteRex
             if (WelteRexCRC.CalculateBlockCRC32(bytes) != 0)
                 return Status.Searching;
 
-            lastestMessage = new NBFMessage(bytes);
+            latestMessage = new NBFMessage(bytes);
                                               
             return Status.CompleteMessage;
         }
@@ -107,7 +107,7 @@ namespace WelteRex
         {
             currentStatus = Status.Searching;
             buffer.Clear();
-            lastestMessage = null;
+            latestMessage = null;
             headerLength = 0;
             messageLength = 0;
         }

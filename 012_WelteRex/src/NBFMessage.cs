@@ -64,74 +64,74 @@ namespace WelteRex {
         }
         #region Reading
         public byte getUChar() {
-            byte ch = (data[readPos]);
+            byte value = data[readPos];
             readPos++;
-            return ch;
+            return value;
         }
 
         public sbyte getChar() {
-            sbyte ch = ((sbyte)(data[readPos]));
+            sbyte value = (sbyte)(data[readPos]);
             readPos++;
-            return ch;
+            return value;
         }
 
         public short getShort() {            
-            short ch = (BitConverter.ToInt16(data, readPos));
+            short value = BitConverter.ToInt16(data, readPos);
             readPos += 2;
-            return ch;
+            return value;
         }
 
         public ushort getUShort() {            
-            ushort ch = (BitConverter.ToUInt16(data, readPos));
+            ushort value = BitConverter.ToUInt16(data, readPos);
             readPos += 2;
-            return ch;
+            return value;
         }
 
         public T getEnum<T>()
         {
-            return (T)((System.Object)getEnum());
+            return (T)(object)getEnum();
         }
 
         public int getEnum()
         {
-            return getLong();;
+            return getLong();
         }
 
         public int getLong()
         {
-            int ch = BitConverter.ToInt32(data, readPos);
+            int value = BitConverter.ToInt32(data, readPos);
             readPos += 4;
-            return ch;
+            return value;
         }
 
         public uint getULong()
         {
-            uint ch = (BitConverter.ToUInt32(data, readPos));
+            uint value = BitConverter.ToUInt32(data, readPos);
             readPos += 4;
-            return ch;
+            return value;
         }
 
         public double getDouble()
         {            
-            double ch = (BitConverter.ToDouble(data, readPos));
+            double value = BitConverter.ToDouble(data, readPos);
             readPos += 8;
-            return ch;
+            return value;
         }
 
         public float getFloat()
         {                   
-            float ch = (BitConverter.ToSingle(data, readPos));
+            float value = BitConverter.ToSingle(data, readPos);
             readPos += 4;
-            return ch;
+            return value;
         }
 
         public String getString(int len, bool stripNull = true) {
-            String ch = (Encoding.ASCII.GetString(data, readPos, len));
+            String value = Encoding.ASCII.GetString(data, readPos, len);
             readPos += len;
             if (!stripNull) {
-                return ch;
+                return value;
             } else {
-                return ch.TrimEnd('\0');
+                return value.TrimEnd('\0');
             }
         }
         
@@ -150,9 +150,9 @@ namespace WelteRex {
             if (rem > 0)
                 stringWithPadding += 4 - rem;
 
-            string ch = (Encoding.ASCII.GetString(data, readPos, stringSize));
+            string value = Encoding.ASCII.GetString(data, readPos, stringSize);
             readPos += stringWithPadding;
-            return ch;
+            return value;
         }
 
         public void skip(int len) {

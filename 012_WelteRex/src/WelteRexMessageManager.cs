@@ -72,7 +72,7 @@ namespace WelteRex
                 }
                 else if (status == NBFDecoder.Status.CompleteMessage)
                 {
-                    var msg = decoder.lastestMessage;
+                    var msg = decoder.latestMessage;
 
                     if (msg.isResponse)
                     {
@@ -82,7 +82,7 @@ namespace WelteRex
                     }
                     else
                     {
-                        MessageReceived(decoder.lastestMessage);
+                        MessageReceived(decoder.latestMessage);
                     }
                 }
             }            

@@ -16,33 +16,33 @@ namespace WelteRex.Messages {
                 throw new ArgumentException("Incorrect MessageID of NBF Message", message.FullMessage.ToString());
             }
             // Offset 28 is where the first embedded command's header starts; lastEnd marks the
-            // first byte of the current slice and tot the running position.
+            // first byte of the current slice and position the running one.
             int lastEnd = 28;
-            int tot = 28; //at 28 is the count of the starts and stops of the indivudal commands
+            int position = 28; //at 28 is the count of the starts and stops of the indivudal commands
             do {
                 message.skip(4);
                 var id = (MessageID)message.getUShort();
-                tot += 6;
+                position += 6;
                 // An embedded RxConfig entry is a bare 28-byte header, 22 bytes after the 6 read so
                 // far; it only advances the start of the next slice and is not stored.
                 if(id == MessageID.RxConfig) {
                     message.skip(22);
-                    tot += 22;
-                    lastEnd = tot;
+                    position += 22;
+                    lastEnd = position;
                 }
                 else {
                     message.skip(2);
                     // The value at this position gives the variable body length, so the command
                     // spans 18 more header bytes, the body and 8 trailing bytes (its CRC and 4
                     // more); the stored frame ends with its CRC.
-                    var offset = message.getUShort();
-                    message.skip(18 + offset + 8);
-                    tot += 4 + 18 + offset + 8;
+                    var bodyLength = message.getUShort();
+                    message.skip(18 + bodyLength + 8);
+                    position += 4 + 18 + bodyLength + 8;
                     Messages.Add(new Msg {
                         Id = id,
-                        Message = GetRange(message.FullMessage, lastEnd, lastEnd + 28 + offset + 3)
+                        Message = GetRange(message.FullMessage, lastEnd, lastEnd + 28 + bodyLength + 3)
                     });
-                    lastEnd = tot;
+                    lastEnd = position;
                 }
             } while(message.RemainingBodyLength > 0);
         }

@@ -8,7 +8,7 @@ namespace WelteRex.Messages
     /// </summary>
     public class SKCalibrateStatus
     {
-        public CalibRes CalibeationResult;
+        public CalibRes CalibrationResult;
         public List<CalibrationStatusSet> CalibrationStatusSets;
         public SKCalibrateStatus(NBFMessage message)
         {
@@ -16,7 +16,7 @@ namespace WelteRex.Messages
             if(message.messageID != MessageID.SKCalibrateStatus) {
                 throw new ArgumentException("Incorrect MessageID of NBF Message", message.FullMessage.ToString());
             }
-            CalibeationResult = message.getEnum<CalibRes>();
+            CalibrationResult = message.getEnum<CalibRes>();
             // Four bytes between the overall result and the set count are skipped unread.
             message.skip(4);
             // The set count comes from the message; zero gives an empty list.
