@@ -88,9 +88,9 @@ namespace CalraNo
 
         public byte[] GetDataBuffer()
         {
-            var r = dataBuffer.ToArray();
+            var data = dataBuffer.ToArray();
             dataBuffer.Clear();
-            return r;
+            return data;
         }
     }
 }

@@ -60,7 +60,7 @@ namespace CalraNo
 
         public class CommandMode:IDisposable
         {
-            private PCADLMessageManager mgr;
+            private PCADLMessageManager manager;
 
             public bool DoReset { get; set; } = true;
             public bool DoSave { get; set; } = false;
@@ -70,9 +70,9 @@ namespace CalraNo
             /// Makes up to four tries at command mode, each sending the escape sequence and then
             /// checking that a firmware query succeeds; if all fail it throws.
             /// </summary>
-            public CommandMode(PCADLMessageManager mgr)
+            public CommandMode(PCADLMessageManager manager)
             {
-                this.mgr = mgr;
+                this.manager = manager;
 
                 for(int i =0; i<4; i++)
                 {
@@ -91,7 +91,7 @@ namespace CalraNo
                     }
 
                     // Waits before the next escape sequence is sent.
-                    System.Threading.Thread.Sleep(TimeSpan.FromMilliseconds(110));
+                    Thread.Sleep(TimeSpan.FromMilliseconds(110));
                 }
 
                 throw new SendMessageException("Could not enter Command Mode");
@@ -105,13 +105,13 @@ namespace CalraNo
             {
                 try
                 {
-                    message.SetResponse(mgr.Send(
+                    message.SetResponse(manager.Send(
                      message.Message,
                      message.ResponseIdentifier,
                      message.NoOfResponseBytes,
                      TimeSpan.FromMilliseconds(timeoutMS)).Result);
                 }
-                catch(Exception ex)
+                catch(Exception)
                 {
 
                 }
@@ -132,8 +132,8 @@ namespace CalraNo
                 
                 if (DoReset)
                 {
-                    var r = Send<ResetMessage>(new ResetMessage(ResetType));
-                    if (!r.Response.success)
+                    var reset = Send<ResetMessage>(new ResetMessage(ResetType));
+                    if (!reset.Response.success)
                     {
                         throw new SendMessageException("Send message to PCADL was end with unexpected response!");
                     }

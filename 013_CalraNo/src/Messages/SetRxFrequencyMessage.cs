@@ -47,22 +47,22 @@ namespace CalraNo.Messages
         /// Builds a five-byte payload: one byte of channel, then the frequency most significant
         /// byte first.
         /// </summary>
-        private static List<byte> GetPayload(byte channel, int _frequency)
+        private static List<byte> GetPayload(byte channel, int frequency)
         {
-            List<byte> l = new List<byte>();
-            l.Add(channel);
-            var frequency = BitConverter.GetBytes(_frequency);
+            List<byte> payload = new List<byte>();
+            payload.Add(channel);
+            var frequencyBytes = BitConverter.GetBytes(frequency);
 
             // BitConverter follows host byte order, so little-endian hosts reverse the bytes.
             // 0x1A2B3C4D always goes out as 1A 2B 3C 4D.
             if (BitConverter.IsLittleEndian)
             {
-                Array.Reverse(frequency);
+                Array.Reverse(frequencyBytes);
             }
 
-            l.AddRange(frequency);
+            payload.AddRange(frequencyBytes);
 
-            return l;
+            return payload;
         }
     }
 }
