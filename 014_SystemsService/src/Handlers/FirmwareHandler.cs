@@ -31,13 +31,13 @@ namespace SystemsService.Handlers
         /// </summary>
         public static async Task FirmwareUpgradeHealthCount()
         {
-            var data = 0;
+            var count = 0;
             if (!File.Exists(FirmwareHealthCheck))
                 File.Create(FirmwareHealthCheck).Dispose();
             else
-                data = int.Parse(await global::IO.ValueFile.Read(FirmwareHealthCheck));
+                count = int.Parse(await global::IO.ValueFile.Read(FirmwareHealthCheck));
 
-            await WriteValue(data + 1);
+            await WriteValue(count + 1);
         }
 
         /// <summary>

@@ -54,10 +54,10 @@ namespace SystemsService.Handlers
             CommandResponse resp;
             if (value.Dhcp)
             {
-                var one = await ScriptRunner.RunRootScript(ifconfig, $"eth0 0.0.0.0", logger);
-                var two = await ScriptRunner.RunRootScript(ifconfig, $"eth0 down", logger);
-                var three = await ScriptRunner.RunRootScript(ifconfig, $"eth0 up", logger);
-                resp = CommandResponse.FromAll(one, two, three);
+                var clearAddress = await ScriptRunner.RunRootScript(ifconfig, $"eth0 0.0.0.0", logger);
+                var down = await ScriptRunner.RunRootScript(ifconfig, $"eth0 down", logger);
+                var up = await ScriptRunner.RunRootScript(ifconfig, $"eth0 up", logger);
+                resp = CommandResponse.FromAll(clearAddress, down, up);
             }
             else
             {
@@ -69,10 +69,10 @@ namespace SystemsService.Handlers
                 // The link goes down before the new address is applied; the default route is added
                 // only after the interface comes back up with that address, since route add needs
                 // the gateway to be reachable on eth0.
-                var two = await ScriptRunner.RunRootScript(ifconfig, $"eth0 down", logger);
-                var one = await ScriptRunner.RunRootScript(ifconfig, $"eth0 {value.IpAddress} netmask {value.Subnet} up", null);
-                var three = await ScriptRunner.RunRootScript(route, $"add default gw {value.Gateway} eth0", null);
-                resp = CommandResponse.FromAll(two, one, three);
+                var down = await ScriptRunner.RunRootScript(ifconfig, $"eth0 down", logger);
+                var address = await ScriptRunner.RunRootScript(ifconfig, $"eth0 {value.IpAddress} netmask {value.Subnet} up", null);
+                var defaultRoute = await ScriptRunner.RunRootScript(route, $"add default gw {value.Gateway} eth0", null);
+                resp = CommandResponse.FromAll(down, address, defaultRoute);
             }
 
             // Settings are saved only when every command succeeded; a failed speed change

@@ -14,14 +14,14 @@ namespace SystemsService.Utils
         /// </summary>
         public static List<string> AllFilesAndFolders(this string sourceDirectory)
         {
-            List<string> allfiles = Directory.GetFiles(sourceDirectory).ToList();
+            List<string> allFiles = Directory.GetFiles(sourceDirectory).ToList();
             foreach (var directory in Directory.GetDirectories(sourceDirectory).ToList())
             {
                 List<string> files = AllFilesAndFolders(directory);
-                allfiles.AddRange(files);
+                allFiles.AddRange(files);
             }
 
-            return allfiles;
+            return allFiles;
         }
     }
 }

@@ -22,12 +22,12 @@ namespace SystemsService.Utils
             {
                 string zipFile = $"{zipObject.DestinationDir}{zipObject.OutputZipFileName}{zipObject.TimeStamp:dd_MM_yyyy_HH-mm-ss}.zip";
                 using (FileStream fs = new FileStream(zipFile, FileMode.Create))
-                using (ZipArchive arch = new ZipArchive(fs, ZipArchiveMode.Create))
+                using (ZipArchive archive = new ZipArchive(fs, ZipArchiveMode.Create))
                     try
                     {
                         logger?.LogInformation("Prepare files to zip..");
                         var allFiles = zipObject.SourceDir.AllFilesAndFolders();
-                        var failedfiles = new List<string>();
+                        var failedFiles = new List<string>();
 
                         logger?.LogInformation("Add files to zip..");
                         for (var i = 0; i < allFiles.Count; i++)
@@ -38,11 +38,11 @@ namespace SystemsService.Utils
                                 string fileName = allFiles[i].Substring(zipObject.SourceDir.Length);
                                 // A file that cannot be read is recorded and skipped so one locked
                                 // log does not abort the whole archive.
-                                ZipFileExtensions.CreateEntryFromFile(arch, allFiles[i], fileName, CompressionLevel.Fastest);
+                                ZipFileExtensions.CreateEntryFromFile(archive, allFiles[i], fileName, CompressionLevel.Fastest);
                             }
                             catch (Exception e)
                             {
-                                failedfiles.Add(allFiles[i]);
+                                failedFiles.Add(allFiles[i]);
                                 logger?.LogInformation("FILE: " + allFiles[i] + "\nEXCEPTION: " + e.Message);
                             }
                         }
@@ -50,16 +50,16 @@ namespace SystemsService.Utils
                         logger?.LogInformation("Add information about not added files..");
                         // Readme.txt is always created, but it only gets content when some file
                         // failed; otherwise it stays empty.
-                        ZipArchiveEntry notAdded = arch.CreateEntry("Readme.txt", CompressionLevel.Fastest);
+                        ZipArchiveEntry notAdded = archive.CreateEntry("Readme.txt", CompressionLevel.Fastest);
 
-                        if (failedfiles.Count > 0)
+                        if (failedFiles.Count > 0)
                         {
                             using (var outFile = new StreamWriter(notAdded.Open()))
                             {
                                 outFile.WriteLine("=============Files not added=============");
-                                foreach (var fcc in failedfiles)
+                                foreach (var failedFile in failedFiles)
                                 {
-                                    outFile.WriteLine(fcc);
+                                    outFile.WriteLine(failedFile);
                                 }
                             }
                         }

@@ -16,9 +16,9 @@ namespace SystemsService.Utils
         /// </summary>
         public static async Task Run(string path, string args, ILogger logger = null)
         {
-            using (var proccess = MakeProcess(path, args))
+            using (var process = MakeProcess(path, args))
             {
-                await Run(proccess, logger);
+                await Run(process, logger);
             }
         }
 
@@ -184,7 +184,7 @@ namespace SystemsService.Utils
                 }
                 catch (Exception e)
                 {
-                    logger?.LogError(e, "Exception raised getting proccess exit code");
+                    logger?.LogError(e, "Exception raised getting process exit code");
                     throw;
                 }
             });
