@@ -8,7 +8,7 @@ namespace WelteRex {
         private int readPos;
         private readonly int bodyStartPos;
         public readonly MessageID messageID;
-        public readonly bool fromSeconday;
+        public readonly bool fromSecondary;
         public readonly bool isResponse;
         public readonly int sequence;
         public readonly int idleTime;
@@ -28,7 +28,7 @@ namespace WelteRex {
             messageID = (MessageID)getUShort();
                         
             byte attributes = getUChar();
-            fromSeconday = (attributes & 0b00000001) == 0b00000001;
+            fromSecondary = (attributes & 0b00000001) == 0b00000001;
             isResponse = (attributes & 0b10000000) == 0b10000000;
 
             skip(1); //skip unknown attributes field   
