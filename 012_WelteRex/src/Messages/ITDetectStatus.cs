@@ -28,7 +28,7 @@ namespace WelteRex.Messages
             Interferences = new List<InterferenceStatus.Interference>();
             for (uint i = 0; i < interferenceCount; i++)
             {
-                var it = new InterferenceStatus.Interference
+                var interference = new InterferenceStatus.Interference
                 {
                     RFPath = message.getEnum<InterferenceStatus.RFPath>()
                 };
@@ -40,75 +40,75 @@ namespace WelteRex.Messages
                 {
                     // A tracking jam entry sets severity 1 and then skips its remaining 28 bytes.
                     // It is not added to the list.
-                    it.Severity = 1;
+                    interference.Severity = 1;
                     message.skip(28);
                 }
                 else if (detectionType == InterferenceStatus.InterferenceDetectionType.SpoofingNarrow)
                 {
                     // For narrow spoofing the layout is: the center frequency, 16 skipped bytes, a
                     // 32-bit severity word, then 4 skipped bytes.
-                    it.CenterFrequency = message.getFloat();
+                    interference.CenterFrequency = message.getFloat();
                     message.skip(16);
 
 
-                    int val = 0;
+                    int severityCode = 0;
 
                     // Each RF path has its own 2-bit field in the severity word. For example, a
                     // word of 0b1100 gives L2 a severity of 3 and L1 a severity of 0. For other
                     // paths the word is skipped, and severity stays 0.
-                    switch (it.RFPath)
+                    switch (interference.RFPath)
                     {
                         case InterferenceStatus.RFPath.L1:
-                            val = (int)message.getULong() & 0b00000011;
-                            switch (val)
+                            severityCode = (int)message.getULong() & 0b00000011;
+                            switch (severityCode)
                             {
                                 case 0b00000011:
-                                    it.Severity = 3;
+                                    interference.Severity = 3;
                                     break;
                                 case 0b00000010:
-                                    it.Severity = 2;
+                                    interference.Severity = 2;
                                     break;
                                 case 0b00000001:
-                                    it.Severity = 1;
+                                    interference.Severity = 1;
                                     break;
                                 default:
-                                    it.Severity = 0;
+                                    interference.Severity = 0;
                                     break;
                             }
                             break;
                         case InterferenceStatus.RFPath.L2:
-                            val = (int)(message.getULong() >> 2) & 0b00000011;
-                            switch (val)
+                            severityCode = (int)(message.getULong() >> 2) & 0b00000011;
+                            switch (severityCode)
                             {
                                 case 0b00000011:
-                                    it.Severity = 3;
+                                    interference.Severity = 3;
                                     break;
                                 case 0b00000010:
-                                    it.Severity = 2;
+                                    interference.Severity = 2;
                                     break;
                                 case 0b00000001:
-                                    it.Severity = 1;
+                                    interference.Severity = 1;
                                     break;
                                 default:
-                                    it.Severity = 0;
+                                    interference.Severity = 0;
                                     break;
                             }
                             break;
                         case InterferenceStatus.RFPath.L5:
-                            val = (int)(message.getULong() >> 6) & 0b00000011;
-                            switch (val)
+                            severityCode = (int)(message.getULong() >> 6) & 0b00000011;
+                            switch (severityCode)
                             {
                                 case 0b00000011:
-                                    it.Severity = 3;
+                                    interference.Severity = 3;
                                     break;
                                 case 0b00000010:
-                                    it.Severity = 2;
+                                    interference.Severity = 2;
                                     break;
                                 case 0b00000001:
-                                    it.Severity = 1;
+                                    interference.Severity = 1;
                                     break;
                                 default:
-                                    it.Severity = 0;
+                                    interference.Severity = 0;
                                     break;
                             }
                             break;
@@ -120,7 +120,7 @@ namespace WelteRex.Messages
                     // The 4 bytes after the severity word are skipped, so that the position lines
                     // up with the next entry.
                     message.skip(4);
-                    this.Interferences.Add(it);
+                    this.Interferences.Add(interference);
                 }
                 else
                 {

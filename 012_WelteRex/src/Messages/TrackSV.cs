@@ -18,13 +18,13 @@ namespace WelteRex.Messages
             }
             // At least one record is always read, even if the body is empty.
             do {
-                var sys = message.getEnum<SATSYSTEM>();
+                var satSystem = message.getEnum<SATSYSTEM>();
                 var svid = message.getULong();
-                var con = message.getEnum<CONDITION>();
+                var condition = message.getEnum<CONDITION>();
                 SatellitesCondition.Add(new SatCondition {
-                    SatSystem = sys,
+                    SatSystem = satSystem,
                     SVID = (int)svid,
-                    Condition = con
+                    Condition = condition
                 });
                 // 32 trailing bytes per record are skipped so the next record starts aligned.
                 message.skip(32);

@@ -18,11 +18,11 @@ namespace WelteRex.Messages
             }
             // At least one record is always read, even if the body is empty.
             do {
-                var sig = message.getEnum<SINGLESIGNAL>();
-                var trk = message.getEnum<TRACK>();
+                var signal = message.getEnum<SINGLESIGNAL>();
+                var track = message.getEnum<TRACK>();
                 Signals.Add(new SingleSignal {
-                    Signal = sig,
-                    Status = trk
+                    Signal = signal,
+                    Status = track
                 });
                 // Each record carries 32 further bytes after signal and state that are skipped,
                 // keeping the reader aligned on the next record.
